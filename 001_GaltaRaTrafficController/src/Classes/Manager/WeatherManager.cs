@@ -1,0 +1,110 @@
+using System;
+using System.ComponentModel;
+using System.Net;
+using GaltaRa.Common.Aviation.Weather;
+using GaltaRa.Common.FlightSimulator.Weather;
+using GaltaRa.Connector;
+using GaltaRa.Connector.General;
+using GaltaRa.Connector.Interface;
+using GaltaRa.TrafficController.Classes.Objects.Airports;
+using GaltaRa.TrafficController.Controller;
+using GaltaRa.TrafficController.Classes.Util;
+
+namespace GaltaRa.TrafficController.Classes.Manager
+{
+    /// <summary>
+    /// Fetches a METAR for one airport at a time. WeatherRequestPendingFor records which airport
+    /// the reply belongs to, so a second request before the reply arrives replaces the target.
+    /// </summary>
+    class WeatherManager
+    {
+
+        private TCController tcc;
+        public bool IsEnabled { get; set; } = true;
+        public bool WeatherRequestPending;
+        public QUAVELIN_Airport WeatherRequestPendingFor;
+        public WeatherManager(TCController controller)
+        {
+            tcc = controller;
+            tcc.SimConnectController.SimConnect.RecvWeatherObservation += new EventHandler<EventArgs>(SimConnect_RecvWeatherObservation);
+        }
+
+        internal void RequestWeather_SimConnect(QUAVELIN_Airport airport)
+        {
+            WeatherRequestPendingFor = airport;
+            WeatherRequestPending = true;
+            // The airport is stored before sending because the report comes back later through
+            // RecvWeatherObservation and carries no reference to it.
+            tcc.SimConnectController.SimConnect.WeatherRequestObservationAtStation(RequestIdentifier.REQUEST_WEATHERUPDATE, airport.ID);
+        }
+
+        private void SimConnect_RecvWeatherObservation(object sender, EventArgs e)
+        {
+            // The event carries plain EventArgs, and only a RECV_WEATHER_OBSERVATION holds the
+            // report.
+            if (e is RECV_WEATHER_OBSERVATION)
+            {
+                METAR_Simulator metar = new METAR_Simulator((e as RECV_WEATHER_OBSERVATION).Data);
+                // Update times come from the simulator clock when the reply arrives, not when the
+                // request was sent.
+                WeatherRequestPendingFor.lastWeatherUpdate = this.tcc.SimConnectController.CurrentSimTime.CurrentSimTime;
+                WeatherRequestPendingFor.lastWeatherUpdate_timeofday = this.tcc.SimConnectController.CurrentSimTime.CurrentTimeOfDay;
+                WeatherRequestPendingFor.METAR = metar;
+                // Clearing the target and the flag marks the request as complete.
+                WeatherRequestPendingFor = null;
+                WeatherRequestPending = false;
+            }
+
+        }
+
+        internal void RequestWeather_Internet(QUAVELIN_Airport airport)
+        {
+           WeatherRequestPendingFor = airport;
+            WeatherRequestPending = true;
+            requestWeatherNOAA();
+        }
+
+        private void requestWeatherNOAA()
+        {
+            BackgroundWorker backgroundWorker = new BackgroundWorker();
+            backgroundWorker.DoWork += new DoWorkEventHandler((object o, DoWorkEventArgs args) =>
+            {
+                // Asks for the raw report text for the airport ID, without the TAF.
+                string URL = "https://aviationweather.gov/cgi-bin/data/metar.php?ids=" + WeatherRequestPendingFor.ID + "&format=raw&taf=false";
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
+                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+
+                string responseString = "";
+
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(response.GetResponseStream()))
+                {
+                    responseString += sr.ReadToEnd();
+                }
+
+                // Newlines are removed so the report is parsed as a single line.
+                responseString = responseString.Replace("\n", "");
+                METAR_NOAA metar_noaa = new METAR_NOAA(responseString);
+                // This runs on a worker thread. Only the METAR is set here, and the timestamps and
+                // clearing are left to RunWorkerCompleted.
+                WeatherRequestPendingFor.METAR = metar_noaa;
+            });
+
+            backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((object o, RunWorkerCompletedEventArgs args) =>
+            {
+                // Any exception in this block is swallowed, and the pending flag below is reset
+                // either way.
+                try
+                {
+                    TrafficControllerLogger.logStackTrace("Returned NOAA: " + WeatherRequestPendingFor.METAR.Report);
+                    WeatherRequestPendingFor.lastWeatherUpdate = this.tcc.SimConnectController.CurrentSimTime.CurrentSimTime;
+                    WeatherRequestPendingFor.lastWeatherUpdate_timeofday = this.tcc.SimConnectController.CurrentSimTime.CurrentTimeOfDay;
+                    WeatherRequestPendingFor = null;
+                }
+                catch { }
+                WeatherRequestPending = false;
+            });
+
+            backgroundWorker.RunWorkerAsync();
+        }
+    }
+}
