@@ -58,13 +58,13 @@ namespace GaltaRa.Common.Aviation.Navigation
         }
 
         /// <summary>
-        /// nextWaypoint is not compared, so the first connection passing the type and altitude test
-        /// is returned; null when none passes.
+        /// The first connection to nextWaypoint passing the type and altitude test; null when none
+        /// passes.
         /// </summary>
         public NAV_AIRWAY_SEGMENT GetSegment(NAV_WAYPOINT nextWaypoint, int routeType, int altitude)
         {
             foreach (var conn in Connections)
-                if (conn.ConnectedVia.Type == 7 || routeType == conn.ConnectedVia.Type)
+                if (conn.ConnectedWaypoint == nextWaypoint && (conn.ConnectedVia.Type == 7 || routeType == conn.ConnectedVia.Type))
                     if (conn.ConnectedVia.MaxAlt >= altitude && conn.ConnectedVia.MinAlt <= altitude)
                         return conn.ConnectedVia;
             return null;
@@ -74,8 +74,8 @@ namespace GaltaRa.Common.Aviation.Navigation
             return Code;
         }
         /// <summary>
-        /// One-element arrays hold pathfinding state; NonSerialized means they come back null after
-        /// deserialization and must be recreated before a search.
+        /// One-element arrays hold pathfinding state; NonSerialized, so they are recreated after
+        /// deserialization.
         /// </summary>
         [NonSerialized]
         public double[] distanceToEnd = new double[1];
@@ -92,5 +92,17 @@ namespace GaltaRa.Common.Aviation.Navigation
         [NonSerialized]
         public int[] maxAltatWaypoint = new int[1];
         //Save Path pathfinding calculations
+
+        [System.Runtime.Serialization.OnDeserialized]
+        private void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+        {
+            distanceToEnd = new double[1];
+            visited = new bool[1];
+            usedInPath = new NAV_WAYPOINT[1];
+            currentDistance = new double[1];
+            connectedVIAUpper = new bool[1];
+            Merged = new bool[1];
+            maxAltatWaypoint = new int[1];
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace GaltaRa.Common.Aviation.Navigation
             set { isuptodate = value; NotifyPropertyChanged(); }
         }
 
-        internal string NAV_CACHE_DIRECTORY = System.IO.Path.Combine(Environment.GetEnvironmentVariable("PROGRAMDATA"), @"GaltaRa\Nav\AIRAC");
+        internal static readonly string NAV_CACHE_DIRECTORY = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("PROGRAMDATA"), @"GaltaRa\Nav\AIRAC");
 
         public string Cycle = "0000";
 

@@ -242,26 +242,25 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
 
 
 
-                // The first character is the hemisphere. The rest is read as characters 1-2 for
-                // degrees and everything after as the fraction, so the result depends on that
-                // fixed text layout.
+                // The first character is the hemisphere, then degrees, minutes and seconds:
+                // N404519 is 40°45'19" and E0183830 is 18°38'30".
                 string XLAT = worksheet.Cell(yRowNumber, fra_PointLatRow).Value.ToString();
                 string XDIR = XLAT.Substring(0, 1);
-                string XRAW = XLAT.Replace(XDIR, "").Substring(1, 2) + "." + XLAT.Replace(XDIR, "").Substring(3);
+                string XRAW = XLAT.Substring(1);
+                double XDEG = int.Parse(XRAW.Substring(0, 2)) + int.Parse(XRAW.Substring(2, 2)) / 60.0 + double.Parse(XRAW.Substring(4), CultureInfo.InvariantCulture) / 3600;
                 if (XDIR == "N")
-                    waypoint.Latitude = double.Parse(XRAW, CultureInfo.InvariantCulture);
+                    waypoint.Latitude = XDEG;
                 else
-                    waypoint.Latitude = double.Parse(XRAW, CultureInfo.InvariantCulture) * -1;
+                    waypoint.Latitude = XDEG * -1;
 
                 string XLON = worksheet.Cell(yRowNumber, fra_PointLonRow).Value.ToString();
                 string YDIR = XLON.Substring(0, 1);
-                // The hemisphere letter is removed from the string, then three characters are
-                // taken for degrees and the rest as the fraction.
-                XRAW = XLON.Replace(XDIR, "").Substring(1, 3) + "." + XLON.Replace(XDIR, "").Substring(4);
+                XRAW = XLON.Substring(1);
+                XDEG = int.Parse(XRAW.Substring(0, 3)) + int.Parse(XRAW.Substring(3, 2)) / 60.0 + double.Parse(XRAW.Substring(5), CultureInfo.InvariantCulture) / 3600;
                 if (YDIR == "E")
-                    waypoint.Longitude = double.Parse(XRAW, CultureInfo.InvariantCulture);
+                    waypoint.Longitude = XDEG;
                 else
-                    waypoint.Longitude = double.Parse(XRAW, CultureInfo.InvariantCulture) * -1;
+                    waypoint.Longitude = XDEG * -1;
 
                 selectedFRA.Waypoints.Add(waypoint);
 

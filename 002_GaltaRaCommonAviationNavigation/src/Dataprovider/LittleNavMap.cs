@@ -76,14 +76,14 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
             {
                 if (!System.IO.Directory.Exists(NAV_CACHE_DIRECTORY))
                 {
-                    if (!Directory.Exists(System.IO.Path.Combine(Environment.GetEnvironmentVariable("PROGRAMDATA"), "GaltaRa")))
+                    if (!Directory.Exists(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("PROGRAMDATA"), "GaltaRa")))
                     {
-                        Directory.CreateDirectory(System.IO.Path.Combine(Environment.GetEnvironmentVariable("PROGRAMDATA"), "GaltaRa"));
+                        Directory.CreateDirectory(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("PROGRAMDATA"), "GaltaRa"));
                     }
 
-                    if (!Directory.Exists(System.IO.Path.Combine(Environment.GetEnvironmentVariable("PROGRAMDATA"), @"GaltaRa\Nav")))
+                    if (!Directory.Exists(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("PROGRAMDATA"), @"GaltaRa\Nav")))
                     {
-                        Directory.CreateDirectory(System.IO.Path.Combine(Environment.GetEnvironmentVariable("PROGRAMDATA"), @"GaltaRa\Nav"));
+                        Directory.CreateDirectory(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("PROGRAMDATA"), @"GaltaRa\Nav"));
                     }
 
                     System.IO.Directory.CreateDirectory(NavigationData.NAV_CACHE_DIRECTORY);
@@ -595,14 +595,14 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                         var AR_TO_NrID = sqlite_datareader1.GetInt32(4);
 
                         var AR_Diraction = sqlite_datareader1.GetString(5);
-                        // Direction codes: "F" maps to 1 (start to end only), "R" maps to 2 (end
+                        // Direction codes: "F" maps to 1 (start to end only), "B" maps to 2 (end
                         // to start only), and anything else maps to 0 (both ways).
                         int AR_Diraction_LittleInt = 0;
                         if (AR_Diraction == "F")
                         {
                             AR_Diraction_LittleInt = 1;
                         }
-                        if (AR_Diraction == "R")
+                        if (AR_Diraction == "B")
                         {
                             AR_Diraction_LittleInt = 2;
                         }
