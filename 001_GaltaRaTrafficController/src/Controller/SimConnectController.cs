@@ -163,18 +163,18 @@ namespace GaltaRa.TrafficController.Controller
                 this.HandleSource_TrafficController.AddHook(HandleSimConnectEvents);
 
                 this.SimConnect = null;
-                // P3D3, P3D4 and P3D5 share one connector, and MSFS2020 has its own.
+                // P3DV3, P3DV4 and P3DV5 share one connector, and MSFS2020 has its own.
                 switch (TCController.FSType)
                 {
-                    case Utilities.FlightSimulator.FSType.P3D5:
+                    case Utilities.FlightSimulator.FSType.P3DV5:
                         this.SimConnect = new SimConnect_P3D();
                         break;
 
-                    case Utilities.FlightSimulator.FSType.P3D4:
+                    case Utilities.FlightSimulator.FSType.P3DV4:
                         this.SimConnect = new SimConnect_P3D();
                         break;
 
-                    case Utilities.FlightSimulator.FSType.P3D3:
+                    case Utilities.FlightSimulator.FSType.P3DV3:
                         this.SimConnect = new SimConnect_P3D();
                         break;
 

@@ -147,7 +147,7 @@ namespace GaltaRa.TrafficController.Controller
             PreStartUpScreen.Version.Text = Forms.Application.ProductVersion;
 
             loadData();
-            if (this.FSType == FSType.MSFS)
+            if (this.FSType == FSType.MSFS2020)
             {
                 MSFS_InstallQUAVELINHumanPackage();
             }
@@ -180,7 +180,7 @@ namespace GaltaRa.TrafficController.Controller
             {
                 this.flightSimulator_Path = installedFSVersions[0].Location;
                 this.FSType = installedFSVersions[0].FSType;
-                if (installedFSVersions[0].FSType == FSType.MSFS)
+                if (installedFSVersions[0].FSType == FSType.MSFS2020)
                 {
                     this.flightSimulator_Path = installedFSVersions[0].PackageLocation;
                 }
@@ -194,13 +194,13 @@ namespace GaltaRa.TrafficController.Controller
                 {
                     if (this.startupParam.ToUpper().Contains("-P3DV4"))
                     {
-                        this.FSType = FSType.P3Dv4;
-                        this.flightSimulator_Path = installedFSVersions.Where(n => n.FSType == FSType.P3Dv4).Single().Location;
+                        this.FSType = FSType.P3DV4;
+                        this.flightSimulator_Path = installedFSVersions.Where(n => n.FSType == FSType.P3DV4).Single().Location;
                     }
                     else if (this.startupParam.ToUpper().Contains("-P3DV5"))
                     {
-                        this.FSType = FSType.P3Dv5;
-                        this.flightSimulator_Path = installedFSVersions.Where(n => n.FSType == FSType.P3Dv5).Single().Location;
+                        this.FSType = FSType.P3DV5;
+                        this.flightSimulator_Path = installedFSVersions.Where(n => n.FSType == FSType.P3DV5).Single().Location;
                     }
                     else if (this.startupParam.ToUpper().Contains("-P3D"))
                     {
@@ -213,8 +213,8 @@ namespace GaltaRa.TrafficController.Controller
                     }
                     else if (this.startupParam.ToUpper().Contains("-MSFS2020"))
                     {
-                        this.FSType = FSType.MSFS;
-                        this.flightSimulator_Path = installedFSVersions.Where(n => n.FSType == FSType.MSFS).Single().PackageLocation;
+                        this.FSType = FSType.MSFS2020;
+                        this.flightSimulator_Path = installedFSVersions.Where(n => n.FSType == FSType.MSFS2020).Single().PackageLocation;
                     }
                 }
                 PreStartUpScreen.Close();
@@ -238,16 +238,16 @@ namespace GaltaRa.TrafficController.Controller
                 switch (this.startupParam.ToUpper())
                 {
                     case "-P3DV4":
-                        this.FSType = FSType.P3Dv4;
+                        this.FSType = FSType.P3DV4;
                         break;
                     case "-P3DV5":
-                        this.FSType = FSType.P3Dv5;
+                        this.FSType = FSType.P3DV5;
                         break;
                     case "-P3DV6":
-                        this.FSType = FSType.P3Dv6;
+                        this.FSType = FSType.P3DV6;
                         break;
                     case "-MSFS2020":
-                        this.FSType = FSType.MSFS;
+                        this.FSType = FSType.MSFS2020;
                         break;
                 }
             }
@@ -322,7 +322,7 @@ namespace GaltaRa.TrafficController.Controller
             this.StartUpScreen = new View.StartUpScreen();
             this.StartUpScreen.Show();
             this.StartUpScreen.startupProgressVersion.Text = Forms.Application.ProductVersion;
-            if (this.FSType == FSType.MSFS)
+            if (this.FSType == FSType.MSFS2020)
             {
                 this.StartUpScreen.textBlockMSFSBugNotice.Visibility = Visibility.Visible;
             }
@@ -330,7 +330,7 @@ namespace GaltaRa.TrafficController.Controller
             #region loadStartUpScreen
 
             string url = "http://fleetdata.example/files/Resources/TC_data/StartUpScreens/";
-            if (this.FSType == FSType.MSFS)
+            if (this.FSType == FSType.MSFS2020)
             {
                 url += "MSFS/";
             }

@@ -88,7 +88,7 @@ namespace GaltaRa.TrafficController.Classes.Manager
             // be selected there. Any other FSType leaves ItemsSource untouched.
             switch (tcc.FSType)
             {
-                case Utilities.FlightSimulator.FSType.FSX_P3D:
+                case Utilities.FlightSimulator.FSType.P3DV4:
                     setupForP3D();
                     break;
                 case Utilities.FlightSimulator.FSType.P3DV5:

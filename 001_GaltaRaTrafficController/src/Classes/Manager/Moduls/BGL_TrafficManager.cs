@@ -128,7 +128,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             // Single() throws unless exactly one managed pack lists this registration. The
             // exception is not caught in this method.
             String flightplanPath = PLNGenerator.GeneratePLNFile(currentLeg, ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory, this.TrafficManager.TCController.FSType).GetPath();
-            if (this.TrafficManager.TCController.FSType == FSType.MSFS_2020)
+            if (this.TrafficManager.TCController.FSType == FSType.MSFS2020)
             {
                 PLN plnWorkaround = PLNGenerator.GeneratePLNFile_WorkaroundForMSFS(currentLeg, ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory, this.TrafficManager.TCController.FSType);
                 flightplanPath = plnWorkaround.GetPath();
@@ -267,7 +267,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             {
                 String flightplanPath = PLNGenerator.GeneratePLNFile(leg, ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory, this.TrafficManager.TCController.FSType).GetPath();
                 // The standard PLN is still written, but MSFS_2020 receives the workaround file.
-                if (this.TrafficManager.TCController.FSType == FSType.MSFS_2020)
+                if (this.TrafficManager.TCController.FSType == FSType.MSFS2020)
                 {
                     flightplanPath = PLNGenerator.GeneratePLNFile_WorkaroundForMSFS(leg, ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory, this.TrafficManager.TCController.FSType).GetPath(); 
                 }
