@@ -35,7 +35,7 @@ namespace GaltaRa.TrafficController.Classes.Objects
         internal List<QUAVELIN_InteractivePoint> InteractivePoints { get; private set; } = new List<QUAVELIN_InteractivePoint>();
         internal List<QUAVELIN_ContactPoint> ContactPoints { get; private set; } = new List<QUAVELIN_ContactPoint>();
 
-        protected SimConnect_LANVORA SimConnect;
+        protected SimConnect_AIG SimConnect;
 
         private string title;
         public string Title {
@@ -87,7 +87,7 @@ namespace GaltaRa.TrafficController.Classes.Objects
             }
         }
 
-        public QUAVELIN_AISimObject(AISimObject aiobject, SimConnect_LANVORA simConnect)
+        public QUAVELIN_AISimObject(AISimObject aiobject, SimConnect_AIG simConnect)
         {
             AISimObject = aiobject;
             SimConnect = simConnect;
