@@ -47,10 +47,10 @@ namespace GaltaRa.TrafficController.Classes.Database
                     switch (node.Attributes["sim"].Value)
                     {
                         case "P3D":
-                            vehicleDB.FSType = FlightSimulator.FSType.P3D;
+                            vehicleDB.FSType = Utilities.FlightSimulator.FSType.P3D;
                             break;
                         case "MSFS2020":
-                            vehicleDB.FSType = FlightSimulator.FSType.MSFS2020;
+                            vehicleDB.FSType = Utilities.FlightSimulator.FSType.MSFS2020;
                             break;
                     }
 

@@ -9,7 +9,7 @@ namespace GaltaRa.TrafficController.Classes.Database
     /// </summary>
     class GroundVehicleDBEntry
     {
-        internal FlightSimulator.FSType FSType { get; set; }
+        internal Utilities.FlightSimulator.FSType FSType { get; set; }
         internal VEHICLE_TYPE VehicleType { get; set; }
         internal string SimObjectTitle { get; set; }
 

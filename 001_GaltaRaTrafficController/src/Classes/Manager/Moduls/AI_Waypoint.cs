@@ -1,17 +1,3 @@
-using GaltaRa.Common;
-using GaltaRa.Common.FlightSimualator;
-using GaltaRa.Common.FlightSimulator.Airports;
-using GaltaRa.Common.FlightSimualator.SceneryBGL;
-using GaltaRa.TrafficController.Classes.Database;
-using GaltaRa.TrafficController.Classes.Objects.Airports;
-using GaltaRa.TrafficController.Classes.Objects.Airports.GroundVehicles;
-using GaltaRa.TrafficController.Classes.Objects.Airports.Humans;
-using GaltaRa.TrafficController.Classes.Utility;
-using GaltaRa.TrafficController.Classes.Utility.LANVORACentralizer;
-using GaltaRa.TrafficController.Properties;
-using GaltaRa.TrafficController.View.Forms.Dialog;
-using static GaltaRa.TrafficController.Classes.Winterface.GroundView.Level_1.Groups.OverviewAllTraffic;
-
 namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 {
     /// <summary>

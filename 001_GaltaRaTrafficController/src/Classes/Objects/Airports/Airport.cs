@@ -96,7 +96,8 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
             List<QUAVELIN_TaxiwayPoint> result = new List<QUAVELIN_TaxiwayPoint>();
             foreach (QUAVELIN_Taxiway taxiway in ConnectedTaxiways)
             {
-                if (allowRunway || taxiway.Type != TaxiwayPointType.Runway)
+                // Path type 2 is a runway.
+                if (allowRunway || taxiway.Type != 2)
                 {
                     // Only the opposite endpoint is added, so a segment that starts and ends at
                     // this point adds nothing.
@@ -129,14 +130,14 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
 
         /// <summary>
         /// Links point and spot both ways, so the spot's TaxiwayPoint refers back to this node.
-        /// Type is always Parking here, whatever the spot holds.
+        /// Type is always ParkingHotStart here, the node type that parking paths end at.
         /// </summary>
         internal QUAVELIN_TaxiwayPoint_Parking(QUAVELIN_ParkingSpot spot)
         {
             // Location is read through the base ParkingSpot type.
             Location = ((ParkingSpot)spot).Location;
             Index = spot.Index;
-            Type = TaxiwayPointType.Parking;
+            Type = TaxiwayPointType.ParkingHotStart;
 
             AssignedParkingSpot = spot;
             spot.TaxiwayPoint = this;
