@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using GaltaRa.Common.Environment.DateTime;
 using GaltaRa.Common.FlightSimulator.Airports;
@@ -126,25 +125,32 @@ namespace GaltaRa.Tests.Airports
             HttpListener server = new HttpListener();
             server.Prefixes.Add("http://127.0.0.1:" + port + "/db/");
             server.Start();
+            // Serves one request per archive; closing the listener ends a wait that gets none.
             Thread serving = new Thread(() =>
             {
-                for (int request = 0; request < Archives.Count; request++)
+                try
                 {
-                    HttpListenerContext context = server.GetContext();
-                    string name = context.Request.Url.Segments.Last();
-                    string since = context.Request.Headers["If-Modified-Since"];
-                    if (since != null && DateTime.Parse(since).ToUniversalTime() >= published)
+                    for (int request = 0; request < Archives.Count; request++)
                     {
-                        context.Response.StatusCode = 304;
+                        HttpListenerContext context = server.GetContext();
+                        string name = context.Request.Url.Segments.Last();
+                        string since = context.Request.Headers["If-Modified-Since"];
+                        if (since != null && DateTime.Parse(since).ToUniversalTime() >= published)
+                        {
+                            context.Response.StatusCode = 304;
+                        }
+                        else
+                        {
+                            downloaded.Add(name);
+                            context.Response.OutputStream.Write(Archives[name], 0, Archives[name].Length);
+                        }
+                        context.Response.Close();
                     }
-                    else
-                    {
-                        downloaded.Add(name);
-                        context.Response.OutputStream.Write(Archives[name], 0, Archives[name].Length);
-                    }
-                    context.Response.Close();
                 }
-            });
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true };
             serving.Start();
             try
             {
