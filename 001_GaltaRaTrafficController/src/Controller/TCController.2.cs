@@ -94,7 +94,7 @@ namespace GaltaRa.TrafficController.Controller
                             int lastFinishedLeg = 0;
                             // This is true while the aircraft is at its home base. It is reset
                             // after each pick, depending on whether the arrival airport is
-                            // reg.Homebase.
+                            // reg.Homebase, and set back when the pick is rejected.
                             bool sendHome = true;
                             Flight_DynamicFP flight = null;
                             
@@ -312,7 +312,7 @@ namespace GaltaRa.TrafficController.Controller
                                         // example, 300 units take 300 / 150 * 60 = 120 minutes.
                                         int flightDuration = (int)((route_ni).getDistance() / 150f * 60f);
 
-                                        if (variation.DBEntry.AviationDBEntry != null)
+                                        if (variation.DBEntry?.AviationDBEntry != null)
                                         {
                                             flightDuration = (int)((route_ni).getDistance() / variation.DBEntry.AviationDBEntry.Speed * 60f);
                                         }
@@ -710,8 +710,9 @@ namespace GaltaRa.TrafficController.Controller
                                         {
                                             // This counts rejected candidates. The 11th rejection
                                             // ends the day, which bounds the loop when no later
-                                            // departure is drawn.
+                                            // departure is drawn. The aircraft stays where it is.
                                             offset++;
+                                            sendHome = depApt == reg.Homebase;
                                             if (offset > 10)
                                             {
                                                 continueSched = false;

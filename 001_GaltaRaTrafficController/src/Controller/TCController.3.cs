@@ -218,7 +218,7 @@ namespace GaltaRa.TrafficController.Controller
 
                                             // The name ends with the cruise level in hundreds,
                                             // e.g. CruiseAlt 35000 gives "_FL350".
-                                            file_new.Name = "QUAVELIN_" + leg.DepartureAirport + "-" + leg.ArrivalAirport + "_" + file_new.FlightRule + "_FL" + (file_new.CruiseAlt / 100).ToString();
+                                            file_new.Name = "QUAVELIN_" + leg.DepartureAirport.ID + "-" + leg.ArrivalAirport.ID + "_" + file_new.FlightRule + "_FL" + (file_new.CruiseAlt / 100).ToString();
 
                                             files.Add(file_new);
                                             leg.LANVORARoute = file_new;

@@ -10,7 +10,7 @@ using GaltaRa.Common.Environment.DateTime;
 using GaltaRa.Common.FlightSimulator.AISimulation;
 using GaltaRa.Common.FlightSimulator.Flightplans;
 using GaltaRa.Common.FlightSimulator.Times;
-using GaltaRa.Common.Flightplans.ALRAZO.AIGRoute;
+using GaltaRa.Common.Flightplans.ALRAZO.LANVORARoute;
 using GaltaRa.Common.Flightplans.ALRAZO.Sectors;
 using GaltaRa.TrafficController.Classes.Objects;
 using GaltaRa.TrafficController.Classes.Objects.Aviation;
@@ -137,7 +137,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             {
                 try
                 {
-                    currentLeg.AIGRoute = buildRoute(currentLeg);
+                    currentLeg.LANVORARoute = buildRoute(currentLeg);
                 }
                 catch(ClosedAirspaceException)
                 {
@@ -148,21 +148,21 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
             // In MSFS2020, a route with only departure and arrival gets an intermediate point at
             // half the distance. Its altitude is FlightLevel * 100, e.g. 350 gives 35000.
-            if(currentLeg.AIGRoute.Waypoints.Count == 2 && TrafficManager.TCController.FSType == GaltaRa.Utilities.FlightSimulator.FSType.MSFS2020)
+            if(currentLeg.LANVORARoute.Waypoints.Count == 2 && TrafficManager.TCController.FSType == GaltaRa.Utilities.FlightSimulator.FSType.MSFS2020)
             {
-                double distance = new GaltaRa.Utilities.General.GeoPoint(currentLeg.AIGRoute.Waypoints[0].Latitude, currentLeg.AIGRoute.Waypoints[0].Longitude)
-                    .distance(new GaltaRa.Utilities.General.GeoPoint(currentLeg.AIGRoute.Waypoints[1].Latitude, currentLeg.AIGRoute.Waypoints[1].Longitude));
-                double heading = new GaltaRa.Utilities.General.GeoPoint(currentLeg.AIGRoute.Waypoints[0].Latitude, currentLeg.AIGRoute.Waypoints[0].Longitude)
-                    .heading(new GaltaRa.Utilities.General.GeoPoint(currentLeg.AIGRoute.Waypoints[1].Latitude, currentLeg.AIGRoute.Waypoints[1].Longitude));
+                double distance = new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude)
+                    .distance(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[1].Latitude, currentLeg.LANVORARoute.Waypoints[1].Longitude));
+                double heading = new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude)
+                    .heading(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[1].Latitude, currentLeg.LANVORARoute.Waypoints[1].Longitude));
 
-                GaltaRa.Utilities.General.GeoPoint invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(currentLeg.AIGRoute.Waypoints[0].Latitude, currentLeg.AIGRoute.Waypoints[0].Longitude), heading, distance / 2);
-                currentLeg.AIGRoute.Waypoints.Insert(1, new AIGRoute_Waypoint()
+                GaltaRa.Utilities.General.GeoPoint invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude), heading, distance / 2);
+                currentLeg.LANVORARoute.Waypoints.Insert(1, new LANVORARoute_Waypoint()
                 {
                     ID = "USR",
                     Altitude = currentLeg.FlightLevel * 100,
                     Latitude = invalidPoint.getLAT(),
                     Longitude = invalidPoint.getLON(),
-                    WaypointOption = new AIGRoute_Waypoint_Option() { Operation = AIGRoute_Waypoint_Operation.NONE },
+                    WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.NONE },
                 });
 
                 // On longer legs, a second point goes 100 before the destination. For example, a
@@ -170,14 +170,14 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 // midpoint and the arrival.
                 if (distance > 200)
                 {
-                    invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(currentLeg.AIGRoute.Waypoints[0].Latitude, currentLeg.AIGRoute.Waypoints[0].Longitude), heading, distance - 100);
-                    currentLeg.AIGRoute.Waypoints.Insert(2, new AIGRoute_Waypoint()
+                    invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude), heading, distance - 100);
+                    currentLeg.LANVORARoute.Waypoints.Insert(2, new LANVORARoute_Waypoint()
                     {
                         ID = "USR",
                         Altitude = currentLeg.FlightLevel * 100,
                         Latitude = invalidPoint.getLAT(),
                         Longitude = invalidPoint.getLON(),
-                        WaypointOption = new AIGRoute_Waypoint_Option() { Operation = AIGRoute_Waypoint_Operation.NONE },
+                        WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.NONE },
                     });
                 }
             }
@@ -197,7 +197,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             }
 
             int completeTime = currentLeg.Flighttime_Total_Minutes;
-            double position = (currentLeg.Route as Route_AIG).PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime));
+            double position = (currentLeg.Route as Route_LANVORA).PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime));
 
             // Rounds position to four decimals through format and parse, e.g. 2.123456 becomes
             // 2.1235. Both steps use the current culture, so the text round-trips.
@@ -259,9 +259,9 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 int positionWaypointIndex = (int)Math.Floor(position);
                 int nextWaypointIndex = (int)Math.Ceiling(position);
                 GaltaRa.Utilities.General.GeoPoint currentPosition = new GaltaRa.Utilities.General.GeoPoint(
-                    new Route_AIG(currentLeg.AIGRoute).Waypoints[positionWaypointIndex].Location,
-                    new Route_AIG(currentLeg.AIGRoute).Waypoints[positionWaypointIndex].Location.heading(new Route_AIG(currentLeg.AIGRoute).Waypoints[nextWaypointIndex].Location),
-                    new Route_AIG(currentLeg.AIGRoute).Waypoints[positionWaypointIndex].Location.distance(new Route_AIG(currentLeg.AIGRoute).Waypoints[nextWaypointIndex].Location) * (position - positionWaypointIndex));
+                    new Route_LANVORA(currentLeg.LANVORARoute).Waypoints[positionWaypointIndex].Location,
+                    new Route_LANVORA(currentLeg.LANVORARoute).Waypoints[positionWaypointIndex].Location.heading(new Route_LANVORA(currentLeg.LANVORARoute).Waypoints[nextWaypointIndex].Location),
+                    new Route_LANVORA(currentLeg.LANVORARoute).Waypoints[positionWaypointIndex].Location.distance(new Route_LANVORA(currentLeg.LANVORARoute).Waypoints[nextWaypointIndex].Location) * (position - positionWaypointIndex));
                
                 if (TrafficManager.TCController.FSType == GaltaRa.Utilities.FlightSimulator.FSType.MSFS2020 && remainingDistance < 80)
                 {
@@ -270,10 +270,10 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     // of about 29.9. The descent point is inserted only when this value is below
                     // the altitude of the waypoint just passed.
                     double newAlt = remainingDistance * Math.Tan(2.5) * (-1);
-                    if (newAlt < currentLeg.AIGRoute.Waypoints[positionWaypointIndex].Altitude)
+                    if (newAlt < currentLeg.LANVORARoute.Waypoints[positionWaypointIndex].Altitude)
                     {
-                        currentLeg.AIGRoute.Waypoints.Insert(nextWaypointIndex,
-                            new AIGRoute_Waypoint
+                        currentLeg.LANVORARoute.Waypoints.Insert(nextWaypointIndex,
+                            new LANVORARoute_Waypoint
                             {
                                 Altitude = (int)newAlt,
                                 ID = "USR",
@@ -288,7 +288,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                 // Single throws unless exactly one managed pack lists this registration. In this
                 // method that exception is not caught.
-                string FlightplanPath = PLNGenerator.GeneratePLNFile(currentLeg, currentLeg.AIGRoute, (ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory), TrafficManager.TCController.FSType).GetPath();
+                string FlightplanPath = PLNGenerator.GeneratePLNFile(currentLeg, currentLeg.LANVORARoute, (ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory), TrafficManager.TCController.FSType).GetPath();
                 Sector sector = TrafficManager.Sectors[Sector.CalculateLatID(currentPosition.getLAT()), Sector.CalculateLonID(currentPosition.getLON())];
                 // The aircraft is created only when its computed position lies in a spawn sector.
                 // Otherwise nothing is spawned and Injected stays unchanged.
@@ -297,7 +297,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     SimConnect.AICreateEnrouteATCAircraft(aiaircraft.Registration.Variation.Title, aiaircraft.Registration.Registration, flightno, FlightplanPath, position, currentLeg.TNG, RequestIdentifier.INJECTION);
                     aiaircraft.Injected = DateTime.Now;
                     TrafficControllerLogger.logStackTrace(aiaircraft.Registration + "(Flight) : " + flightno + " - " + currentLeg.DepartureAirport.ID + "-" + currentLeg.ArrivalAirport.ID);
-                    setWaypointsForAircraft(currentLeg.AIGRoute, aiaircraft as QUAVELIN_AIAirplane, (int)Math.Ceiling(position));
+                    setWaypointsForAircraft(currentLeg.LANVORARoute, aiaircraft as QUAVELIN_AIAirplane, (int)Math.Ceiling(position));
 
                     // The boom state is replayed from the waypoints already passed. The last
                     // DEPLOY or RETRACT before the spawn point wins, so an aircraft spawned inside
@@ -305,11 +305,11 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     bool isAir2RefuelWaypoints = false;
                     for(int i = 0; i < nextWaypointIndex; i++)
                     {
-                        if(currentLeg.AIGRoute.Waypoints[i].WaypointOption.Operation == AIGRoute_Waypoint_Operation.AIR2AIR_REFUELING_TANKER_DEPLOY)
+                        if(currentLeg.LANVORARoute.Waypoints[i].WaypointOption.Operation == LANVORARoute_Waypoint_Operation.AIR2AIR_REFUELING_TANKER_DEPLOY)
                         {
                             isAir2RefuelWaypoints = true;
                         }
-                        if(currentLeg.AIGRoute.Waypoints[i].WaypointOption.Operation == AIGRoute_Waypoint_Operation.AIR2AIR_REFUELING_TANKER_RETRACT)
+                        if(currentLeg.LANVORARoute.Waypoints[i].WaypointOption.Operation == LANVORARoute_Waypoint_Operation.AIR2AIR_REFUELING_TANKER_RETRACT)
                         {
                             isAir2RefuelWaypoints = false;
                         }
@@ -317,14 +317,14 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     if (isAir2RefuelWaypoints)
                     {
                         TrafficControllerLogger.logStackTrace("\tAIR2AIR_REFUELING_TANKER_DEPLOY after spawn");
-                        (aiaircraft as GaltaRa.TrafficController.Classes.Objects.Aviation.QUAVELIN_AIAirplane).WaypointOperation = AIGRoute_Waypoint_Operation.AIR2AIR_REFUELING_TANKER_DEPLOY;
+                        (aiaircraft as GaltaRa.TrafficController.Classes.Objects.Aviation.QUAVELIN_AIAirplane).WaypointOperation = LANVORARoute_Waypoint_Operation.AIR2AIR_REFUELING_TANKER_DEPLOY;
                         (aiaircraft as GaltaRa.TrafficController.Classes.Objects.Aviation.QUAVELIN_AIAirplane).waypointIDWithSpecialOperation = -1;
                     }
                 }
             }
             else if(aiaircraft is QUAVELIN_AIHelicopter)
             {
-                GaltaRa.Common.FlightSimulator.Flightplans.Route_AIG route = currentLeg.Route as GaltaRa.Common.FlightSimulator.Flightplans.Route_AIG;
+                GaltaRa.Common.FlightSimulator.Flightplans.Route_LANVORA route = currentLeg.Route as GaltaRa.Common.FlightSimulator.Flightplans.Route_LANVORA;
 
                 bool isBeforeWaypoint = true;
                 int wpID = 0;                   
@@ -334,7 +334,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 // The timeline walk runs only when some waypoint has a wait time. Otherwise
                 // mgadwpID stays at floor(position) and totalWaypointssec stays 0, so the
                 // helicopter spawns exactly at that waypoint.
-                if(currentLeg.AIGRoute.Waypoints.Where(n => n.WaypointOption.TotalSeconds > 0).Count() != 0)
+                if(currentLeg.LANVORARoute.Waypoints.Where(n => n.WaypointOption.TotalSeconds > 0).Count() != 0)
                 {
                     mgadwpID = 0;
                     int mg = 0;
@@ -345,7 +345,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         // The wait is converted to whole minutes by integer division, e.g. 90
                         // seconds becomes 1 minute. waitingEnd is the minute in the leg at which
                         // the wait at this waypoint ends.
-                        int waitingEnd = currentLeg.AIGRoute.Waypoints[mgadwpID].WaypointOption.TotalSeconds / 60 + mg;
+                        int waitingEnd = currentLeg.LANVORARoute.Waypoints[mgadwpID].WaypointOption.TotalSeconds / 60 + mg;
 
                         // timeInLeg falls inside this waypoint's wait, so the helicopter is
                         // spawned on the ground there. It takes off after the remaining minutes.
@@ -522,13 +522,13 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 else if(aiaircraft.QUAVELIN_AircraftStatus == QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.FYLING_DROP_WATER && aiaircraft.AISimObject != null)
                 {
                     performWaterDrop(aiaircraft);
-                    setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.AIGRoute, aiaircraft, aiaircraft.nextWaypointIndex);
+                    setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.LANVORARoute, aiaircraft, aiaircraft.nextWaypointIndex);
                     aiaircraft.QUAVELIN_AircraftStatus = QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.DEFAULT_ENGINE;
                 }
                 else if(aiaircraft.QUAVELIN_AircraftStatus == QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.FLYING_DROP_SIMOBJECT && aiaircraft.AISimObject != null)
                 {
                     performSimObjectDrop(aiaircraft, "");
-                    setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.AIGRoute, aiaircraft, aiaircraft.nextWaypointIndex);
+                    setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.LANVORARoute, aiaircraft, aiaircraft.nextWaypointIndex);
                     aiaircraft.QUAVELIN_AircraftStatus = QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.DEFAULT_ENGINE;
                 }
                 else if (aiaircraft.QUAVELIN_AircraftStatus == QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.FLYING_DEPLOY_AIR2AIRBOOM && aiaircraft.AISimObject != null)
@@ -536,13 +536,13 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     deployAir2AirBoom(aiaircraft);
                     // This rebuild runs after the one inside deployAir2AirBoom and replaces that
                     // list.
-                    setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.AIGRoute, aiaircraft, aiaircraft.nextWaypointIndex);
+                    setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.LANVORARoute, aiaircraft, aiaircraft.nextWaypointIndex);
                     aiaircraft.QUAVELIN_AircraftStatus = QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.DEFAULT_ENGINE;
                 }
                 else if (aiaircraft.QUAVELIN_AircraftStatus == QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.FLYING_RETRACT_AIR2AIRBOOM && aiaircraft.AISimObject != null)
                 {
                     retractAir2AirBoom(aiaircraft);
-                    setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.AIGRoute, aiaircraft, aiaircraft.nextWaypointIndex);
+                    setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.LANVORARoute, aiaircraft, aiaircraft.nextWaypointIndex);
                     aiaircraft.QUAVELIN_AircraftStatus = QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.DEFAULT_ENGINE;
                 }
 
@@ -568,7 +568,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             {
                 try
                 {
-                    leg.AIGRoute = buildRoute(leg);
+                    leg.LANVORARoute = buildRoute(leg);
                 }
                 catch (ClosedAirspaceException)
                 {
@@ -581,43 +581,43 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             {
                 // Same split of two-waypoint routes as in the in-flight injection, but for every
                 // simulator type and at the route's CruiseAlt.
-                if (leg.AIGRoute.Waypoints.Count == 2)
+                if (leg.LANVORARoute.Waypoints.Count == 2)
                 {
-                    double distance = new GaltaRa.Utilities.General.GeoPoint(leg.AIGRoute.Waypoints[0].Latitude, leg.AIGRoute.Waypoints[0].Longitude)
-                        .distance(new GaltaRa.Utilities.General.GeoPoint(leg.AIGRoute.Waypoints[1].Latitude, leg.AIGRoute.Waypoints[1].Longitude));
-                    double heading = new GaltaRa.Utilities.General.GeoPoint(leg.AIGRoute.Waypoints[0].Latitude, leg.AIGRoute.Waypoints[0].Longitude)
-                        .heading(new GaltaRa.Utilities.General.GeoPoint(leg.AIGRoute.Waypoints[1].Latitude, leg.AIGRoute.Waypoints[1].Longitude));
+                    double distance = new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude)
+                        .distance(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[1].Latitude, leg.LANVORARoute.Waypoints[1].Longitude));
+                    double heading = new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude)
+                        .heading(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[1].Latitude, leg.LANVORARoute.Waypoints[1].Longitude));
 
-                    GaltaRa.Utilities.General.GeoPoint invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(leg.AIGRoute.Waypoints[0].Latitude, leg.AIGRoute.Waypoints[0].Longitude), heading, distance / 2);
-                    leg.AIGRoute.Waypoints.Insert(1, new AIGRoute_Waypoint()
+                    GaltaRa.Utilities.General.GeoPoint invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude), heading, distance / 2);
+                    leg.LANVORARoute.Waypoints.Insert(1, new LANVORARoute_Waypoint()
                     {
                         ID = "USR",
-                        Altitude = leg.AIGRoute.CruiseAlt,
+                        Altitude = leg.LANVORARoute.CruiseAlt,
                         Latitude = invalidPoint.getLAT(),
                         Longitude = invalidPoint.getLON(),
-                        WaypointOption = new AIGRoute_Waypoint_Option() { Operation = AIGRoute_Waypoint_Operation.NONE },
+                        WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.NONE },
                     });
 
                     if (distance > 200)
                     {
-                        invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(leg.AIGRoute.Waypoints[0].Latitude, leg.AIGRoute.Waypoints[0].Longitude), heading, distance - 100);
-                        leg.AIGRoute.Waypoints.Insert(2, new AIGRoute_Waypoint()
+                        invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude), heading, distance - 100);
+                        leg.LANVORARoute.Waypoints.Insert(2, new LANVORARoute_Waypoint()
                         {
                             ID = "USR",
-                            Altitude = leg.AIGRoute.CruiseAlt,
+                            Altitude = leg.LANVORARoute.CruiseAlt,
                             Latitude = invalidPoint.getLAT(),
                             Longitude = invalidPoint.getLON(),
-                            WaypointOption = new AIGRoute_Waypoint_Option() { Operation = AIGRoute_Waypoint_Operation.NONE },
+                            WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.NONE },
                         });
                     }
                 }
 
-                string FlightplanPath = PLNGenerator.GeneratePLNFile(leg, leg.AIGRoute, (ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory), TrafficManager.TCController.FSType).GetPath();
+                string FlightplanPath = PLNGenerator.GeneratePLNFile(leg, leg.LANVORARoute, (ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory), TrafficManager.TCController.FSType).GetPath();
 
                 SimConnect.AISetAircraftFlightPlan(aiaircraft.AISimObject.ObjectID, FlightplanPath, RequestIdentifier.INJECTION_FLIGHTPLAN);
                 TrafficControllerLogger.logStackTrace(aiaircraft.Registration.Registration + " - Set flightplan: " + new FileInfo(FlightplanPath).Name);
                 aiaircraft.SetupCurrentLeg(leg);
-                setWaypointsForAircraft(leg.AIGRoute, aiaircraft, 1);
+                setWaypointsForAircraft(leg.LANVORARoute, aiaircraft, 1);
             }
             catch (Exception e)
             {
@@ -632,17 +632,17 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
         /// departure point, is skipped when 1 is passed. offset and nextWaypointIndex are both set
         /// one below nextWaypoint. The list stays empty if nextWaypoint is at or past the end.
         /// </summary>
-        private void setWaypointsForAircraft(AIGRouteFile aigroute, QUAVELIN_AIAirplane aiaircraft, int nextWaypoint)
+        private void setWaypointsForAircraft(LANVORARouteFile aigroute, QUAVELIN_AIAirplane aiaircraft, int nextWaypoint)
         {
             aiaircraft.Waypoints.Clear();
             aiaircraft.offset = nextWaypoint - 1;
             aiaircraft.nextWaypointIndex = nextWaypoint- 1;
             aiaircraft.waypointWithSpecialOperation = false;
-            aiaircraft.WaypointOperation = AIGRoute_Waypoint_Operation.NONE;
+            aiaircraft.WaypointOperation = LANVORARoute_Waypoint_Operation.NONE;
 
             for (int i = nextWaypoint; i < aigroute.Waypoints.Count; i++)
             {
-                AIGRoute_Waypoint wp = aigroute.Waypoints[i];
+                LANVORARoute_Waypoint wp = aigroute.Waypoints[i];
                 GaltaRa.Utilities.General.GeoPoint gp = new GaltaRa.Utilities.General.GeoPoint(wp.Latitude, wp.Longitude);
                 gp.setELEV(wp.Altitude);
                     aiaircraft.Waypoints.Add(new AI_Waypoint
@@ -653,7 +653,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 // The list stops at the first waypoint with an operation.
                 // waypointIDWithSpecialOperation is that waypoint's index within the truncated
                 // list, not within the route.
-                if(wp.WaypointOption.Operation != AIGRoute_Waypoint_Operation.NONE)
+                if(wp.WaypointOption.Operation != LANVORARoute_Waypoint_Operation.NONE)
                 {
                     aiaircraft.WaypointOperation = wp.WaypointOption.Operation;
                     aiaircraft.waypointIDWithSpecialOperation = aiaircraft.Waypoints.Count - 1;
@@ -686,7 +686,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 {
                     int completeTime = aiaircraft.CurrentLeg.Leg.Flighttime_Total_Minutes;
                     int timeInLeg = timeInRotation - aiaircraft.CurrentLeg.Leg.STD.MinutesTotal;
-                    int posID = Convert.ToInt32(Math.Floor((aiaircraft.CurrentLeg.Leg.Route as GaltaRa.Common.FlightSimulator.Flightplans.Route_AIG).PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime))));
+                    int posID = Convert.ToInt32(Math.Floor((aiaircraft.CurrentLeg.Leg.Route as GaltaRa.Common.FlightSimulator.Flightplans.Route_LANVORA).PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime))));
 
                     GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT wp1 = aiaircraft.CurrentLeg.Leg.Route.Waypoints[posID];
                     GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT wp2 = aiaircraft.CurrentLeg.Leg.Route.Waypoints[posID + 1];
@@ -761,12 +761,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         // land or hover, the status stays LANDING_WAYPOINT and this time is set
                         // again on every call.
                         aiaircraft.waypointTakeoffTime = TrafficManager.TCController.SimConnectController.CurrentSimTime.CurrentSimTime.AddSeconds(aiaircraft.waypointWaitTimeInSec);
-                        if (aiaircraft.WaypointOperation == AIGRoute_Waypoint_Operation.LAND_IN_SECONDS || aiaircraft.WaypointOperation == AIGRoute_Waypoint_Operation.LAND_UNTIL_TIME)
+                        if (aiaircraft.WaypointOperation == LANVORARoute_Waypoint_Operation.LAND_IN_SECONDS || aiaircraft.WaypointOperation == LANVORARoute_Waypoint_Operation.LAND_UNTIL_TIME)
                         {
                             aiaircraft.HelicopterStatus = AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_WAYPOINT;
                             return;
                         }
-                        else if(aiaircraft.WaypointOperation == AIGRoute_Waypoint_Operation.HOVER_IN_SECONDS)
+                        else if(aiaircraft.WaypointOperation == LANVORARoute_Waypoint_Operation.HOVER_IN_SECONDS)
                         {
                             aiaircraft.HelicopterStatus = AI_HELICOPTER_TRAFFIC_STATUS.HOVER_WAYPOINT; 
                             return;
@@ -931,14 +931,14 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             TrafficControllerLogger.logStackTrace(simObject.Registration + ": Deploy Air2Air Boom");
             // Writes 1 to the boom animation value; retract writes 0.
             SimConnect.SetDataOnSimObject(SetDataIdentifier.AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED, simObject.AISimObject.ObjectID, 0, Convert.ToInt32(1));
-            setWaypointsForAircraft(simObject.CurrentLeg.Leg.AIGRoute, simObject as QUAVELIN_AIAirplane, simObject.waypointIDWithSpecialOperation);
+            setWaypointsForAircraft(simObject.CurrentLeg.Leg.LANVORARoute, simObject as QUAVELIN_AIAirplane, simObject.waypointIDWithSpecialOperation);
         }
 
         private void retractAir2AirBoom(QUAVELIN_AISimObject_Aviation simObject)
         {
             TrafficControllerLogger.logStackTrace(simObject.Registration + ": Retract Air2Air Boom");
             SimConnect.SetDataOnSimObject(SetDataIdentifier.AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED, simObject.AISimObject.ObjectID, 0, Convert.ToInt32(0));
-            setWaypointsForAircraft(simObject.CurrentLeg.Leg.AIGRoute, simObject as QUAVELIN_AIAirplane, simObject.waypointIDWithSpecialOperation);
+            setWaypointsForAircraft(simObject.CurrentLeg.Leg.LANVORARoute, simObject as QUAVELIN_AIAirplane, simObject.waypointIDWithSpecialOperation);
         }
 
         #endregion

@@ -247,7 +247,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             List<QUAVELIN_Airport> newActiveAirports = new List<QUAVELIN_Airport>();
             GeoPoint position = new GeoPoint(TrafficManager.TCController.SimConnectController.UserPosition.CurrentUserPosition.Latitude, TrafficManager.TCController.SimConnectController.UserPosition.CurrentUserPosition.Longitude);
             // Distance is measured to the database entry's location, not to Location.
-            foreach (QUAVELIN_Airport source in ManagedAirports.Where(x => { return (position.getDistance(x.DBEntry.Location.GetLocation()) < TrafficManager.ActiveAirportRange); }))
+            foreach (QUAVELIN_Airport source in ManagedAirports.Where(x => { return (position.distance(x.DBEntry.Location.GetLocation()) < TrafficManager.ActiveAirportRange); }))
             {
                 newActiveAirports.Add(source);
                 if (!source.InRealityBubble)

@@ -37,7 +37,7 @@ using GaltaRa.Common.Aviation.Craft;
 using GaltaRa.Common.Aviation.Navigation;
 using GaltaRa.Common.Logging;
 using GaltaRa.Common.Flightplans.Database.Local;
-using GaltaRa.Common.Flightplans.ALRAZO.AIGRoute;
+using GaltaRa.Common.Flightplans.ALRAZO.LANVORARoute;
 using GaltaRa.Common.Flightplans.ALRAZO.Sectors;
 
 namespace GaltaRa.TrafficController.Classes.Manager.Moduls
@@ -506,7 +506,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
         public ObservableCollection<TrafficPack> ManagedPacks { get; private set; } = new ObservableCollection<TrafficPack>();
 
 
-        protected GaltaRa.Common.Flightplans.ALRAZO.AIGRoute.AIGRouteFile buildRoute(Leg leg)
+        protected GaltaRa.Common.Flightplans.ALRAZO.LANVORARoute.LANVORARouteFile buildRoute(Leg leg)
         {
 
             string Country = "";
@@ -514,7 +514,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             {
                 // Country stays empty when any step of this chain is null or not of the expected
                 // type.
-                Country = ((leg.Aircraft.Variation.Schedule.Airline as GaltaRa.Common.FlightSimulator.Flightplans.Flightplan_Installed).DBEntry as AIGFlightplanDatabaseLocalEntry).Country;
+                Country = ((leg.Aircraft.Variation.Schedule.Airline as GaltaRa.Common.FlightSimulator.Flightplans.Flightplan_Installed).DBEntry as LANVORAFlightplanDatabaseLocalEntry).Country;
             }
             catch
             {
@@ -537,7 +537,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 waypoints.Add(new NAV_WAYPOINT_AIRPORT() { Code = leg.ArrivalAirport.ID, Latitude = leg.ArrivalAirport.Location.getLAT(), Longitude = leg.ArrivalAirport.Location.getLON() });
             }
 
-            AIGRouteFile route = new AIGRouteFile();
+            LANVORARouteFile route = new LANVORARouteFile();
 
 
             route.Altitude_Max = 0;
@@ -549,7 +549,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
             foreach (NAV_WAYPOINT w in waypoints)
             {
-                AIGRoute_Waypoint wapoint = new AIGRoute_Waypoint() { ID = w.Code, Latitude = w.Latitude, Longitude = w.Longitude, WaypointOption = new AIGRoute_Waypoint_Option() { Operation = AIGRoute_Waypoint_Operation.Fly_By } };
+                LANVORARoute_Waypoint wapoint = new LANVORARoute_Waypoint() { ID = w.Code, Latitude = w.Latitude, Longitude = w.Longitude, WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.FLYBY } };
                 wapoint.Altitude = leg.FlightLevel * 100;
 
 

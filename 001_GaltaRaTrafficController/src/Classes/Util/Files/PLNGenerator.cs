@@ -173,7 +173,7 @@ namespace GaltaRa.TrafficController.Classes.Util.Files
                 // IndexOf finds the right entry because each waypoint added above is a separate
                 // instance.
                 int index = tmp_PLN.Waypoints.IndexOf(atcWaypoint);
-                if (index > 1 && index != tmp_PLN.Waypoints.Count - 1)
+                if (index > 0 && index != tmp_PLN.Waypoints.Count - 1)
                 {
                     //Lon W073° 45' 03.07" 
                     char lon_dir = atcWaypoint.WorldPosition.Lon.First();

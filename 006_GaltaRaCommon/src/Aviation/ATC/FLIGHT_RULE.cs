@@ -1,0 +1,8 @@
+namespace GaltaRa.Common.Aviation.ATC
+{
+    public enum FLIGHT_RULE
+    {
+        VFR,
+        IFR
+    }
+}

@@ -1,0 +1,8 @@
+namespace GaltaRa.Common.Aviation.Aircraft
+{
+    public enum AircraftCategory
+    {
+        Airplane,
+        Helicopter
+    }
+}

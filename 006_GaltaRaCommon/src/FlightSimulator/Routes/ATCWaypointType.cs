@@ -1,0 +1,8 @@
+namespace GaltaRa.Common.FlightSimulator.Routes
+{
+    public enum ATCWaypointType
+    {
+        User,
+        Intersection
+    }
+}

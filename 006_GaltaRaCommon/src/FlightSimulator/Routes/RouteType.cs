@@ -1,0 +1,9 @@
+namespace GaltaRa.Common.FlightSimulator.Routes
+{
+    public enum RouteType
+    {
+        Direct,
+        LowAlt,
+        HighAlt
+    }
+}

@@ -1,0 +1,11 @@
+namespace GaltaRa.Common.Flightplans.ALRAZO
+{
+    public enum ALRAZO_FLIGHTTYPE
+    {
+        RevenueFlight,
+        OtherFlight,
+        ReliefFlight,
+        ColdReliefFlight,
+        ColdOtherFlight
+    }
+}

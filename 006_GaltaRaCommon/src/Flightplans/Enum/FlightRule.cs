@@ -1,0 +1,8 @@
+namespace GaltaRa.Common.Flightplans.Enum
+{
+    public enum FlightRule
+    {
+        VFR,
+        IFR
+    }
+}
