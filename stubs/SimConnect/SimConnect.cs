@@ -142,6 +142,12 @@ namespace Microsoft.FlightSimulator.SimConnect
                 return;
             }
             List<string> datums = this.definitions[Convert.ToUInt32(DefineID)];
+            // A list, such as an AI aircraft's waypoints, is the value of the one variable.
+            if (pDataSet is Array)
+            {
+                this.simulator.Set(ObjectID, datums[0], pDataSet);
+                return;
+            }
             FieldInfo[] fields = orderedFields(pDataSet.GetType());
             for (int i = 0; i < fields.Length && i < datums.Count; i++)
             {

@@ -5,7 +5,8 @@ namespace Microsoft.FlightSimulator.SimConnect
     public enum SIMCONNECT_DATATYPE
     {
         FLOAT64,
-        STRING256
+        STRING256,
+        WAYPOINT
     }
 
     public enum SIMCONNECT_PERIOD
@@ -46,6 +47,24 @@ namespace Microsoft.FlightSimulator.SimConnect
         public double Heading;
         public uint OnGround;
         public uint Airspeed;
+    }
+
+    [System.Flags]
+    public enum SIMCONNECT_WAYPOINT_FLAGS
+    {
+        NONE = 0,
+        SPEED_REQUESTED = 1,
+        ON_GROUND = 2
+    }
+
+    public struct SIMCONNECT_DATA_WAYPOINT
+    {
+        public double Latitude;
+        public double Longitude;
+        public double Altitude;
+        public uint Flags;
+        public double ktsSpeed;
+        public double percentThrottle;
     }
 
     public struct SIMCONNECT_DATA_LATLONALT

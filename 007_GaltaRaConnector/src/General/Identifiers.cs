@@ -28,7 +28,7 @@ namespace GaltaRa.Connector.General
     }
 
     /// <summary>
-    /// Single values written to an object, one definition each.
+    /// Values written to an object, one definition each: a single value, or the AI waypoint list.
     /// </summary>
     public enum SetDataIdentifier
     {
@@ -45,7 +45,8 @@ namespace GaltaRa.Connector.General
         LIGHT_RECOGNITION,
         LIGHT_CABIN_ON,
         ACCORDING_TO,
-        AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED
+        AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED,
+        AI_WAYPOINT_LIST
     }
 
     /// <summary>

@@ -27,6 +27,18 @@ namespace GaltaRa.Connector.Interface
         public double Altitude;
     }
 
+    /// <summary>
+    /// A point a non-ATC aircraft flies to: degrees, feet; Speed in knots, 0 for none asked.
+    /// </summary>
+    public struct DATA_WAYPOINT
+    {
+        public double Latitude;
+        public double Longitude;
+        public double Altitude;
+        public bool OnGround;
+        public double Speed;
+    }
+
     public struct DATA_XYZ
     {
         public double X;

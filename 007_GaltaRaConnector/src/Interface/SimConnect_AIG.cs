@@ -75,6 +75,7 @@ namespace GaltaRa.Connector.Interface
             {
                 this.define<DATA_VALUE>(variable.Key, variable.Value);
             }
+            this.Client.AddToDataDefinition(SetDataIdentifier.AI_WAYPOINT_LIST, "AI WAYPOINT LIST", "number", SIMCONNECT_DATATYPE.WAYPOINT, 0, SimConnect.SIMCONNECT_UNUSED);
             // Only the end of an airport's facility data is awaited, so the definition holds none
             // of its fields.
             this.Client.AddToFacilityDefinition(DataIdentifier.FACILITY_AIRPORT, "OPEN AIRPORT");
@@ -131,6 +132,21 @@ namespace GaltaRa.Connector.Interface
         public void SetDataOnSimObject(SetDataIdentifier id, uint objectID, int flags, double value)
         {
             this.Client.SetDataOnSimObject(id, objectID, (SIMCONNECT_DATA_SET_FLAG)flags, new DATA_VALUE { Value = value });
+        }
+
+        /// <summary>
+        /// Hands a non-ATC aircraft the points it flies to, in order.
+        /// </summary>
+        public void SetWaypointsOnSimObject(uint objectID, DATA_WAYPOINT[] waypoints)
+        {
+            this.Client.SetDataOnSimObject(SetDataIdentifier.AI_WAYPOINT_LIST, objectID, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypoints.Select(n => (object)new SIMCONNECT_DATA_WAYPOINT
+            {
+                Latitude = n.Latitude,
+                Longitude = n.Longitude,
+                Altitude = n.Altitude,
+                Flags = (uint)((n.OnGround ? SIMCONNECT_WAYPOINT_FLAGS.ON_GROUND : SIMCONNECT_WAYPOINT_FLAGS.NONE) | (n.Speed > 0 ? SIMCONNECT_WAYPOINT_FLAGS.SPEED_REQUESTED : SIMCONNECT_WAYPOINT_FLAGS.NONE)),
+                ktsSpeed = n.Speed
+            }).ToArray());
         }
 
         public void RequestDataOnSimObject(RequestIdentifier requestID, DataIdentifier id, uint objectID, PERIOD period)
