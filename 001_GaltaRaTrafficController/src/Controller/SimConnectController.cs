@@ -71,12 +71,15 @@ namespace GaltaRa.TrafficController.Controller
 
         internal Observer SimConnectObserver { get; private set; }
 
+        internal UserControls UserControls { get; }
+
         internal SimConnectController(TCController tcc, IntPtr handle)
         {
             ConnectorLogger.initialize();
             ConnectionStatus = "Connecting...";
 
             this.TCController = tcc;
+            this.UserControls = new UserControls(tcc);
             // Must run before the subscriptions below, which all go through the SimConnect
             // instance that Connect creates.
             this.Connect(handle);
@@ -163,9 +166,13 @@ namespace GaltaRa.TrafficController.Controller
                 this.HandleSource_TrafficController.AddHook(HandleSimConnectEvents);
 
                 this.SimConnect = null;
-                // P3DV3, P3DV4 and P3DV5 share one connector, and MSFS2020 has its own.
+                // P3DV3 to P3DV6 share one connector, and MSFS2020 has its own.
                 switch (TCController.FSType)
                 {
+                    case Utilities.FlightSimulator.FSType.P3DV6:
+                        this.SimConnect = new SimConnect_P3D();
+                        break;
+
                     case Utilities.FlightSimulator.FSType.P3DV5:
                         this.SimConnect = new SimConnect_P3D();
                         break;

@@ -9,21 +9,12 @@ using Microsoft.FlightSimulator.SimConnect;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Reflection;
-using GaltaRa.TrafficController.Classes.MISC;
 using GaltaRa.Connector;
 using GaltaRa.Utilities.FlightSimulator;
-using GaltaRa.Utilities.Model;
-using GaltaRa.Utilities.ComboBox;
 using System.ComponentModel;
 using GaltaRa.Databases.Aircraft;
 using GaltaRa.Databases.Airports;
-using GaltaRa.Utilities.Airline;
-using GaltaRa.Utilities.Country;
 using System.Windows.Media.Imaging;
-using GaltaRa.Utilities.Util;
-using GaltaRa.Utilities.Systems.Process;
-using GaltaRa.Utilities.Navigation;
-using GaltaRa.Utilities.Logger.WPF;
 using GaltaRa.TrafficController.Classes.WCF;
 using System.IO;
 using System.Net;
@@ -34,15 +25,11 @@ using GaltaRa.Databases.Combined;
 using GaltaRa.Databases.Aircraft.Models;
 using GaltaRa.Common.FlightSimualator.SceneryBGL;
 using System.ServiceModel;
-using GaltaRa.Common.FlightSimulator.WindowsScheduler;
 using GaltaRa.TrafficController.Classes;
 using System.Net.Cache;
 using GaltaRa.Common.Software;
 using GaltaRa.Common.FlightSimulator.Config;
-using GaltaRa.Common.FlightSimulator.Config.SectionElements;
 using GaltaRa.Common.Aviation.Navigation;
-using GaltaRa.Utilities.Installer.MSFS;
-using System.Threading.Tasks.Dataflow;
 using GaltaRa.TrafficController.View;
 using System.Windows.Documents;
 using GaltaRa.TrafficController.Classes.Manager;
@@ -50,33 +37,17 @@ using GaltaRa.Common.FlightSimulator;
 using GaltaRa.Common.Flightplans.Database.Local;
 using GaltaRa.Common.Flightplans;
 using GaltaRa.TrafficController.View.Pages;
-using GaltaRa.TrafficController.View.Dialog;
-using GaltaRa.Utilities.Elevator.MSFS;
-using GaltaRa.TrafficController.Classes.Flightplan;
 using GaltaRa.TrafficController.Classes.Util;
 using GaltaRa.Utilities.Logger;
-using GaltaRa.Utilities.Systems.FilesOpenedBy;
 using GaltaRa.Utilities.Systems;
-using GaltaRa.Utilities.Hash.MD5;
 using System.IO.Compression;
-using ICSharpCode.SharpZipLib.Zip;
-using GaltaRa.TrafficController.Classes.DatabaseValidator;
-using GaltaRa.Utilities.Hash;
 using System.Net.Http;
-using GaltaRa.Common.FlightSimualator.Scenery;
 using System.Dynamic;
-using GaltaRa.Utilities.Simulator;
 using GaltaRa.Common.Logger;
 using GaltaRa.TrafficController.Classes.TrafficFiles;
 using GaltaRa.Databases;
-using JetBrains.Annotations;
-using GaltaRa.Common.Flightplans.Database.Local.Cache;
-using GaltaRa.Utilities.Animation;
-using GaltaRa.Common.FlightSimulator.P3Dv4.MAAS;
-using GaltaRa.Common.FlightSimulator.P3Dv4.Scenario;
 using Forms = System.Windows.Forms;
 using MessageBox = System.Windows.MessageBox;
-using GaltaRa.Common.FlightSimualator.Preconfigured;
 
 namespace GaltaRa.TrafficController.Controller
 {
@@ -136,9 +107,6 @@ namespace GaltaRa.TrafficController.Controller
             }
 
             this.startupParam = startupParam;
-
-            Properties.Settings.Default.QUAVELIN_NAVIGATION_LNM_USE = false;
-            Properties.Settings.Default.Save();
 
             this.MainWindow = mw;
 
@@ -315,6 +283,10 @@ namespace GaltaRa.TrafficController.Controller
                 }
                 bgWorker_done = false;
             }
+            else
+            {
+                PreStartUpScreen.Close();
+            }
 
             Properties.Settings.Default.QUAVELIN_APP_LASTSIM = this.FSType.ToString();
             Properties.Settings.Default.Save();
@@ -329,34 +301,43 @@ namespace GaltaRa.TrafficController.Controller
 
             #region loadStartUpScreen
 
-            string url = "http://fleetdata.example/files/Resources/TC_data/StartUpScreens/";
-            if (this.FSType == FSType.MSFS2020)
+            // The start-up image is decoration: without the server the start goes on without it.
+            try
             {
-                url += "MSFS/";
-            }
-            else
-            {
-                url += "P3D/";
-            }
-            var doc = new HtmlDocument();
-            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
-            webRequest.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);;
-            doc.Load(webRequest.GetResponse().GetResponseStream());
-            var root = doc.DocumentNode;
-            List<string> links = new List<string>();
-            foreach (HtmlNode node in root.ChildNodes.Where(n => n.Name == "html").Single().ChildNodes.Where(n => n.Name == "body").Single().ChildNodes.Where(n => n.Name == "ul").Single().ChildNodes.Where(n => n.Name == "li"))
-            {
-                string link = node.ChildNodes.Where(n => n.Name == "a").Single().InnerText.Trim();
-                if (link.Contains(".png"))
+                string url = "http://fleetdata.example/files/Resources/TC_data/StartUpScreens/";
+                if (this.FSType == FSType.MSFS2020)
                 {
-                    links.Add(link);
+                    url += "MSFS/";
+                }
+                else
+                {
+                    url += "P3D/";
+                }
+                var doc = new HtmlDocument();
+                HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
+                webRequest.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);;
+                doc.Load(webRequest.GetResponse().GetResponseStream());
+                var root = doc.DocumentNode;
+                List<string> links = new List<string>();
+                foreach (HtmlNode node in root.ChildNodes.Where(n => n.Name == "html").Single().ChildNodes.Where(n => n.Name == "body").Single().ChildNodes.Where(n => n.Name == "ul").Single().ChildNodes.Where(n => n.Name == "li"))
+                {
+                    string link = node.ChildNodes.Where(n => n.Name == "a").Single().InnerText.Trim();
+                    if (link.Contains(".png"))
+                    {
+                        links.Add(link);
+                    }
+                }
+                if (links.Count > 0)
+                {
+                    url += links[new Random().Next(links.Count)];
+
+                    this.StartUpScreen.image.Source = new BitmapImage(new Uri(url));
                 }
             }
-            if (links.Count > 0)
+            catch (Exception e)
             {
-                url += links[new Random().Next(links.Count)];
-
-                this.StartUpScreen.image.Source = new BitmapImage(new Uri(url));
+                GaltaRa.TrafficController.Classes.Util.TrafficControllerLogger.logStackTrace("Unable to load the start-up image");
+                GaltaRa.TrafficController.Classes.Util.TrafficControllerLogger.logStackTrace(e.Message);
             }
             #endregion
 
@@ -511,7 +492,7 @@ namespace GaltaRa.TrafficController.Controller
                     System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(delegate { }));
                 }));
 
-                while (this.NavigationData == null)
+                while (this.NavigationData == null && this.navDataLoader.IsBusy)
                 {
                     Thread.Sleep(50);
                     Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(delegate { }));

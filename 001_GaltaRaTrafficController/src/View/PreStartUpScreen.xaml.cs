@@ -48,7 +48,7 @@ namespace GaltaRa.TrafficController.View
             // pre-select flight sim version
             try
             {
-                // Only P3DV4, P3DV5 and MSFS2020 are preselected. Any other saved value leaves
+                // Only P3DV4, P3DV5, P3DV6 and MSFS2020 are preselected. Any other saved value leaves
                 // nothing selected, and so does FirstOrDefault returning null when that simulator
                 // is not in the list.
                 if (Properties.Settings.Default.QUAVELIN_APP_LASTSIM != "")
@@ -60,6 +60,9 @@ namespace GaltaRa.TrafficController.View
                             break;
                         case "P3DV5":
                             comboBoxFSVersions.SelectedItem = installed.Where(n => n.FSType == Utilities.FlightSimulator.FSType.P3DV5).FirstOrDefault();
+                            break;
+                        case "P3DV6":
+                            comboBoxFSVersions.SelectedItem = installed.Where(n => n.FSType == Utilities.FlightSimulator.FSType.P3DV6).FirstOrDefault();
                             break;
                         case "MSFS2020":
                             comboBoxFSVersions.SelectedItem = installed.Where(n => n.FSType == Utilities.FlightSimulator.FSType.MSFS2020).FirstOrDefault();

@@ -1,6 +1,8 @@
 using HtmlAgilityPack;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 
@@ -155,6 +157,70 @@ namespace GaltaRa.TrafficController.Classes.Cache
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// Reads the sim object of a folder from its aircraft.cfg or sim.cfg and its flight_model.cfg:
+        /// the titles of the [fltsim.N] sections, the contact points ([contact_points] point.N = type,
+        /// longitudinal, lateral, vertical, ...) and the interactive points ([interactive points]
+        /// interactive_point.N = rate, longitudinal, lateral, vertical, type, two more, heading, ...;
+        /// type 1 is a cargo door). Null when no fltsim section has a title.
+        /// </summary>
+        public static SimObjectInfo Read(string folder)
+        {
+            Dictionary<string, Dictionary<string, string>> sections = new Dictionary<string, Dictionary<string, string>>();
+            DateTime lastChanged = DateTime.MinValue;
+            foreach (string file in new[] { "aircraft.cfg", "sim.cfg", "flight_model.cfg" }.Select(n => System.IO.Path.Combine(folder, n)).Where(File.Exists))
+            {
+                lastChanged = File.GetLastWriteTimeUtc(file) > lastChanged ? File.GetLastWriteTimeUtc(file) : lastChanged;
+                Dictionary<string, string> section = null;
+                foreach (string line in File.ReadAllLines(file).Select(n => n.Split(';')[0].Trim()))
+                {
+                    if (line.StartsWith("[") && line.EndsWith("]"))
+                    {
+                        string name = line.Substring(1, line.Length - 2).Trim().ToLowerInvariant();
+                        if (!sections.TryGetValue(name, out section))
+                        {
+                            section = new Dictionary<string, string>();
+                            sections[name] = section;
+                        }
+                    }
+                    else if (section != null && line.Contains("="))
+                    {
+                        section[line.Substring(0, line.IndexOf('=')).Trim().ToLowerInvariant()] = line.Substring(line.IndexOf('=') + 1).Trim();
+                    }
+                }
+            }
+
+            List<FltsimInfo> fltsims = sections.Where(n => n.Key.StartsWith("fltsim.") && n.Value.ContainsKey("title")).Select(n => new FltsimInfo() { Title = n.Value["title"].Trim('"') }).ToList();
+            if (fltsims.Count == 0)
+            {
+                return null;
+            }
+
+            return new SimObjectInfo()
+            {
+                Path = folder,
+                LastChanged = lastChanged,
+                Fltsims = new FltsimInfoList(fltsims),
+                ContactPoints = new ContactPointInfoList(numbered(sections, "contact_points", "point.").Select(n => new ContactPointInfo() { Type = (byte)n.Value[0], OffsetX = n.Value[1], OffsetY = n.Value[2], OffsetZ = n.Value[3] })),
+                InteractionPoints = new InteractionPointInfoList(numbered(sections, "interactive points", "interactive_point.").Select(n => new InteractionPointInfo() { ID = (byte)n.Key, OffsetZ = n.Value[1], OffsetX = n.Value[2], OffsetY = n.Value[3], Type = (byte)n.Value[4], Orientation = n.Value[7] }))
+            };
+        }
+
+        /// <summary>
+        /// The entries prefix + N of a section by N, their comma-separated numbers (0 where there is
+        /// none) filled up to eight.
+        /// </summary>
+        private static IEnumerable<KeyValuePair<int, float[]>> numbered(Dictionary<string, Dictionary<string, string>> sections, string section, string prefix)
+        {
+            if (!sections.ContainsKey(section))
+            {
+                return new KeyValuePair<int, float[]>[0];
+            }
+            return sections[section].Where(n => n.Key.StartsWith(prefix) && int.TryParse(n.Key.Substring(prefix.Length), out _))
+                .Select(n => new KeyValuePair<int, float[]>(int.Parse(n.Key.Substring(prefix.Length)), n.Value.Split(',').Select(v => float.TryParse(v.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : 0).Concat(new float[8]).ToArray()))
+                .OrderBy(n => n.Key);
         }
     }
 }

@@ -1,4 +1,3 @@
-using GaltaRa.Common.Aviation.Navigation.Objects;
 using GaltaRa.TrafficController.Classes.Objects.Aviation;
 using GMap.NET;
 using GMap.NET.WindowsPresentation;

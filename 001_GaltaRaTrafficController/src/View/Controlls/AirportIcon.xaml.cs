@@ -1,5 +1,3 @@
-using GaltaRa.TrafficController.Classes.Map;
-using GaltaRa.TrafficController.Classes.Objects.Aircrafts;
 using GaltaRa.TrafficController.Classes.Objects.Airports;
 using GMap.NET;
 using GMap.NET.WindowsPresentation;

@@ -127,12 +127,13 @@ namespace GaltaRa.TrafficController.View.Pages
             System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
             ofd.Filter = "little_navmap_navigraph.sqlite|little_navmap_navigraph.sqlite";
 
-            // On cancel the previous path is kept. The text box is refreshed from the setting in
-            // both cases.
+            // A chosen file turns the navigation data on; it loads at the next start. On cancel the
+            // previous path is kept. The text box is refreshed from the setting in both cases.
             if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string filePath = ofd.FileName;
                 Properties.Settings.Default.QUAVELIN_NAVIGATION_LNM_PATH = filePath;
+                Properties.Settings.Default.QUAVELIN_NAVIGATION_LNM_USE = true;
                 Properties.Settings.Default.Save();
             }
             textBoxLNMDBPath.Text = Properties.Settings.Default.QUAVELIN_NAVIGATION_LNM_PATH;
