@@ -34,6 +34,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         public event RecvHandler<SIMCONNECT_RECV_EVENT> OnRecvEvent;
         public event RecvHandler<SIMCONNECT_RECV_ASSIGNED_OBJECT_ID> OnRecvAssignedObjectId;
         public event RecvHandler<SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE> OnRecvSimobjectDataBytype;
+        public event RecvHandler<SIMCONNECT_RECV_SIMOBJECT_DATA> OnRecvSimobjectData;
         public event RecvHandler<SIMCONNECT_RECV_AIRPORT_LIST> OnRecvAirportList;
         public event RecvHandler<SIMCONNECT_RECV> OnRecvFacilityDataEnd;
         public event RecvHandler<SIMCONNECT_RECV_WEATHER_OBSERVATION> OnRecvWeatherObservation;
@@ -93,9 +94,20 @@ namespace Microsoft.FlightSimulator.SimConnect
             this.definitionStructs[Convert.ToUInt32(dwID)] = typeof(T);
         }
 
+        /// <summary>
+        /// Answers once with the object's data in the definition's struct, or with an error when
+        /// the object is unknown.
+        /// </summary>
         public void RequestDataOnSimObject(Enum RequestID, Enum DefineID, uint ObjectID, SIMCONNECT_PERIOD Period, SIMCONNECT_DATA_REQUEST_FLAG Flags, uint origin, uint interval, uint limit)
         {
             this.simulator.Record(nameof(RequestDataOnSimObject), RequestID, DefineID, ObjectID, Period);
+            SimulatedObject obj;
+            if (!this.simulator.Objects.TryGetValue(ObjectID, out obj))
+            {
+                this.replyError();
+                return;
+            }
+            this.reply(this.OnRecvSimobjectData, new SIMCONNECT_RECV_SIMOBJECT_DATA { dwRequestID = Convert.ToUInt32(RequestID), dwObjectID = ObjectID, dwData = new object[] { this.readData(Convert.ToUInt32(DefineID), obj) } });
         }
 
         /// <summary>
@@ -131,7 +143,8 @@ namespace Microsoft.FlightSimulator.SimConnect
 
         /// <summary>
         /// Stores the fields of the data set, in their order, as the values of the definition's
-        /// variables on the object. An unknown object is answered with an error.
+        /// variables on the object; a list (an array, such as waypoints) is stored whole as the
+        /// value of the definition's one variable. An unknown object is answered with an error.
         /// </summary>
         public void SetDataOnSimObject(Enum DefineID, uint ObjectID, SIMCONNECT_DATA_SET_FLAG Flags, object pDataSet)
         {
@@ -142,6 +155,11 @@ namespace Microsoft.FlightSimulator.SimConnect
                 return;
             }
             List<string> datums = this.definitions[Convert.ToUInt32(DefineID)];
+            if (pDataSet is Array)
+            {
+                this.simulator.Set(ObjectID, datums[0], pDataSet);
+                return;
+            }
             FieldInfo[] fields = orderedFields(pDataSet.GetType());
             for (int i = 0; i < fields.Length && i < datums.Count; i++)
             {
@@ -313,7 +331,7 @@ namespace Microsoft.FlightSimulator.SimConnect
 
         private static FieldInfo[] orderedFields(Type type)
         {
-            return type.GetFields(BindingFlags.Public | BindingFlags.Instance).OrderBy(n => n.MetadataToken).ToArray();
+            return type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).OrderBy(n => n.MetadataToken).ToArray();
         }
 
         private void reply<T>(RecvHandler<T> handler, T data)

@@ -5,7 +5,15 @@ namespace Microsoft.FlightSimulator.SimConnect
     public enum SIMCONNECT_DATATYPE
     {
         FLOAT64,
-        STRING256
+        STRING256,
+        WAYPOINT
+    }
+
+    public enum SIMCONNECT_WAYPOINT_FLAGS : uint
+    {
+        NONE = 0,
+        SPEED_REQUESTED = 0x04,
+        ON_GROUND = 0x00100000
     }
 
     public enum SIMCONNECT_PERIOD
@@ -55,6 +63,16 @@ namespace Microsoft.FlightSimulator.SimConnect
         public double Altitude;
     }
 
+    public struct SIMCONNECT_DATA_WAYPOINT
+    {
+        public double Latitude;
+        public double Longitude;
+        public double Altitude;
+        public uint Flags;
+        public double ktsSpeed;
+        public double percentThrottle;
+    }
+
     public struct SIMCONNECT_DATA_XYZ
     {
         public double x;
@@ -94,6 +112,13 @@ namespace Microsoft.FlightSimulator.SimConnect
         public uint dwObjectID;
         public uint dwentrynumber;
         public uint dwoutof;
+        public object[] dwData;
+    }
+
+    public class SIMCONNECT_RECV_SIMOBJECT_DATA : SIMCONNECT_RECV
+    {
+        public uint dwRequestID;
+        public uint dwObjectID;
         public object[] dwData;
     }
 

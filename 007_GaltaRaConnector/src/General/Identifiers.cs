@@ -24,7 +24,8 @@ namespace GaltaRa.Connector.General
         SIMTIME,
         USERPOSITION,
         AIOBJECT,
-        FACILITY_AIRPORT
+        FACILITY_AIRPORT,
+        AI_WAYPOINT_LIST
     }
 
     /// <summary>

@@ -27,6 +27,18 @@ namespace GaltaRa.Connector.Interface
         public double Altitude;
     }
 
+    /// <summary>
+    /// A point of an object's route: degrees, feet, knots.
+    /// </summary>
+    public struct DATA_WAYPOINT
+    {
+        public double Latitude;
+        public double Longitude;
+        public double Altitude;
+        public double Speed;
+        public bool OnGround;
+    }
+
     public struct DATA_XYZ
     {
         public double X;
@@ -79,5 +91,7 @@ namespace GaltaRa.Connector.Interface
         public double Airspeed;
         public double OnGround;
         public double IsUser;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        public string AssignedParking;
     }
 }

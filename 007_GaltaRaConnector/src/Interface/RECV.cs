@@ -56,6 +56,16 @@ namespace GaltaRa.Connector.Interface
     }
 
     /// <summary>
+    /// One object's data asked for with RequestDataOnSimObject.
+    /// </summary>
+    public class RECV_SIMOBJECT_DATA : EventArgs
+    {
+        public uint RequestID { get; set; }
+        public uint ObjectID { get; set; }
+        public object Data { get; set; }
+    }
+
+    /// <summary>
     /// Airports the simulator reports near the user.
     /// </summary>
     public class RECV_AIRPORT_LIST : EventArgs

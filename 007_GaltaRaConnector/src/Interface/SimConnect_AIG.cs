@@ -43,6 +43,7 @@ namespace GaltaRa.Connector.Interface
         public event EventHandler<EventArgs> RecvEvent;
         public event EventHandler<EventArgs> RecvAssignedObjectId;
         public event EventHandler<EventArgs> RecvSimobjectDataBytype;
+        public event EventHandler<EventArgs> RecvSimobjectData;
         public event EventHandler<EventArgs> RecvAirportList;
         public event EventHandler<EventArgs> RecvFacilityDataEnd;
         public event EventHandler<EventArgs> RecvWeatherObservation;
@@ -62,6 +63,7 @@ namespace GaltaRa.Connector.Interface
             this.Client.OnRecvEvent += this.client_OnRecvEvent;
             this.Client.OnRecvAssignedObjectId += this.client_OnRecvAssignedObjectId;
             this.Client.OnRecvSimobjectDataBytype += this.client_OnRecvSimobjectDataBytype;
+            this.Client.OnRecvSimobjectData += this.client_OnRecvSimobjectData;
             this.Client.OnRecvAirportList += this.client_OnRecvAirportList;
             this.Client.OnRecvFacilityDataEnd += this.client_OnRecvFacilityDataEnd;
             this.Client.OnRecvWeatherObservation += this.client_OnRecvWeatherObservation;
@@ -70,7 +72,8 @@ namespace GaltaRa.Connector.Interface
             this.define<DATA_SIMTIME>(DataIdentifier.SIMTIME, "ZULU YEAR:number", "ZULU MONTH OF YEAR:number", "ZULU DAY OF MONTH:number", "ZULU TIME:seconds", "TIME OF DAY:enum");
             this.define<DATA_LATLONALT>(DataIdentifier.USERPOSITION, "PLANE LATITUDE:degrees", "PLANE LONGITUDE:degrees", "PLANE ALTITUDE:feet");
             this.define<DATA_AIOBJECT>(DataIdentifier.AIOBJECT, "TITLE", "ATC ID", "AI TRAFFIC STATE", "PLANE LATITUDE:degrees", "PLANE LONGITUDE:degrees", "PLANE ALTITUDE:feet",
-                "PLANE HEADING DEGREES TRUE:degrees", "AIRSPEED TRUE:knots", "SIM ON GROUND:bool", "IS USER SIM:bool");
+                "PLANE HEADING DEGREES TRUE:degrees", "AIRSPEED TRUE:knots", "SIM ON GROUND:bool", "IS USER SIM:bool", "AI TRAFFIC ASSIGNED PARKING");
+            this.Client.AddToDataDefinition(DataIdentifier.AI_WAYPOINT_LIST, "AI WAYPOINT LIST", "number", SIMCONNECT_DATATYPE.WAYPOINT, 0, SimConnect.SIMCONNECT_UNUSED);
             foreach (KeyValuePair<SetDataIdentifier, string> variable in setDataVariables)
             {
                 this.define<DATA_VALUE>(variable.Key, variable.Value);
@@ -133,9 +136,44 @@ namespace GaltaRa.Connector.Interface
             this.Client.SetDataOnSimObject(id, objectID, (SIMCONNECT_DATA_SET_FLAG)flags, new DATA_VALUE { Value = value });
         }
 
-        public void RequestDataOnSimObject(RequestIdentifier requestID, DataIdentifier id, uint objectID, PERIOD period)
+        /// <summary>
+        /// The answer comes as RecvSimobjectData with the struct registered for the definition.
+        /// </summary>
+        public void RequestDataOnSimObject(Enum requestID, Enum id, uint objectID, PERIOD period)
         {
             this.Client.RequestDataOnSimObject(requestID, id, objectID, (SIMCONNECT_PERIOD)period, SIMCONNECT_DATA_REQUEST_FLAG.DEFAULT, 0, 0, 0);
+        }
+
+        /// <summary>
+        /// Defines data of the program's own definition ids: the variables ("NAME:units") in the
+        /// order of T's fields.
+        /// </summary>
+        public void AddToDataDefinition<T>(Enum id, params string[] variables)
+        {
+            this.define<T>(id, variables);
+        }
+
+        /// <summary>
+        /// Writes a struct of a definition made with AddToDataDefinition.
+        /// </summary>
+        public void SetDataOnSimObject(Enum id, uint objectID, object data)
+        {
+            this.Client.SetDataOnSimObject(id, objectID, SIMCONNECT_DATA_SET_FLAG.DEFAULT, data);
+        }
+
+        /// <summary>
+        /// Hands a non-ATC object the route it follows from its position, point by point.
+        /// </summary>
+        public void AISetWaypoints(uint objectID, IEnumerable<DATA_WAYPOINT> waypoints)
+        {
+            this.Client.SetDataOnSimObject(DataIdentifier.AI_WAYPOINT_LIST, objectID, SIMCONNECT_DATA_SET_FLAG.DEFAULT, waypoints.Select(n => (object)new SIMCONNECT_DATA_WAYPOINT
+            {
+                Latitude = n.Latitude,
+                Longitude = n.Longitude,
+                Altitude = n.Altitude,
+                Flags = (uint)(SIMCONNECT_WAYPOINT_FLAGS.SPEED_REQUESTED | (n.OnGround ? SIMCONNECT_WAYPOINT_FLAGS.ON_GROUND : 0)),
+                ktsSpeed = n.Speed
+            }).ToArray());
         }
 
         /// <summary>
@@ -273,6 +311,11 @@ namespace GaltaRa.Connector.Interface
             e.OutOf = data.dwoutof;
             e.Data = data.dwData.FirstOrDefault();
             this.RecvSimobjectDataBytype?.Invoke(this, e);
+        }
+
+        private void client_OnRecvSimobjectData(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA data)
+        {
+            this.RecvSimobjectData?.Invoke(this, new RECV_SIMOBJECT_DATA { RequestID = data.dwRequestID, ObjectID = data.dwObjectID, Data = data.dwData.FirstOrDefault() });
         }
 
         private void client_OnRecvAirportList(SimConnect sender, SIMCONNECT_RECV_AIRPORT_LIST data)

@@ -77,6 +77,11 @@ namespace GaltaRa.Connector.SimObject
         public AI_TRAFFIC_STATE AI_TRAFFIC_STATE { get; private set; }
         public bool IsAirborn { get; private set; }
 
+        /// <summary>
+        /// The stand the simulator gave the aircraft, e.g. "GATE A 12"; empty when it has none.
+        /// </summary>
+        public string AI_TRAFFIC_ASSIGNED_PARKING { get; private set; }
+
         public AISimObject_Aviation(uint objectID) : base(objectID)
         {
         }
@@ -88,6 +93,7 @@ namespace GaltaRa.Connector.SimObject
         {
             base.Update(data);
             this.IsAirborn = data.OnGround == 0;
+            this.AI_TRAFFIC_ASSIGNED_PARKING = data.AssignedParking;
 
             string name = new string(data.TrafficState.Where(n => char.IsLetterOrDigit(n) || n == ' ' || n == '_').ToArray()).Trim().Replace(' ', '_');
             AI_TRAFFIC_STATE state;
