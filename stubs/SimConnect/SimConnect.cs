@@ -96,13 +96,13 @@ namespace Microsoft.FlightSimulator.SimConnect
 
         /// <summary>
         /// Answers once with the object's data in the definition's struct, or with an error when
-        /// the object is unknown.
+        /// the object or the definition is unknown.
         /// </summary>
         public void RequestDataOnSimObject(Enum RequestID, Enum DefineID, uint ObjectID, SIMCONNECT_PERIOD Period, SIMCONNECT_DATA_REQUEST_FLAG Flags, uint origin, uint interval, uint limit)
         {
             this.simulator.Record(nameof(RequestDataOnSimObject), RequestID, DefineID, ObjectID, Period);
             SimulatedObject obj;
-            if (!this.simulator.Objects.TryGetValue(ObjectID, out obj))
+            if (!this.simulator.Objects.TryGetValue(ObjectID, out obj) || !this.definitionStructs.ContainsKey(Convert.ToUInt32(DefineID)))
             {
                 this.replyError();
                 return;

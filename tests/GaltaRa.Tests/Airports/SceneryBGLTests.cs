@@ -14,12 +14,12 @@ namespace GaltaRa.Tests.Airports
     /// </summary>
     public class SceneryBGLTests
     {
-        private static uint Lon(double lon)
+        internal static uint Lon(double lon)
         {
             return (uint)System.Math.Round((lon + 180.0) * 3 * 0x10000000 / 360.0);
         }
 
-        private static uint Lat(double lat)
+        internal static uint Lat(double lat)
         {
             return (uint)System.Math.Round((90.0 - lat) * 2 * 0x10000000 / 180.0);
         }
@@ -34,7 +34,7 @@ namespace GaltaRa.Tests.Airports
             return value << 5;
         }
 
-        private static byte[] Subrecord(ushort id, ushort count, System.Action<BinaryWriter> items)
+        internal static byte[] Subrecord(ushort id, ushort count, System.Action<BinaryWriter> items)
         {
             MemoryStream body = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(body);
@@ -48,7 +48,7 @@ namespace GaltaRa.Tests.Airports
             return record.ToArray();
         }
 
-        private static byte[] AirportRecord()
+        private static byte[] Subrecords()
         {
             List<byte> subrecords = new List<byte>();
             subrecords.AddRange(Subrecord(0x001A, 3, w =>
@@ -92,25 +92,31 @@ namespace GaltaRa.Tests.Airports
             }));
             // Jetway at GATE_A 12: parking number, gate name, no scenery object.
             subrecords.AddRange(new byte[] { 0x3A, 0, 14, 0, 0, 0, 12, 0, 12, 0, 0, 0, 0, 0 });
+            return subrecords.ToArray();
+        }
 
+        /// <summary>
+        /// Airport EDDX with the subrecords.
+        /// </summary>
+        internal static byte[] AirportRecord(byte[] subrecords)
+        {
             MemoryStream record = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(record);
             writer.Write((ushort)0x003C);
-            writer.Write((uint)(0x38 + subrecords.Count));
+            writer.Write((uint)(0x38 + subrecords.Length));
             writer.Write(new byte[6]);
             writer.Write(Lon(8.5706));
             writer.Write(Lat(50.0333));
             writer.Write(new byte[20]);
             writer.Write(Ident("EDDX"));
             writer.Write(new byte[12]);
-            writer.Write(subrecords.ToArray());
+            writer.Write(subrecords);
             return record.ToArray();
         }
 
-        private static string WriteFile()
+        internal static string WriteFile(byte[] airport)
         {
             byte[] other = { 0x24, 0, 10, 0, 0, 0, 1, 2, 3, 4 };
-            byte[] airport = AirportRecord();
             const uint subsections = 0x38 + 2 * 20;
             const uint records = subsections + 20;
 
@@ -135,7 +141,7 @@ namespace GaltaRa.Tests.Airports
         [Fact]
         public void AirportReadFromTheSceneryGivesItsPositionTaxiGraphAndStands()
         {
-            List<AirportBGLInfo> infos = AirportBGLInfo.Read(WriteFile(), true);
+            List<AirportBGLInfo> infos = AirportBGLInfo.Read(WriteFile(AirportRecord(Subrecords())), true);
 
             AirportBGLInfo info = Assert.Single(infos);
             Assert.Equal("EDDX", info.ICAO);

@@ -12,15 +12,22 @@ using GaltaRa.TrafficController.Classes.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GaltaRa.Connector.AITraffic;
 using GaltaRa.TrafficController.Classes.TrafficFiles;
 using GaltaRa.TrafficController.Controller;
 using GaltaRa.TrafficController.Classes.Objects.AirportOperations;
+using GaltaRa.Utilities.General;
 using UtilMath = GaltaRa.Utilities.General.Math;
 
 namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 {
     internal partial class AirportManager
     {
+        /// <summary>
+        /// Nautical miles from its stand within which an aircraft is at the stand's airport.
+        /// </summary>
+        private const double AirportReach = 5;
+
         /// <summary>
         /// One ground-handling cycle. First it removes vehicles outside the simulated sectors.
         /// Then, for each managed airport, it retires idle vehicles, recalls staff from empty
@@ -1121,7 +1128,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             QUAVELIN_AIHuman_Pilot pilot = new QUAVELIN_AIHuman_Pilot(spotAtAIGate.AssignedSimObject as QUAVELIN_AIAirplane, TrafficManager.SimConnect)
                                             {
-                                                Title = MSFSFltsimTitleBuilder.GetTitle(HUMAN_TYPE.RAMP_WORKER, "Summer", managedAirport.ID, rnd)
+                                                Title = MSFSFltsimTitleBuilder.GetTitle(HUMAN_TYPE.PILOT_COMERCIAL, "Summer", managedAirport.ID, rnd)
                                             };
                                             (spotAtAIGate.AssignedSimObject as QUAVELIN_AIAirplane).Pilot = pilot;
                                             TrafficManager.AIHumans.Add(pilot);
@@ -1413,6 +1420,312 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             }));
 
         }
+
+        /// <summary>
+        /// Frees the stands whose aircraft has gone, or has been pushed back and moves on, and gives
+        /// each aircraft arriving at the airport or parked there the stand the simulator assigned
+        /// it: the airport's stand of that name, if the aircraft is within AirportReach of it.
+        /// </summary>
+        internal static void AssignParkingSpots(QUAVELIN_Airport airport, List<QUAVELIN_AISimObject_Aviation> aircraft)
+        {
+            foreach (QUAVELIN_ParkingSpot spot in airport.ParkingSpots.OfType<QUAVELIN_ParkingSpot>().Where(n => n.AssignedSimObject != null))
+            {
+                QUAVELIN_AISimObject_Aviation ac = spot.AssignedSimObject;
+                if (ac.AISimObject != null && spot.Turnaround != null && ac.AISimObject.AI_TRAFFIC_STATE == AI_TRAFFIC_STATE.AIRCRAFT_PUSHBACK)
+                {
+                    spot.Turnaround.PushedBack = true;
+                }
+                if (ac.AISimObject == null || !aircraft.Contains(ac) || (spot.Turnaround != null && spot.Turnaround.PushedBack && !isPushingBack(ac)))
+                {
+                    spot.AssignedSimObject = null;
+                    if (ac is QUAVELIN_AIAirplane)
+                    {
+                        (ac as QUAVELIN_AIAirplane).AssingedParking = null;
+                    }
+                }
+            }
+            foreach (QUAVELIN_AIAirplane ac in aircraft.OfType<QUAVELIN_AIAirplane>().Where(n => n.AISimObject != null && !string.IsNullOrEmpty(n.AISimObject.AI_TRAFFIC_ASSIGNED_PARKING)))
+            {
+                AI_TRAFFIC_STATE state = ac.AISimObject.AI_TRAFFIC_STATE;
+                if ((state != AI_TRAFFIC_STATE.AWAITING_TAXI_TO_GATE_REQUEST && state != AI_TRAFFIC_STATE.ENGINE_SHUTDOWN && state != AI_TRAFFIC_STATE.AWAITING_START_REQUEST)
+                    || airport.ParkingSpots.OfType<QUAVELIN_ParkingSpot>().Any(n => n.AssignedSimObject == ac))
+                {
+                    continue;
+                }
+                QUAVELIN_ParkingSpot spot;
+                try
+                {
+                    spot = airport.GetParkingForSimConnectParkingString(ac.AISimObject.AI_TRAFFIC_ASSIGNED_PARKING);
+                }
+                catch (Exception)
+                {
+                    // The simulator's stand is not in the airport's scenery.
+                    continue;
+                }
+                if (spot != null && spot.AssignedSimObject == null && spot.Location.distance(ac.AISimObject.CurrentLocation) < AirportReach)
+                {
+                    spot.AssignedSimObject = ac;
+                    ac.AssingedParking = spot;
+                }
+            }
+        }
+
+        private static bool isPushingBack(QUAVELIN_AISimObject_Aviation ac)
+        {
+            AI_TRAFFIC_STATE state = ac.AISimObject.AI_TRAFFIC_STATE;
+            return state == AI_TRAFFIC_STATE.AWAITING_PUSHBACK_REQUEST || state == AI_TRAFFIC_STATE.AWAITING_PUSHBACK_TUG || state == AI_TRAFFIC_STATE.AWAITING_PUSHBACK || state == AI_TRAFFIC_STATE.AIRCRAFT_PUSHBACK;
+        }
+
+        #region Vehicles to the stands
+
+        private static QUAVELIN_ParkingSpot parkingSpotOf(QUAVELIN_AISimObject_Aviation ac)
+        {
+            return (ac as QUAVELIN_AIAirplane).AssingedParking;
+        }
+
+        /// <summary>
+        /// Sends the nearest vehicle of the kind that is ready for orders to the position at the
+        /// stand; null when none is ready.
+        /// </summary>
+        private static T sendVehicle<T>(QUAVELIN_ParkingSpot spot, GeoPoint position) where T : QUAVELIN_AIGroundVehicle
+        {
+            T vehicle = spot.Airport.Vehicles.OfType<T>().Where(n => n.ReadyForOrders).OrderBy(n => n.AISimObject.CurrentLocation.distance(position)).FirstOrDefault();
+            if (vehicle != null)
+            {
+                vehicle.SendTo(spot, position);
+            }
+            return vehicle;
+        }
+
+        /// <summary>
+        /// Sends the vehicle to the stand's vehicle parking place and holds it, or, with no free
+        /// place, to the fallback position.
+        /// </summary>
+        private static T sendVehicle<T>(QUAVELIN_ParkingSpot spot, QUAVELIN_ParkingSpot place, GeoPoint fallback) where T : QUAVELIN_AIGroundVehicle
+        {
+            bool free = place != null && place.Vehicle == null;
+            T vehicle = sendVehicle<T>(spot, free ? place.Location : fallback);
+            if (vehicle != null && free)
+            {
+                vehicle.CurrentVehicleSpotAtGate = place;
+                place.Vehicle = vehicle;
+            }
+            return vehicle;
+        }
+
+        /// <summary>
+        /// The front or the rearmost cargo door of the aircraft is on its left.
+        /// </summary>
+        private static bool isCargoDoorLeft(QUAVELIN_AISimObject_Aviation ac, bool front)
+        {
+            if (ac.SimObjectInfo == null)
+            {
+                return false;
+            }
+            var doors = ac.SimObjectInfo.InteractionPoints.Where(n => n.Type == 1 && (!front || n.OffsetZ > 0)).OrderBy(n => n.OffsetZ);
+            var door = front ? doors.LastOrDefault() : doors.FirstOrDefault();
+            return door != null && door.OffsetX < 0;
+        }
+
+        /// <summary>
+        /// The follow-me car waits where the stand's parking path leaves the taxiway.
+        /// </summary>
+        internal static void SendFollowMeCarToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.FollowMe = sendVehicle<QUAVELIN_AIGroundVehicle_FollowMe>(spot, spot.EntryPoint != null ? spot.EntryPoint.Location : spot.GetPosition(-1.5, 0));
+        }
+
+        /// <summary>
+        /// The aircraft is near: the follow-me car leads it in, to the front of the stand.
+        /// </summary>
+        internal static void StartFollowMeCarAtSpot(QUAVELIN_ParkingSpot spot)
+        {
+            GeoPoint lead = QUAVELIN_ParkingSpot.Offset(spot.Location, spot.Heading, spot.Radius * 1.3, 0);
+            if (spot.Turnaround.FollowMe.FinalPosition.distance(lead) > QUAVELIN_ParkingSpot.Metre)
+            {
+                spot.Turnaround.FollowMe.SendTo(spot, lead);
+            }
+        }
+
+        internal static void SendRampAgentToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.RampAgent_Vehicle = sendVehicle<QUAVELIN_AIGroundVehicle_RampAgent>(spot, spot.VehicleParkingSpot_InnerRight, spot.RightFrontInner);
+        }
+
+        internal static void SendRampWorkerToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.RampWorker_Vehicle = sendVehicle<QUAVELIN_AIGroundVehicle_RampWorker>(spot, spot.VehicleParkingSpot_OuterRight, spot.RightFrontOuter);
+        }
+
+        internal static void ReturnRampAgentToCar(QUAVELIN_ParkingSpot spot)
+        {
+            spot.Turnaround.RampAgent_Human.ReturnToCar();
+            spot.Turnaround.RampAgent_Human = null;
+        }
+
+        /// <summary>
+        /// The workers of the stand's ramp worker car and the wing walkers go back to their cars.
+        /// </summary>
+        internal static void ReturnRampWorkersToCar(QUAVELIN_ParkingSpot spot)
+        {
+            List<QUAVELIN_AIHuman_RampWorker> workers = new List<QUAVELIN_AIHuman_RampWorker> { spot.Turnaround.RightWingWalker, spot.Turnaround.LeftWingWalker };
+            if (spot.Turnaround.RampWorker_Vehicle != null)
+            {
+                workers.AddRange(spot.Turnaround.RampWorker_Vehicle.RampWorkers);
+            }
+            foreach (QUAVELIN_AIHuman_RampWorker worker in workers.Where(n => n != null && n.Spawned))
+            {
+                worker.ReturnToCar();
+            }
+            spot.Turnaround.RightWingWalker = null;
+            spot.Turnaround.LeftWingWalker = null;
+        }
+
+        internal static void SendFirstFrontStairsToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.FirstFrontStairs = sendVehicle<QUAVELIN_AIGroundVehicle_Stairs>(spot, spot.GetInitialFirstFrontStairsPosition());
+        }
+
+        internal static void SendBackStairsToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.BackStairs = sendVehicle<QUAVELIN_AIGroundVehicle_Stairs>(spot, spot.GetInitialBackStairsPosition());
+        }
+
+        /// <summary>
+        /// A loader waits beside the front cargo door, on the door's side.
+        /// </summary>
+        internal static void SendFrontCargoToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            bool left = isCargoDoorLeft(ac, true);
+            spot.Turnaround.FrontCargo = sendVehicle<QUAVELIN_AIGroundVehicle_BaggageLoader>(spot, left ? spot.StandByFrontLeftCargoPosition : spot.StandByFrontRightCargoPosition);
+            if (spot.Turnaround.FrontCargo != null)
+            {
+                spot.Turnaround.FrontCargo.cargoDoorPosition = left ? CargoDoorPosition.LEFT_FRONT : CargoDoorPosition.RIGHT_FRONT;
+            }
+        }
+
+        internal static void SendBackCargoToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            bool left = isCargoDoorLeft(ac, false);
+            spot.Turnaround.BackCargo = sendVehicle<QUAVELIN_AIGroundVehicle_BaggageLoader>(spot, left ? spot.StandByBackLeftCargoPosition : spot.StandByBackRightCargoPosition);
+            if (spot.Turnaround.BackCargo != null)
+            {
+                spot.Turnaround.BackCargo.cargoDoorPosition = left ? CargoDoorPosition.LEFT_BACK : CargoDoorPosition.RIGHT_BACK;
+            }
+        }
+
+        /// <summary>
+        /// A bus to the front or back door, beside the aircraft on the given side.
+        /// </summary>
+        internal static void SendBusToGate(QUAVELIN_AISimObject_Aviation ac, bool leftSide, bool rightSide = false, bool front = false)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            GeoPoint position = spot.GetPosition(front ? 0.3 : -0.4, 0.6 * ((rightSide ? 1 : 0) - (leftSide ? 1 : 0)));
+            QUAVELIN_AIGroundVehicle_Bus bus = sendVehicle<QUAVELIN_AIGroundVehicle_Bus>(spot, position);
+            if (front)
+            {
+                spot.Turnaround.FrontBus = bus;
+            }
+            else
+            {
+                spot.Turnaround.BackBus = bus;
+            }
+        }
+
+        internal static void SendCrewBus(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.CrewBus = sendVehicle<QUAVELIN_AIGroundVehicle_CrewBus>(spot, spot.GetPosition(0.4, -0.6));
+        }
+
+        internal static void SendCleaningToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.CleaningCrew = sendVehicle<QUAVELIN_AIGroundVehicle_Cleaning>(spot, spot.GetPosition(-0.5, 0.4));
+        }
+
+        /// <summary>
+        /// Catering trucks wait on the right, off the front or back service door.
+        /// </summary>
+        internal static void SendFrontCateringToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.FrontCatering = sendVehicle<QUAVELIN_AIGroundVehicle_Catering>(spot, spot.GetPosition(0.3, 0.6));
+        }
+
+        internal static void SendBackCateringToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.BackCatering = sendVehicle<QUAVELIN_AIGroundVehicle_Catering>(spot, spot.GetPosition(-0.35, 0.6));
+        }
+
+        /// <summary>
+        /// The fuel truck stands under the right wing.
+        /// </summary>
+        internal static void SendFuelTruckToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            spot.Turnaround.Fuerltruck = sendVehicle<QUAVELIN_AIGroundVehicle_Fuerltruck>(spot, spot.GetPosition(0, 0.45));
+        }
+
+        /// <summary>
+        /// Once the technicians are done, the aircraft gets none again.
+        /// </summary>
+        internal static void SendTechnicalServiceToGate(QUAVELIN_AISimObject_Aviation ac)
+        {
+            QUAVELIN_ParkingSpot spot = parkingSpotOf(ac);
+            if (!spot.Turnaround.TechicalServiceDone)
+            {
+                spot.Turnaround.TechicalService = sendVehicle<QUAVELIN_AIGroundVehicle_TechnicalService>(spot, spot.GetPosition(0.1, -0.5));
+            }
+        }
+
+        /// <summary>
+        /// The agent stays beside the nose of the aircraft until it is pushed.
+        /// </summary>
+        internal static void MoveRampAgentDuringPushback(QUAVELIN_ParkingSpot spot)
+        {
+            spot.Turnaround.RampAgent_Human.WalkTo(spot.GetPosition(0.6, -0.25));
+        }
+
+        /// <summary>
+        /// The stand's two ramp workers become wing walkers, but not once the push has begun.
+        /// </summary>
+        internal static void AssignWingWalkers(QUAVELIN_ParkingSpot spot)
+        {
+            QUAVELIN_AIGroundVehicle_RampWorker car = spot.Turnaround.RampWorker_Vehicle;
+            if (car == null || car.RampWorkers.Count < 2 || spot.AssignedSimObject.AISimObject.AI_TRAFFIC_STATE == AI_TRAFFIC_STATE.AIRCRAFT_PUSHBACK)
+            {
+                return;
+            }
+            spot.Turnaround.RightWingWalker = car.RampWorkers[0];
+            spot.Turnaround.LeftWingWalker = car.RampWorkers[1];
+            MoveWingWalkersDuringPushback(spot);
+        }
+
+        /// <summary>
+        /// The wing walkers stay at the wing tips.
+        /// </summary>
+        internal static void MoveWingWalkersDuringPushback(QUAVELIN_ParkingSpot spot)
+        {
+            if (spot.Turnaround.RightWingWalker != null)
+            {
+                spot.Turnaround.RightWingWalker.SpawnAt(spot.GetPosition(0, 0.9));
+            }
+            if (spot.Turnaround.LeftWingWalker != null)
+            {
+                spot.Turnaround.LeftWingWalker.SpawnAt(spot.GetPosition(0, -0.9));
+            }
+        }
+
+        #endregion
 
     }
 }

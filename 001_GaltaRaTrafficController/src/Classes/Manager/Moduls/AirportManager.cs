@@ -1,20 +1,32 @@
 using GaltaRa.Common.Aviation.Airports;
+using GaltaRa.Common.FlightSimualator.SceneryBGL;
+using GaltaRa.Common.FlightSimulator.Airports;
 using GaltaRa.Common.Flightplans.ALRAZO.Sectors;
 using GaltaRa.Connector;
 using GaltaRa.Connector.Facilities;
 using GaltaRa.Connector.General;
+using GaltaRa.Connector.Interface;
+using GaltaRa.Connector.SimObject;
+using GaltaRa.Databases.Airports;
+using GaltaRa.TrafficController.Classes.Database;
+using GaltaRa.TrafficController.Classes.Objects;
 using GaltaRa.TrafficController.Classes.Objects.Airports;
 using GaltaRa.TrafficController.Classes.Objects.Airports.AirportTraffic;
 using GaltaRa.TrafficController.Classes.Objects.Airports.GroundVehicles;
+using GaltaRa.TrafficController.Classes.Objects.Airports.Humans;
+using GaltaRa.TrafficController.Classes.Objects.Aviation;
 using GaltaRa.TrafficController.Classes.Util;
+using GaltaRa.TrafficController.Controller;
 using GaltaRa.Utilities.General;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Threading;
@@ -29,6 +41,77 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
     /// </remarks>
     internal partial class AirportManager
     {
+        /// <summary>
+        /// Milliseconds between two resyncs of the active airports.
+        /// </summary>
+        private const double UpdateActiveAirportsInterval = 10000;
+
+        internal TrafficManager TrafficManager;
+
+        /// <summary>
+        /// The airports the manager knows: those the simulator reports near the user and those
+        /// added for the traffic.
+        /// </summary>
+        internal ObservableCollection<QUAVELIN_Airport> ManagedAirports { get; } = new ObservableCollection<QUAVELIN_Airport>();
+
+        /// <summary>
+        /// The managed airports within ActiveAirportRange of the user, whose ground operations run.
+        /// </summary>
+        internal List<QUAVELIN_Airport> ActiveManagedAirports = new List<QUAVELIN_Airport>();
+
+        internal FacilityCollector FacilityCollector_airport;
+
+        /// <summary>
+        /// One facility request at a time: the lock and the airport it was sent for.
+        /// </summary>
+        internal bool FacilityRequestActive;
+        internal QUAVELIN_Airport CurrentFacilityRequestAirport;
+
+        /// <summary>
+        /// Ground operations wait until the traffic injection has made its first passes.
+        /// </summary>
+        internal bool blockManageGroudOps = true;
+
+        private bool manageGroundOpsInProgress;
+
+        /// <summary>
+        /// Vehicles per stand, as a factor of the counts QUAVELIN_Airport derives from its stands.
+        /// </summary>
+        private double groundVehicleDensity = 1;
+
+        private readonly GroundVehicleDB groundVehicleDB;
+
+        private readonly System.Timers.Timer timer_updateActiveAirports = new System.Timers.Timer(UpdateActiveAirportsInterval);
+
+        /// <summary>
+        /// Defines the service vehicles' data, follows the simulator's airport list, the facility
+        /// data and the objects it creates, resyncs the active airports on a timer and runs a
+        /// ground operations cycle on each sim time tick.
+        /// </summary>
+        internal AirportManager(TrafficManager trafficManager)
+        {
+            this.TrafficManager = trafficManager;
+            this.groundVehicleDB = new GroundVehicleDB();
+
+            SimConnect_AIG simConnect = trafficManager.SimConnect;
+            simConnect.AddToDataDefinition<InitialData_Services_Catering>(DATA_DEFINITION_QUAVELIN.SERVICE_CATERING_INIT_VALUES,
+                "CATERINGTRUCK AIRCRAFT DOOR CONTACT OFFSET Z:meters", "CATERINGTRUCK ELEVATION CURRENT:meters");
+            simConnect.AddToDataDefinition<InitialData_Services_Stairs>(DATA_DEFINITION_QUAVELIN.SERVICE_STAIRS_INIT_VALUES,
+                "BOARDINGRAMP ELEVATION CURRENT:meters", "BOARDINGRAMP END POSITION Y:meters", "BOARDINGRAMP END POSITION Z:meters", "BOARDINGRAMP START POSITION Y:meters", "BOARDINGRAMP START POSITION Z:meters");
+            simConnect.AddToDataDefinition<InitialData_Services_BaggageLoader>(DATA_DEFINITION_QUAVELIN.SERVICE_BAGGAGE_INIT_VALUES,
+                "BAGGAGELOADER END RAMP Y:meters", "BAGGAGELOADER END RAMP Z:meters", "BAGGAGELOADER PIVOT Y:meters", "BAGGAGELOADER PIVOT Z:meters");
+            simConnect.RecvFacilityDataEnd += SimConnect_RecvFacilityDataEnd;
+            simConnect.RecvAssignedObjectId += SimConnect_RecvAssignedObjectId;
+            trafficManager.AIGroundVehicles.CollectionChanged += AIGroundVehicles_CollectionChanged;
+
+            FacilityCollector_airport = new FacilityCollector(simConnect);
+            FacilityCollector_airport.ICAOCodes.CollectionChanged += SimFacilityAirport_CollectionChanged;
+
+            trafficManager.TCController.SimConnectController.CurrentSimTime.PropertyChanged += CurrentSimTime_PropertyChanged;
+            timer_updateActiveAirports.Elapsed += Timer_updateActiveAirports_Elapsed;
+            timer_updateActiveAirports.Start();
+        }
+
         #region Events
 
         /// <summary>
@@ -320,6 +403,153 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             // The list is replaced wholesale. The next pass compares its new active set against
             // this one to find airports that went out of range.
             ActiveManagedAirports = newActiveAirports;
+        }
+
+        /// <summary>
+        /// Manages an airport the traffic needs that the simulator has not reported, such as the
+        /// departure airport of a parked aircraft. It is kept while outside the reality bubble.
+        /// </summary>
+        internal void AddManagedAirportInternally(string icao)
+        {
+            if (ManagedAirports.Any(x => x.ID == icao))
+            {
+                return;
+            }
+
+            QUAVELIN_Airport airport = new QUAVELIN_Airport(icao) { AdditionalInformation = true };
+            airport.DBEntry = TrafficManager.TCController.airportDB[icao].FirstOrDefault();
+            if (airport.DBEntry != null)
+            {
+                airport.Location = new GeoPoint(airport.DBEntry.Latitude, airport.DBEntry.Longitude);
+            }
+            if (TrafficManager.TCController.FSType != Utilities.FlightSimulator.FSType.NONE)
+            {
+                // As for a reported airport: the only record, or else the add-on one.
+                List<AirportBGLInfo> sources = TrafficManager.TCController.airportBGLInfos.Where(x => x.ICAO == icao).ToList();
+                AirportBGLInfo source = sources.Count == 1 ? sources[0] : sources.FirstOrDefault(n => n.IsAddon);
+                if (source != null)
+                {
+                    airport.AddBGL(source);
+                    airport.ReadAirportBGLRecord();
+                }
+            }
+            ManagedAirports.Add(airport);
+        }
+
+        /// <summary>
+        /// Turns the taxi network and stands read from the scenery into the manager's classes,
+        /// gives every stand its node in the network and builds the network. An airport whose
+        /// network cannot be built is still marked loaded, so it is not converted again.
+        /// </summary>
+        internal static void convertAirportClassesToQUAVELINClasses(QUAVELIN_Airport airport)
+        {
+            List<QUAVELIN_TaxiwayPoint> points = airport.TaxiwayPoints.Select(n => new QUAVELIN_TaxiwayPoint(n)).ToList();
+            List<QUAVELIN_Taxiway> taxiways = airport.Taxiways.Select(n => new QUAVELIN_Taxiway(n)).ToList();
+            List<QUAVELIN_ParkingSpot> spots = airport.ParkingSpots.OfType<Parking_FlightSimulator>().Select(n => new QUAVELIN_ParkingSpot(n, airport)).ToList();
+            airport.TaxiwayPoints.Clear();
+            airport.Taxiways.Clear();
+            airport.ParkingSpots.Clear();
+            airport.TaxiwayPoints.AddRange(points);
+            airport.TaxiwayPoints.AddRange(spots.Select(n => new QUAVELIN_TaxiwayPoint_Parking(n)));
+            airport.Taxiways.AddRange(taxiways);
+            airport.ParkingSpots.AddRange(spots);
+            try
+            {
+                airport.BuildUpTaxiwayNetwork();
+            }
+            catch (Exception ex)
+            {
+                TrafficControllerLogger.logStackTrace("Unable to build the taxiway network of " + airport.ID);
+                TrafficControllerLogger.logStackTrace(ex.Message);
+            }
+            airport.AirportDataLoaded = true;
+        }
+
+        /// <summary>
+        /// Starts one ground operations cycle on a worker, unless one is running, ground operations
+        /// are blocked or the simulation is paused. The cycle first gives the aircraft their
+        /// stands.
+        /// </summary>
+        private void CurrentSimTime_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "CurrentSimTime" || blockManageGroudOps || manageGroundOpsInProgress || TrafficManager.TCController.SimConnectController.SimulationPaused)
+            {
+                return;
+            }
+            manageGroundOpsInProgress = true;
+            Task.Run(() =>
+            {
+                try
+                {
+                    List<QUAVELIN_AISimObject_Aviation> aircraft = TrafficManager.AIAircraft.ToList();
+                    foreach (QUAVELIN_Airport airport in ActiveManagedAirports)
+                    {
+                        AssignParkingSpots(airport, aircraft);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    TrafficControllerLogger.logStackTrace(ex.Message);
+                    TrafficControllerLogger.logStackTrace(ex.StackTrace);
+                }
+                ManageGroundOperations();
+            });
+        }
+
+        /// <summary>
+        /// A vehicle joining the traffic is created in the simulator next, so it waits for the
+        /// next object id.
+        /// </summary>
+        private void AIGroundVehicles_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Add)
+            {
+                foreach (QUAVELIN_AIGroundVehicle vehicle in e.NewItems)
+                {
+                    QUAVELIN_GroundVehicle.Requested(vehicle, TrafficManager.SimConnect);
+                }
+            }
+        }
+
+        private void SimConnect_RecvAssignedObjectId(object sender, EventArgs e)
+        {
+            BindCreatedObject(TrafficManager.SimConnect, TrafficManager.AICollector, e as RECV_ASSIGNED_OBJECT_ID);
+        }
+
+        /// <summary>
+        /// Binds a created vehicle or person to its object: a person at once, a vehicle to the
+        /// object the AI collector follows, once it reports it.
+        /// </summary>
+        internal static void BindCreatedObject(SimConnect_AIG simConnect, AICollector collector, RECV_ASSIGNED_OBJECT_ID message)
+        {
+            if (message.RequestID != (uint)REQUEST_IDENTIFIER_QUAVELIN.REQUEST_ADD_SIMOBJECT_GROUNDVEHICLE)
+            {
+                return;
+            }
+            QUAVELIN_AISimObject created = QUAVELIN_GroundVehicle.Created(simConnect);
+            if (created is QUAVELIN_AIHuman)
+            {
+                (created as QUAVELIN_AIHuman).SetSimObject(new AISimObject(message.ObjectID));
+                return;
+            }
+            QUAVELIN_AIGroundVehicle vehicle = created as QUAVELIN_AIGroundVehicle;
+            AISimObject reported = collector.AIObjects.FirstOrDefault(n => n.ObjectID == message.ObjectID);
+            if (reported != null)
+            {
+                vehicle.SetSimObject(reported);
+                return;
+            }
+            NotifyCollectionChangedEventHandler onReport = null;
+            onReport = (sender, e) =>
+            {
+                reported = e.NewItems == null ? null : e.NewItems.OfType<AISimObject>().FirstOrDefault(n => n.ObjectID == message.ObjectID);
+                if (reported != null)
+                {
+                    collector.AIObjects.CollectionChanged -= onReport;
+                    vehicle.SetSimObject(reported);
+                }
+            };
+            collector.AIObjects.CollectionChanged += onReport;
         }
     }
 }

@@ -29,6 +29,26 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
         {
         }
     }
+    /// <summary>
+    /// A group of helicopter pads with the taxi routes to and from them.
+    /// </summary>
+    public class Airport_Helicopter_ParkingArea
+    {
+        public List<Airport_Helicopter_Parking> Pads { get; } = new List<Airport_Helicopter_Parking>();
+        public List<Airport_TaxiInstruction> Taxi_Instruction { get; } = new List<Airport_TaxiInstruction>();
+    }
+    /// <summary>
+    /// A helicopter pad, reserved for the callsigns listed ("" for any helicopter).
+    /// </summary>
+    public class Airport_Helicopter_Parking
+    {
+        public List<string> Callsigns { get; } = new List<string>();
+        public bool InUse { get; set; }
+        public Airport_Helicopter_ParkingArea ParkingArea { get; set; }
+        public List<AI_Waypoint> Waypoints_TaxiIn { get; } = new List<AI_Waypoint>();
+        public GeoPoint Location { get; set; }
+        public double Heading { get; set; }
+    }
     public class Airport_FlightInstruction
     {
         public List<AI_Waypoint> Waypoints { get; } = new List<AI_Waypoint>();

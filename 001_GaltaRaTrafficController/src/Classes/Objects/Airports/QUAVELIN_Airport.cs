@@ -9,8 +9,6 @@ using GaltaRa.Common.Environment.Weather;
 using GaltaRa.Common.FlightSimulator.Airports;
 using GaltaRa.TrafficController.Classes.Manager.Moduls;
 using GaltaRa.TrafficController.Classes.Objects.Airports.GroundVehicles;
-using GaltaRa.TrafficController.Controls;
-using GaltaRa.TrafficController.Controls.Controllers.Towers;
 using GaltaRa.TrafficController.Properties;
 using GaltaRa.Common.Aviation.Weather;
 using GaltaRa.Utilities.General;
@@ -19,8 +17,6 @@ using System.ComponentModel.Design;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
-using GaltaRa.TrafficController.Controls.LiveMap.Legends;
-using GaltaRa.TrafficController.Controls.LiveMap.Drawing;
 
 namespace GaltaRa.TrafficController.Classes.Objects.Airports
 {
@@ -164,16 +160,25 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
         }
 
         /// <summary>
+        /// Reads the scenery's layout again, which then has to be converted and set up anew.
+        /// </summary>
+        internal new void ReadAirportBGLRecord()
+        {
+            base.ReadAirportBGLRecord();
+            AirportDataLoaded = false;
+        }
+
+        /// <summary>
         /// A null or empty callsign matches only pads whose Callsigns list holds an empty entry.
-        /// First throws when no matching pad is free.
+        /// Null when no matching pad is free.
         /// </summary>
         internal Airport_Helicopter_Parking GetFreeHelicopterPlatform(string callsign)
         {
             if (callsign == null || callsign == "")
             {
-                return Helicopter_Pads.Where(n => n.Callsigns.Contains("") && n.InUse == false).First();
+                return Helicopter_Pads.Where(n => n.Callsigns.Contains("") && n.InUse == false).FirstOrDefault();
             }
-            return Helicopter_Pads.Where(n => n.Callsigns.Contains(callsign) && n.InUse == false).First();
+            return Helicopter_Pads.Where(n => n.Callsigns.Contains(callsign) && n.InUse == false).FirstOrDefault();
         }
 
         /// <summary>
@@ -591,9 +596,9 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
             {
                 try
                 {
-                    // An airport without any DEICING_AREA stand throws here. The catch then zeros
-                    // the counts and marks those types complete.
-                    if (ParkingSpots.Where(n => (n as Parking_FlightSimulator).Type == ParkingType.DEICING_AREA).Count() == 0)
+                    // An airport without any vehicle parking (Service) stand throws here. The catch
+                    // then zeros the counts and marks those types complete.
+                    if (ParkingSpots.Where(n => (n as Parking_FlightSimulator).Type == ParkingType.Service).Count() == 0)
                     {
                         throw new Exception("No vehciles spots at " + ID);
                     }
@@ -603,7 +608,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                         // Ceiling is applied before density, and Convert.ToInt32 then rounds
                         // halves to even. Example: 25 qualifying stands give ceil(2.5) = 3; with
                         // density 0.5 that is 1.5, stored as 2.
-                        CountFollowMeVehicles = Convert.ToInt32(Math.Ceiling((ParkingSpots.Where(n =>
+                        CountFollowMeVehicles = Convert.ToInt32(System.Math.Ceiling((ParkingSpots.Where(n =>
                         ((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -632,7 +637,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     {
                         // Based on all parking spots, not just ramps. Example: 61 spots give
                         // ceil(2.03) = 3 at density 1.
-                        CountSupervisorVehicles = Convert.ToInt32(Math.Ceiling(ParkingSpots.Count() / 30d) * density);
+                        CountSupervisorVehicles = Convert.ToInt32(System.Math.Ceiling(ParkingSpots.Count() / 30d) * density);
 
                         if (CountSupervisorVehicles == 0)
                         {
@@ -652,7 +657,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     {
                         // One per 1.5 qualifying stands. Example: 10 stands give ceil(6.67) = 7 at
                         // density 1.
-                        CountRampAgentVehicles = Convert.ToInt32(Math.Ceiling((ParkingSpots.Where(n =>
+                        CountRampAgentVehicles = Convert.ToInt32(System.Math.Ceiling((ParkingSpots.Where(n =>
                         ((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -676,7 +681,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
 
                     if (Settings.Default.QUAVELIN_AIRPORTMANAGER_VEHILCE_USE_SUPERVISOR)
                     {
-                        CountRampWorkerVehicles = Convert.ToInt32(Math.Ceiling((ParkingSpots.Where(n =>
+                        CountRampWorkerVehicles = Convert.ToInt32(System.Math.Ceiling((ParkingSpots.Where(n =>
                         ((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -704,7 +709,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                         // Only stands without a jetway count, and RAMP_GA_SMALL is not among them.
                         // Floor means fewer than four such stands give no bus; 9 stands give
                         // floor(2.25) = 2.
-                        CountBusVehicles = Convert.ToInt32(Math.Floor((ParkingSpots.Where(n =>
+                        CountBusVehicles = Convert.ToInt32(System.Math.Floor((ParkingSpots.Where(n =>
                         {
                             if (n is Parking_FlightSimulator)
                             {
@@ -741,7 +746,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     {
                         // Floor over 15, with small GA stands included. Example: 14 stands without
                         // a jetway give no crew bus, and 30 give 2.
-                        CountCrewBusVehicles = Convert.ToInt32(Math.Floor((ParkingSpots.Where(n =>
+                        CountCrewBusVehicles = Convert.ToInt32(System.Math.Floor((ParkingSpots.Where(n =>
                         {
                             if (n is Parking_FlightSimulator)
                             {
@@ -780,7 +785,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     {
                         // One stairs vehicle per stand without a jetway, scaled by density.
                         // Example: 7 stands at density 0.5 give 3.5, stored as 4.
-                        CountStairsVehicles = Convert.ToInt32(Math.Ceiling((ParkingSpots.Where(n =>
+                        CountStairsVehicles = Convert.ToInt32(System.Math.Ceiling((ParkingSpots.Where(n =>
                         {
                             if (n is Parking_FlightSimulator)
                             {
@@ -818,7 +823,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     {
                         // RAMP_GA_SMALL stands get no catering share. Example: 11 stands give
                         // ceil(2.2) = 3.
-                        CountCateringVehicles = Convert.ToInt32(Math.Ceiling((ParkingSpots.Where(n =>
+                        CountCateringVehicles = Convert.ToInt32(System.Math.Ceiling((ParkingSpots.Where(n =>
                         (((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA)
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -844,7 +849,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     {
                         // Counts the same stands as catering but rounds down. Example: 11 stands
                         // give 2.
-                        CountCleaningVehicles = Convert.ToInt32(Math.Floor((ParkingSpots.Where(n =>
+                        CountCleaningVehicles = Convert.ToInt32(System.Math.Floor((ParkingSpots.Where(n =>
                         (((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA)
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -869,7 +874,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     //Service
                     if (Settings.Default.QUAVELIN_AIRPORTMANAGER_VEHILCE_USE_SERVICE)
                     {
-                        CountServiceVehicles = Convert.ToInt32(Math.Ceiling((ParkingSpots.Where(n =>
+                        CountServiceVehicles = Convert.ToInt32(System.Math.Ceiling((ParkingSpots.Where(n =>
                         (((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA)
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -895,7 +900,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     if (Settings.Default.QUAVELIN_AIRPORTMANAGER_VEHILCE_USE_FUEL)
                     {
                         // Floor over ten, so fewer than ten qualifying stands give no fuel truck.
-                        CountFueltruckVehicles = Convert.ToInt32(Math.Floor((ParkingSpots.Where(n =>
+                        CountFueltruckVehicles = Convert.ToInt32(System.Math.Floor((ParkingSpots.Where(n =>
                         (((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA)
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -918,7 +923,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     }
 
                     //Police
-                    CountPoliceVehicles = Convert.ToInt32(Math.Floor((ParkingSpots.Where(n =>
+                    CountPoliceVehicles = Convert.ToInt32(System.Math.Floor((ParkingSpots.Where(n =>
                     (((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA)
                     || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                     || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -932,7 +937,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     CountAllVehicles = CountAllVehicles + CountPoliceVehicles;
 
                     //Firefighter
-                    CountFirefighterVehicles = Convert.ToInt32(Math.Floor((ParkingSpots.Where(n =>
+                    CountFirefighterVehicles = Convert.ToInt32(System.Math.Floor((ParkingSpots.Where(n =>
                     (((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA)
                     || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                     || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -948,7 +953,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     CountAllVehicles = CountAllVehicles + CountFirefighterVehicles;
 
                     //Ambulance
-                    CountAmbulanceVehicles = Convert.ToInt32(Math.Floor((ParkingSpots.Where(n =>
+                    CountAmbulanceVehicles = Convert.ToInt32(System.Math.Floor((ParkingSpots.Where(n =>
                     (((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA)
                     || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                     || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -966,7 +971,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     // count.
                     if (Settings.Default.QUAVELIN_AIRPORTMANAGER_VEHILCE_USE_BAGGAGELOADER)
                     {
-                        CountBaggageLoaderVehicles = Convert.ToInt32(Math.Ceiling((ParkingSpots.Where(n =>
+                        CountBaggageLoaderVehicles = Convert.ToInt32(System.Math.Ceiling((ParkingSpots.Where(n =>
                         ((n as Parking_FlightSimulator).Type == ParkingType.RAMP_GA
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_CARGO
                         || (n as Parking_FlightSimulator).Type == ParkingType.RAMP_MIL_CARGO
@@ -1302,6 +1307,16 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
             }
         }
 
+        /// <summary>
+        /// The point of the taxi network nearest to the location, stands left out; null without a
+        /// network.
+        /// </summary>
+        internal QUAVELIN_TaxiwayPoint GetNearestTaxiwayPoint(GeoPoint location)
+        {
+            return TaxiwayPoints.OfType<QUAVELIN_TaxiwayPoint>().Where(n => n.Type != TaxiwayPointType.ParkingHotStart && n.ConnectedTaxiways.Count > 0)
+                .OrderBy(n => n.Location.distance(location)).FirstOrDefault();
+        }
+
         public List<QUAVELIN_TaxiwayPoint> GetShortestPathAstar(QUAVELIN_TaxiwayPoint startPoint, QUAVELIN_TaxiwayPoint endPoint, bool allowRunway, bool allowTaxiway)
         {
             // Search state lives on the taxiway points themselves, so every call resets it first.
@@ -1364,8 +1379,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
             if (node.usedInPath == null)
                 return true;
             list.Add(node.usedInPath);
-            validateShortestPath(list, node.usedInPath);
-            return true;
+            return validateShortestPath(list, node.usedInPath);
         }
 
         /// <summary>
