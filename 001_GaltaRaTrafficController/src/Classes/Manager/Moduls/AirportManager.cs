@@ -7,7 +7,6 @@ using GaltaRa.Connector.Facilities;
 using GaltaRa.Connector.General;
 using GaltaRa.Connector.Interface;
 using GaltaRa.Connector.SimObject;
-using GaltaRa.Databases.Airports;
 using GaltaRa.TrafficController.Classes.Database;
 using GaltaRa.TrafficController.Classes.Objects;
 using GaltaRa.TrafficController.Classes.Objects.Airports;
