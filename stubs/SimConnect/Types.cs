@@ -9,6 +9,13 @@ namespace Microsoft.FlightSimulator.SimConnect
         WAYPOINT
     }
 
+    public enum SIMCONNECT_WAYPOINT_FLAGS : uint
+    {
+        NONE = 0,
+        SPEED_REQUESTED = 0x04,
+        ON_GROUND = 0x00100000
+    }
+
     public enum SIMCONNECT_PERIOD
     {
         ONCE = 1
@@ -49,12 +56,11 @@ namespace Microsoft.FlightSimulator.SimConnect
         public uint Airspeed;
     }
 
-    [System.Flags]
-    public enum SIMCONNECT_WAYPOINT_FLAGS
+    public struct SIMCONNECT_DATA_LATLONALT
     {
-        NONE = 0,
-        SPEED_REQUESTED = 1,
-        ON_GROUND = 2
+        public double Latitude;
+        public double Longitude;
+        public double Altitude;
     }
 
     public struct SIMCONNECT_DATA_WAYPOINT
@@ -65,13 +71,6 @@ namespace Microsoft.FlightSimulator.SimConnect
         public uint Flags;
         public double ktsSpeed;
         public double percentThrottle;
-    }
-
-    public struct SIMCONNECT_DATA_LATLONALT
-    {
-        public double Latitude;
-        public double Longitude;
-        public double Altitude;
     }
 
     public struct SIMCONNECT_DATA_XYZ
@@ -113,6 +112,13 @@ namespace Microsoft.FlightSimulator.SimConnect
         public uint dwObjectID;
         public uint dwentrynumber;
         public uint dwoutof;
+        public object[] dwData;
+    }
+
+    public class SIMCONNECT_RECV_SIMOBJECT_DATA : SIMCONNECT_RECV
+    {
+        public uint dwRequestID;
+        public uint dwObjectID;
         public object[] dwData;
     }
 

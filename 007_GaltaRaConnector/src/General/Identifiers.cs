@@ -24,11 +24,12 @@ namespace GaltaRa.Connector.General
         SIMTIME,
         USERPOSITION,
         AIOBJECT,
-        FACILITY_AIRPORT
+        FACILITY_AIRPORT,
+        AI_WAYPOINT_LIST
     }
 
     /// <summary>
-    /// Values written to an object, one definition each: a single value, or the AI waypoint list.
+    /// Values written to an object, one definition each.
     /// </summary>
     public enum SetDataIdentifier
     {
@@ -45,8 +46,7 @@ namespace GaltaRa.Connector.General
         LIGHT_RECOGNITION,
         LIGHT_CABIN_ON,
         ACCORDING_TO,
-        AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED,
-        AI_WAYPOINT_LIST
+        AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED
     }
 
     /// <summary>

@@ -28,15 +28,15 @@ namespace GaltaRa.Connector.Interface
     }
 
     /// <summary>
-    /// A point a non-ATC aircraft flies to: degrees, feet; Speed in knots, 0 for none asked.
+    /// A point of an object's route: degrees, feet, knots.
     /// </summary>
     public struct DATA_WAYPOINT
     {
         public double Latitude;
         public double Longitude;
         public double Altitude;
-        public bool OnGround;
         public double Speed;
+        public bool OnGround;
     }
 
     public struct DATA_XYZ
@@ -91,5 +91,7 @@ namespace GaltaRa.Connector.Interface
         public double Airspeed;
         public double OnGround;
         public double IsUser;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        public string AssignedParking;
     }
 }

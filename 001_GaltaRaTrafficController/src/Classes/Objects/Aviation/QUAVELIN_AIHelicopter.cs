@@ -144,14 +144,14 @@ namespace GaltaRa.TrafficController.Classes.Objects.Aviation
 
         private void sendWaypoints()
         {
-            this.SimConnect.SetWaypointsOnSimObject(this.AISimObject.ObjectID, this.Waypoints.Select(n => new DATA_WAYPOINT
+            this.SimConnect.AISetWaypoints(this.AISimObject.ObjectID, this.Waypoints.Select(n => new DATA_WAYPOINT
             {
                 Latitude = n.GeoPoint.getLAT(),
                 Longitude = n.GeoPoint.getLON(),
                 Altitude = n.GeoPoint.getELEV(),
                 OnGround = n.WP_OnGround,
                 Speed = n.WP_Speed_KTS
-            }).ToArray());
+            }));
         }
     }
 }
