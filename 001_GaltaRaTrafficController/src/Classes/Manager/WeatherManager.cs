@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Net;
 using GaltaRa.Common.Aviation.Weather;
 using GaltaRa.Common.FlightSimulator.Weather;
@@ -9,6 +10,7 @@ using GaltaRa.Connector.Interface;
 using GaltaRa.TrafficController.Classes.Objects.Airports;
 using GaltaRa.TrafficController.Controller;
 using GaltaRa.TrafficController.Classes.Util;
+using GaltaRa.Utilities.FlightSimulator;
 
 namespace GaltaRa.TrafficController.Classes.Manager
 {
@@ -23,10 +25,33 @@ namespace GaltaRa.TrafficController.Classes.Manager
         public bool IsEnabled { get; set; } = true;
         public bool WeatherRequestPending;
         public QUAVELIN_Airport WeatherRequestPendingFor;
+        private DateTime requestSent;
         public WeatherManager(TCController controller)
         {
             tcc = controller;
             tcc.SimConnectController.SimConnect.RecvWeatherObservation += new EventHandler<EventArgs>(SimConnect_RecvWeatherObservation);
+            tcc.SimConnectController.CurrentSimTime.PropertyChanged += CurrentSimTime_PropertyChanged;
+        }
+
+        /// <summary>
+        /// Each simulator second, while enabled, asks for the weather of one managed airport whose
+        /// weather is an hour of simulator time old. A request unanswered for a minute is given up.
+        /// MSFS 2020 reports no weather observations, so its METARs come from the Internet.
+        /// </summary>
+        private void CurrentSimTime_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            DateTime now = tcc.SimConnectController.CurrentSimTime.CurrentSimTime;
+            if (!IsEnabled || tcc.TrafficManager == null || (WeatherRequestPending && (now - requestSent).Duration().TotalMinutes < 1))
+                return;
+            QUAVELIN_Airport airport = tcc.TrafficManager.AirportManager.ManagedAirports.FirstOrDefault(n => (now - n.lastWeatherUpdate).Duration().TotalMinutes > 60);
+            if (airport == null)
+                return;
+            requestSent = now;
+            airport.lastWeatherUpdate = now;
+            if (tcc.FSType == FSType.MSFS2020)
+                RequestWeather_Internet(airport);
+            else
+                RequestWeather_SimConnect(airport);
         }
 
         internal void RequestWeather_SimConnect(QUAVELIN_Airport airport)

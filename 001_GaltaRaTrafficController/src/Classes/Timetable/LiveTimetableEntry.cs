@@ -163,7 +163,7 @@ namespace GaltaRa.TrafficController.Classes.Timetable
 
         private void OnLiveObjectPropertyChange(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals("TrafficState"))
+            if (e.PropertyName.Equals("AI_TRAFFIC_STATE"))
             {
                 ChangeTimetableState();
             }

@@ -16,7 +16,8 @@ namespace GaltaRa.TrafficController.Classes.Timetable
         TAKEOFF,
         DEPARTED,
         UNKNOWN,
-        EXPECTED
+        EXPECTED,
+        NONE
     }
 
     internal enum TimetableEntryType

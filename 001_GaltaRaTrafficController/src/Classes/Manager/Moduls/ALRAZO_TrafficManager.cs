@@ -5,9 +5,7 @@ using GaltaRa.Common;
 using GaltaRa.Common.Aviation.Airports;
 using GaltaRa.Common.Aviation.ATC;
 using GaltaRa.Common.Aviation.Navigation;
-using GaltaRa.Common.Aviation.Weather.METAR;
 using GaltaRa.Common.Environment.DateTime;
-using GaltaRa.Common.FlightSimulator.AISimulation;
 using GaltaRa.Common.FlightSimulator.Flightplans;
 using GaltaRa.Common.FlightSimulator.Times;
 using GaltaRa.Common.Flightplans.ALRAZO.LANVORARoute;
@@ -21,14 +19,12 @@ using System.Runtime.ConstrainedExecution;
 using GaltaRa.TrafficController.Classes.Util.Files;
 using System.Windows.Controls.Primitives;
 using GaltaRa.Common.Flightplans.Database.Local;
-using GaltaRa.TrafficController.Classes.Util.ListeningServer;
 using GaltaRa.Connector;
 using GaltaRa.Connector.General;
 using GaltaRa.Connector.Interface;
 using GaltaRa.Common.Flightplans.ALRAZO;
 using System.ServiceModel.Channels;
 using GaltaRa.Connector.AITraffic;
-using GaltaRa.TrafficController.Classes.Editor.ListView;
 using GaltaRa.TrafficController.Classes.Manager;
 
 namespace GaltaRa.TrafficController.Classes.Manager.Moduls
@@ -96,12 +92,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
         /// <param name="pack"></param>
         internal void AddNewPack(ALRAZOPack pack)
         {
-            // The pack is added only once, but its crossings are added to the sectors on every
-            // call.
-            if (!ManagedPacks.Contains(pack))
+            // A pack and its crossings are added only once.
+            if (ManagedPacks.Contains(pack))
             {
-                ManagedPacks.Add(pack); 
+                return;
             }
+            ManagedPacks.Add(pack);
 
             foreach (GaltaRa.Common.Flightplans.ALRAZO.Sectors.SectorCrossing sc in (pack.Flightplan.Schedule as GaltaRa.Common.FlightSimulator.Flightplans.Schedule_Installed).SectorCrossings)
             {
@@ -265,11 +261,10 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                
                 if (TrafficManager.TCController.FSType == GaltaRa.Utilities.FlightSimulator.FSType.MSFS2020 && remainingDistance < 80)
                 {
-                    // Math.Tan takes radians, and tan(2.5) is about -0.747, so multiplying by -1
-                    // gives a positive factor. For example, 40 remaining distance gives a newAlt
-                    // of about 29.9. The descent point is inserted only when this value is below
-                    // the altitude of the waypoint just passed.
-                    double newAlt = remainingDistance * Math.Tan(2.5) * (-1);
+                    // The height in feet of a 2.5° descent path at the remaining distance in
+                    // nautical miles: 40 NM give about 10600 ft. The descent point is inserted only
+                    // when this value is below the altitude of the waypoint just passed.
+                    double newAlt = remainingDistance * 6076.12 * Math.Tan(2.5 * Math.PI / 180);
                     if (newAlt < currentLeg.LANVORARoute.Waypoints[positionWaypointIndex].Altitude)
                     {
                         currentLeg.LANVORARoute.Waypoints.Insert(nextWaypointIndex,
@@ -366,7 +361,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                         // This adds the travel time in minutes to the next waypoint: distance
                         // divided by speed, then multiplied by 60.
-                        mg += (int)atcWaypoint1.Location.distance(atcWaypoint2.Location) / aiaircraft.Registration.DBEntry.AviationDBEntry.Speed * 60;
+                        mg += (int)(atcWaypoint1.Location.distance(atcWaypoint2.Location) / aiaircraft.Registration.DBEntry.AviationDBEntry.Speed * 60);
 
                         if (mg <= timeInLeg)
                         {
@@ -378,7 +373,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                             // the distance covered since it left the waypoint, at speed per minute
                             // times elapsed minutes.
                             int timediff = timeInLeg - lastdistTime;
-                            totalWaypointssec = aiaircraft.Registration.DBEntry.AviationDBEntry.Speed / 60 * timediff;
+                            totalWaypointssec = aiaircraft.Registration.DBEntry.AviationDBEntry.Speed / 60.0 * timediff;
                         }
                     }
                 }
@@ -685,7 +680,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 else if (aiaircraft.HelicopterStatus == AI_HELICOPTER_TRAFFIC_STATUS.FLYING_INIT)
                 {
                     int completeTime = aiaircraft.CurrentLeg.Leg.Flighttime_Total_Minutes;
-                    int timeInLeg = timeInRotation - aiaircraft.CurrentLeg.Leg.STD.MinutesTotal;
+                    int timeInLeg = GaltaRa.Utilities.General.Math.Mod(timeInRotation - aiaircraft.CurrentLeg.Leg.STD.MinutesTotal, aiaircraft.Registration.Rotation);
                     int posID = Convert.ToInt32(Math.Floor((aiaircraft.CurrentLeg.Leg.Route as GaltaRa.Common.FlightSimulator.Flightplans.Route_LANVORA).PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime))));
 
                     GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT wp1 = aiaircraft.CurrentLeg.Leg.Route.Waypoints[posID];
@@ -816,10 +811,11 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 {
                     // Single throws when the departure airport is not managed or is listed twice.
                     // The catch below then registers it, unless its ID is empty.
-                    if (TrafficManager.AirportManager.ManagedAirports.Where(n => n.ID == simObject.NextLeg.Leg.DepartureAirport.ID).Single().AirportWeatherStatus == AirportWeatherStatus.IFR)
+                    if (TrafficManager.AirportManager.ManagedAirports.Where(n => n.ID == simObject.NextLeg.Leg.DepartureAirport.ID).Single().AirportWeatherStatus != AIRPORT_WEATHER_STATUS.OPEN)
                     {
-                        // An IFR departure airport gets a fixed 10-minute weather delay. It
-                        // replaces any existing delay on every call while the airport stays IFR.
+                        // A departure airport in low-visibility operations or closed gets a fixed
+                        // 10-minute weather delay. It replaces any existing delay on every call
+                        // while that lasts.
                         delay = new QUAVELIN_DELAY() { Reason = QUAVELIN_DELAY_REASON.WEATHER, Timespan = new TimeSpan(0, 10, 0) };
                         simObject.Departure_Delay = delay;
                     }

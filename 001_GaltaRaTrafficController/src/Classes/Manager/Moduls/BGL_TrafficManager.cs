@@ -34,11 +34,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
         internal void AddNewPack(BGLPack pack)
         {
-            // Only the pack list is deduplicated; the crossing loop runs on every call.
-            if (!ManagedPacks.Contains(pack))
+            // A pack and its crossings are added only once.
+            if (ManagedPacks.Contains(pack))
             {
-                ManagedPacks.Add(pack);
+                return;
             }
+            ManagedPacks.Add(pack);
 
             foreach (SectorCrossing sectorCrossing in (pack.Flightplan.Schedule as Schedule_Installed).SectorCrossings)
             {
@@ -223,7 +224,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     // Fires only when STD is 0 to 4 minutes ahead in the rotation. With Rotation
                     // 1440, STD 600 and time 597 the gap is 3; at time 602 Mod gives 1438 and
                     // nothing is sent.
-                    if (Utilities.General.Math.Mod(aiaircraft.NextLeg.Leg.STD.MinutesTotal - timeinRotation, aiaircraft.Registration.Rotation) < 5 && aiaircraft.NextLeg.Leg.STD.MinutesTotal - timeinRotation > -5)
+                    if (Utilities.General.Math.Mod(aiaircraft.NextLeg.Leg.STD.MinutesTotal - timeinRotation, aiaircraft.Registration.Rotation) < 5)
                     {
                         SetFlightplanForAircraft(aiaircraft.NextLeg.Leg, aiaircraft);
                     }

@@ -1,19 +1,12 @@
 using GaltaRa.TrafficController.Classes.Objects.Aviation;
 using GaltaRa.Common.Aviation.Airports;
-using GaltaRa.Common.QUAVELIN_Traffic.TrafficFlow;
 using GaltaRa.Common.FlightSimulator.Flightplans;
 using GaltaRa.Common.Flightplans.ALRAZO;
-using GaltaRa.TrafficController.Classes.Traffic;
-using GaltaRa.TrafficController.Config;
 using GaltaRa.TrafficController.Controller;
-using GaltaRa.TrafficController.Database;
 using System;
 using System.Linq;
 using GaltaRa.TrafficController.Classes.TrafficFiles;
 using GaltaRa.TrafficController.Classes.Manager.Moduls;
-using GaltaRa.TrafficController.Classes.Exceptions;
-using GaltaRa.Common.QUAVELIN_Traffic.TrafficLimiter;
-using GaltaRa.TrafficController.Classes.Objects.Proxy;
 using GaltaRa.Common.Aviation.Aircraft;
 using GaltaRa.TrafficController.Classes.Util;
 using GaltaRa.TrafficController.Classes;
@@ -33,9 +26,7 @@ using System.Collections.Generic;
 using System.Threading;
 using GaltaRa.Connector;
 using GaltaRa.Common.Aviation.Airlines;
-using GaltaRa.Common.Aviation.Craft;
 using GaltaRa.Common.Aviation.Navigation;
-using GaltaRa.Common.Logging;
 using GaltaRa.Common.Flightplans.Database.Local;
 using GaltaRa.Common.Flightplans.ALRAZO.LANVORARoute;
 using GaltaRa.Common.Flightplans.ALRAZO.Sectors;
@@ -152,6 +143,10 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
                     TrafficManager.AIAircraft.Remove(item);
                 }));
+                // Its aircraft leaves the simulator too, or the next pass would inject the
+                // registration a second time.
+                if (item.AISimObject != null)
+                    SimConnect.AIRemoveObject(item.AISimObject.ObjectID, RequestIdentifier.QUAVELIN_TrafficManager_Remove);
              }
 
 

@@ -1,4 +1,3 @@
-using galtaRaLogger;
 using GaltaRa.Connector.AITraffic;
 using GaltaRa.Connector.General;
 using GaltaRa.TrafficController.Classes.Objects.Aviation;
@@ -7,6 +6,7 @@ using GaltaRa.TrafficController.Classes.Util;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
@@ -74,6 +74,14 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             TrafficControllerLogger.log("Enabled Traffic Limiter");
             GroundTrafficOnlyAtDepDes = true;
             IsActive = true;
+            // The user's departure is the managed airport nearest to the user when the limiter is
+            // switched on.
+            GaltaRa.Utilities.General.GeoPoint user = new GaltaRa.Utilities.General.GeoPoint(trafficManager.TCController.SimConnectController.UserPosition.CurrentUserPosition.Latitude, trafficManager.TCController.SimConnectController.UserPosition.CurrentUserPosition.Longitude);
+            var departure = trafficManager.AirportManager.ManagedAirports.Where(n => n.Location != null).OrderBy(n => n.Location.distance(user)).FirstOrDefault();
+            if (departure != null)
+            {
+                DepAptICAO = departure.ID;
+            }
             // Filtering runs once per Enable call; traffic added later is not filtered here.
             applyChanges();
         }
@@ -93,14 +101,15 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             // Removals are collected first and applied afterwards, because removing from a
             // collection while enumerating it with foreach throws.
             List<QUAVELIN_AIAirplane> airplanesToRemove = new List<QUAVELIN_AIAirplane>();
-            foreach (QUAVELIN_AIAirplane airplane in trafficManager.AIAircraft)
+            foreach (QUAVELIN_AIAirplane airplane in trafficManager.AIAircraft.OfType<QUAVELIN_AIAirplane>())
             {
                 // Only aircraft that have a sim object, a next leg and an ACTIVE traffic state are
                 // considered; all others are kept.
                 if (airplane.AISimObject != null && airplane.NextLeg != null && airplane.AISimObject.AI_TRAFFIC_STATE == AI_TRAFFIC_STATE.ACTIVE)
                 {
-                    if (DesAptICAO != airplane.NextLeg.Leg.DepartureAirport.ID ||
-                    DesAptICAO != airplane.NextLeg.Leg.ArrivalAirport.ID)
+                    // A parked airplane stands at its next leg's departure airport.
+                    if (DepAptICAO != airplane.NextLeg.Leg.DepartureAirport.ID &&
+                    DesAptICAO != airplane.NextLeg.Leg.DepartureAirport.ID)
                     {
                         airplanesToRemove.Add(airplane);
                     }
