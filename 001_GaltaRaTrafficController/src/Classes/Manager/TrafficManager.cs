@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows.Threading;
 using GaltaRa.Common.Flightplans.ALRAZO.Sectors;
 using GaltaRa.Connector.Interface;
 using GaltaRa.Connector.SimObject;
@@ -19,7 +20,7 @@ namespace GaltaRa.TrafficController.Classes.Manager
     /// <summary>
     /// The traffic of one simulator session: the injectors, the airports and the AI objects, kept
     /// around the user's position. It is built on the UI thread once the simulator reports the
-    /// user's aircraft; the lists it holds are changed on that thread.
+    /// user's aircraft; the lists it holds are changed on that thread through Dispatcher.
     /// </summary>
     internal class TrafficManager
     {
@@ -37,6 +38,7 @@ namespace GaltaRa.TrafficController.Classes.Manager
 
         internal TCController TCController { get; }
         internal SimConnect_AIG SimConnect => this.TCController.SimConnectController.SimConnect;
+        internal Dispatcher Dispatcher { get; } = Dispatcher.CurrentDispatcher;
         internal AirportManager AirportManager { get; }
         internal ALRAZO_TrafficManager ALRAZO_TrafficManager { get; }
         internal BGL_TrafficManager BGL_TrafficManager { get; }

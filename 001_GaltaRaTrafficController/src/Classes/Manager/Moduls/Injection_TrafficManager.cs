@@ -140,7 +140,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 QUAVELIN_AISimObject_Aviation item = load[i];
                 // AIAircraft is changed through the application dispatcher with a synchronous
                 // Invoke, so the removal has happened before the loop continues.
-                Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
+                TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
                     TrafficManager.AIAircraft.Remove(item);
                 }));
                 // Its aircraft leaves the simulator too, or the next pass would inject the
@@ -211,7 +211,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                                         if (aiaircraft != null)
                                         {
-                                            Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
+                                            TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
                                                 TrafficManager.AIAircraft.Remove(aiaircraft);
                                             }));
                                         }
@@ -252,7 +252,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                                                 injectRegistration(aiaircraft, timeinRotation);
                                                 inFlightAircrafts.Add(aiaircraft);
-                                                Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                                                TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                                                 {
                                                     TrafficManager.AIAircraft.Add(aiaircraft);
                                                 }));
@@ -359,7 +359,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         // Both halves are removed and the merged entry is added in
                                         // one dispatcher call, so the collection never holds the
                                         // merge half-done.
-                                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                                        TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                                         {
                                             TrafficManager.AIAircraft.Remove(atc_aircraft);
                                             TrafficManager.AIAircraft.Remove(atc_sim_aircraft);
@@ -390,7 +390,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         if (aiaircraft.Registration == null)
                                         {
                                             SimConnect.AIRemoveObject(aiaircraft.AISimObject.ObjectID, RequestIdentifier.QUAVELIN_TrafficManager_Remove);
-                                            Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                                            TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                                             {
                                                 TrafficManager.AIAircraft.Remove(aiaircraft);
                                             }));
@@ -432,7 +432,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                     foreach(QUAVELIN_AISimObject_Aviation aiaircraft in del)
                     {
-                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                        TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                         {
                             TrafficManager.AIAircraft.Remove(aiaircraft);
                         }));
@@ -440,7 +440,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                     foreach (QUAVELIN_AISimObject_Aviation aiaircraft in del_old)
                     {
-                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                        TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                         {
                             TrafficManager.AIAircraft.Remove(aiaircraft);
                         }));
@@ -579,7 +579,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             // injection.
             if (this.TrafficManager.AIAircraft.Contains(aiaircraft))
             {
-                Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
+                TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
                     this.TrafficManager.AIAircraft.Remove(aiaircraft);
                 }));
             }

@@ -121,7 +121,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 trafficManager.SimConnect.AIRemoveObject(airplane.AISimObject.ObjectID, RequestIdentifier.RAIN_RECT);
                 // Invoke blocks until the UI thread has removed the entry, so the list and the sim
                 // stay in step per aircraft.
-                Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new ThreadStart(delegate
+                trafficManager.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new ThreadStart(delegate
                 {
                     trafficManager.AIAircraft.Remove(airplane);
                 }));
@@ -141,7 +141,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             foreach (QUAVELIN_AIGroundVehicle vehicle in vehiclesToRemove)
             {
                 trafficManager.SimConnect.AIRemoveObject(vehicle.AISimObject.ObjectID, RequestIdentifier.RAIN_RECT);
-                Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(delegate
+                trafficManager.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(delegate
                 {
                     trafficManager.AIGroundVehicles.Remove(vehicle);
                 }));
