@@ -1,19 +1,12 @@
 using GaltaRa.TrafficController.Classes.Objects.Aviation;
 using GaltaRa.Common.Aviation.Airports;
-using GaltaRa.Common.QUAVELIN_Traffic.TrafficFlow;
 using GaltaRa.Common.FlightSimulator.Flightplans;
 using GaltaRa.Common.Flightplans.ALRAZO;
-using GaltaRa.TrafficController.Classes.Traffic;
-using GaltaRa.TrafficController.Config;
 using GaltaRa.TrafficController.Controller;
-using GaltaRa.TrafficController.Database;
 using System;
 using System.Linq;
 using GaltaRa.TrafficController.Classes.TrafficFiles;
 using GaltaRa.TrafficController.Classes.Manager.Moduls;
-using GaltaRa.TrafficController.Classes.Exceptions;
-using GaltaRa.Common.QUAVELIN_Traffic.TrafficLimiter;
-using GaltaRa.TrafficController.Classes.Objects.Proxy;
 using GaltaRa.Common.Aviation.Aircraft;
 using GaltaRa.TrafficController.Classes.Util;
 using GaltaRa.TrafficController.Classes;
@@ -33,9 +26,7 @@ using System.Collections.Generic;
 using System.Threading;
 using GaltaRa.Connector;
 using GaltaRa.Common.Aviation.Airlines;
-using GaltaRa.Common.Aviation.Craft;
 using GaltaRa.Common.Aviation.Navigation;
-using GaltaRa.Common.Logging;
 using GaltaRa.Common.Flightplans.Database.Local;
 using GaltaRa.Common.Flightplans.ALRAZO.LANVORARoute;
 using GaltaRa.Common.Flightplans.ALRAZO.Sectors;
@@ -149,9 +140,13 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 QUAVELIN_AISimObject_Aviation item = load[i];
                 // AIAircraft is changed through the application dispatcher with a synchronous
                 // Invoke, so the removal has happened before the loop continues.
-                Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
+                TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
                     TrafficManager.AIAircraft.Remove(item);
                 }));
+                // Its aircraft leaves the simulator too, or the next pass would inject the
+                // registration a second time.
+                if (item.AISimObject != null)
+                    SimConnect.AIRemoveObject(item.AISimObject.ObjectID, RequestIdentifier.QUAVELIN_TrafficManager_Remove);
              }
 
 
@@ -216,7 +211,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                                         if (aiaircraft != null)
                                         {
-                                            Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
+                                            TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
                                                 TrafficManager.AIAircraft.Remove(aiaircraft);
                                             }));
                                         }
@@ -257,7 +252,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                                                 injectRegistration(aiaircraft, timeinRotation);
                                                 inFlightAircrafts.Add(aiaircraft);
-                                                Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                                                TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                                                 {
                                                     TrafficManager.AIAircraft.Add(aiaircraft);
                                                 }));
@@ -364,7 +359,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         // Both halves are removed and the merged entry is added in
                                         // one dispatcher call, so the collection never holds the
                                         // merge half-done.
-                                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                                        TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                                         {
                                             TrafficManager.AIAircraft.Remove(atc_aircraft);
                                             TrafficManager.AIAircraft.Remove(atc_sim_aircraft);
@@ -395,7 +390,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         if (aiaircraft.Registration == null)
                                         {
                                             SimConnect.AIRemoveObject(aiaircraft.AISimObject.ObjectID, RequestIdentifier.QUAVELIN_TrafficManager_Remove);
-                                            Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                                            TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                                             {
                                                 TrafficManager.AIAircraft.Remove(aiaircraft);
                                             }));
@@ -437,7 +432,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                     foreach(QUAVELIN_AISimObject_Aviation aiaircraft in del)
                     {
-                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                        TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                         {
                             TrafficManager.AIAircraft.Remove(aiaircraft);
                         }));
@@ -445,7 +440,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                     foreach (QUAVELIN_AISimObject_Aviation aiaircraft in del_old)
                     {
-                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
+                        TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() =>
                         {
                             TrafficManager.AIAircraft.Remove(aiaircraft);
                         }));
@@ -584,7 +579,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             // injection.
             if (this.TrafficManager.AIAircraft.Contains(aiaircraft))
             {
-                Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
+                TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
                     this.TrafficManager.AIAircraft.Remove(aiaircraft);
                 }));
             }
