@@ -124,7 +124,7 @@ namespace GaltaRa.Tests.Traffic
             this.pass();
         }
 
-        [Fact]
+        [WpfFact]
         public void PackInjectsItsAircraftInFlightOrParkedAsTheScheduleSays()
         {
             this.injectPack();
@@ -142,7 +142,7 @@ namespace GaltaRa.Tests.Traffic
             }
         }
 
-        [Fact]
+        [WpfFact]
         public void LimiterRemovesParkedAirplanesAwayFromItsAirports()
         {
             this.trafficManager.AirportManager.ManagedAirports.Add(new QUAVELIN_Airport("EDDS") { Location = this.edds.Location });
@@ -169,7 +169,7 @@ namespace GaltaRa.Tests.Traffic
             Assert.Equal(new[] { "D-EDDF", "D-EDDS", "D-HELI" }, this.trafficManager.AIAircraft.Where(n => n.Registration != null).Select(n => n.Registration.Registration));
         }
 
-        [Fact]
+        [WpfFact]
         public void ServiceListsTheInjectedTrafficAndRemovesAnObject()
         {
             this.injectPack();
