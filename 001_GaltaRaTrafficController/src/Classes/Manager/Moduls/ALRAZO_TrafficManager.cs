@@ -456,6 +456,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 {
                     int timeInRotation = TrafficManager.SimTimeInRotation(aiaircraft.Registration.Rotation);
 
+                    // Back at the gate after a flight: the actual arrival is recorded.
+                    if (aiaircraft.ATD != null && aiaircraft.ATA == null)
+                    {
+                        aiaircraft.ATA = new FSTime(timeInRotation, aiaircraft.Registration.Rotation, aiaircraft.ATD.FSTimeFormat);
+                    }
+
                     // The aircraft is still before its scheduled arrival and has no actual
                     // arrival, so there is nothing to do yet.
                     if (aiaircraft.CurrentLeg != null && aiaircraft.ATA == null && aiaircraft.CurrentLeg.Leg.STA.MinutesTotal > timeInRotation)
@@ -671,7 +677,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             if(aiaircraft.AISimObject != null)
             {
                 int timeInRotation = TrafficManager.SimTimeInRotation(aiaircraft.Registration.Rotation);
-                if (aiaircraft.HelicopterStatus == AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_STOPED || aiaircraft.HelicopterStatus == AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_RUNNING_AFTER_LANDING)
+                if (aiaircraft.HelicopterStatus == AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_INIT || aiaircraft.HelicopterStatus == AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_RUNNING_AFTER_LANDING)
                 {
                     aiaircraft.HelicopterStatus = AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_STOPED;
                     aiaircraft.PreparForParking();
@@ -700,13 +706,13 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                     // Engines start when STD is less than one minute away; takeoff follows once
                     // STD is reached.
-                    if (aiaircraft.NextLeg.Leg.STD.MinutesTotal - timeInRotation < 1 && aiaircraft.CurrentLeg != aiaircraft.NextLeg && aiaircraft.HelicopterStatus == AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_STOPED)
+                    if (GaltaRa.Utilities.General.Math.Mod(aiaircraft.NextLeg.Leg.STD.MinutesTotal - timeInRotation, aiaircraft.Registration.Rotation) < 1 && aiaircraft.CurrentLeg != aiaircraft.NextLeg && aiaircraft.HelicopterStatus == AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_STOPED)
                     {
                         aiaircraft.HelicopterStatus = AI_HELICOPTER_TRAFFIC_STATUS.ON_GROUND_RUNNING_BEFORE_TAKEOFF;
                         aiaircraft.PreparForTakeoff();
                         return;
                     }
-                    else if (aiaircraft.NextLeg.Leg.STD.MinutesTotal - timeInRotation <= 0 && aiaircraft.CurrentLeg != aiaircraft.NextLeg && aiaircraft.HelicopterStatus != AI_HELICOPTER_TRAFFIC_STATUS.FLYING_TAKEOFF)
+                    else if (GaltaRa.Utilities.General.Math.Mod(aiaircraft.NextLeg.Leg.STD.MinutesTotal - timeInRotation, aiaircraft.Registration.Rotation) <= 0 && aiaircraft.CurrentLeg != aiaircraft.NextLeg && aiaircraft.HelicopterStatus != AI_HELICOPTER_TRAFFIC_STATUS.FLYING_TAKEOFF)
                     {
                         // Single throws when the departure airport is not managed or is listed
                         // twice. This method has no catch.

@@ -195,6 +195,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 {
                     int timeinRotation = TrafficManager.SimTimeInRotation(aiaircraft.Registration.Rotation);
 
+                    // Back at the gate after a flight: the actual arrival is recorded.
+                    if (aiaircraft.ATD != null && aiaircraft.ATA == null)
+                    {
+                        aiaircraft.ATA = new FSTime(timeinRotation, aiaircraft.Registration.Rotation, aiaircraft.ATD.FSTimeFormat);
+                    }
+
                     // While the current leg has no ATA and its STA is still ahead in the rotation,
                     // the next leg is not prepared.
                     if(aiaircraft.CurrentLeg != null && aiaircraft.ATA == null && aiaircraft.CurrentLeg.Leg.STA.MinutesTotal > timeinRotation)

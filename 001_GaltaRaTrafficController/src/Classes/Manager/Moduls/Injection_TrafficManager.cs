@@ -339,13 +339,15 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                             case (AircraftCategory.Helicopter):
 
                                                 {
-                                                    // A helicopter keeps its pad, waypoints and status
-                                                    // from the placeholder, so its ground or flight
-                                                    // logic continues where it was.
+                                                    // A helicopter keeps its pad, waypoints, status and
+                                                    // waypoint wait from the placeholder, so its ground
+                                                    // or flight logic continues where it was.
                                                     injectaircraft = new QUAVELIN_AIHelicopter(atc_sim_aircraft.AISimObject as AISimObject_Helicopter, atc_aircraft.Registration, SimConnect);
                                                     (injectaircraft as QUAVELIN_AIHelicopter).HeliPad = ((atc_aircraft as QUAVELIN_AIHelicopter).HeliPad);
                                                     (injectaircraft as QUAVELIN_AIHelicopter).Waypoints = ((atc_aircraft as QUAVELIN_AIHelicopter).Waypoints);
                                                     (injectaircraft as QUAVELIN_AIHelicopter).HelicopterStatus = ((atc_aircraft as QUAVELIN_AIHelicopter).HelicopterStatus);
+                                                    (injectaircraft as QUAVELIN_AIHelicopter).waypointIDWithSpecialOperation = ((atc_aircraft as QUAVELIN_AIHelicopter).waypointIDWithSpecialOperation);
+                                                    (injectaircraft as QUAVELIN_AIHelicopter).waypointTakeoffTime = ((atc_aircraft as QUAVELIN_AIHelicopter).waypointTakeoffTime);
                                                     injectaircraft.SimObjectInfo = TrafficManager.TCController.simObjectInfos.Where(n => n.Contains(injectaircraft.AISimObject.TITLE)).First();
                                                     break;
                                                 }
