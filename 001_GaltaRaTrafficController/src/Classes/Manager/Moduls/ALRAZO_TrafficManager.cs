@@ -535,8 +535,6 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 else if (aiaircraft.QUAVELIN_AircraftStatus == QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.FLYING_DEPLOY_AIR2AIRBOOM && aiaircraft.AISimObject != null)
                 {
                     deployAir2AirBoom(aiaircraft);
-                    // This rebuild runs after the one inside deployAir2AirBoom and replaces that
-                    // list.
                     setWaypointsForAircraft(aiaircraft.CurrentLeg.Leg.LANVORARoute, aiaircraft, aiaircraft.nextWaypointIndex);
                     aiaircraft.QUAVELIN_AircraftStatus = QUAVELIN_AIRCRAFT_TRAFFIC_STATUS.DEFAULT_ENGINE;
                 }
@@ -933,14 +931,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             TrafficControllerLogger.logStackTrace(simObject.Registration + ": Deploy Air2Air Boom");
             // Writes 1 to the boom animation value; retract writes 0.
             SimConnect.SetDataOnSimObject(SetDataIdentifier.AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED, simObject.AISimObject.ObjectID, 0, Convert.ToInt32(1));
-            setWaypointsForAircraft(simObject.CurrentLeg.Leg.LANVORARoute, simObject as QUAVELIN_AIAirplane, simObject.waypointIDWithSpecialOperation);
         }
 
         private void retractAir2AirBoom(QUAVELIN_AISimObject_Aviation simObject)
         {
             TrafficControllerLogger.logStackTrace(simObject.Registration + ": Retract Air2Air Boom");
             SimConnect.SetDataOnSimObject(SetDataIdentifier.AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED, simObject.AISimObject.ObjectID, 0, Convert.ToInt32(0));
-            setWaypointsForAircraft(simObject.CurrentLeg.Leg.LANVORARoute, simObject as QUAVELIN_AIAirplane, simObject.waypointIDWithSpecialOperation);
         }
 
         #endregion
