@@ -93,48 +93,14 @@ namespace GaltaRa.TrafficController.Controller
             Environment.Exit(0);
         }
 
-        /// <summary>
-        /// Hands the loaded packs the injectors do not manage yet to them and lets them run. Before
-        /// the simulator has loaded there is nothing to inject into; SimLoaded injects then.
-        /// </summary>
         internal void InjectTraffic()
         {
-            if (this.TrafficManager == null)
-            {
-                return;
-            }
-
-            ALRAZO_TrafficManager alrazo = this.TrafficManager.ALRAZO_TrafficManager;
-            foreach (ALRAZOPack pack in this.ALRAZOPacks.Where(n => !alrazo.ManagedPacks.Contains(n)).ToList())
-            {
-                alrazo.AddNewPack(pack);
-            }
-            BGL_TrafficManager bgl = this.TrafficManager.BGL_TrafficManager;
-            foreach (BGLPack pack in this.BGLPacks.Where(n => !bgl.ManagedPacks.Contains(n)).ToList())
-            {
-                bgl.AddNewPack(pack);
-            }
-            alrazo.ReStart();
-            bgl.ReStart();
+            this.TrafficManager?.InjectTraffic();
         }
 
-        /// <summary>
-        /// Stops the ALRAZO injector and takes its aircraft out of the simulator and the traffic list.
-        /// </summary>
         internal void RemoveALRAZOTraffic()
         {
-            if (this.TrafficManager == null)
-            {
-                return;
-            }
-
-            ALRAZO_TrafficManager alrazo = this.TrafficManager.ALRAZO_TrafficManager;
-            alrazo.Stop();
-            foreach (QUAVELIN_AISimObject_Aviation aircraft in this.TrafficManager.AIAircraft.Where(n => n.Injection_TrafficManager == alrazo && n.AISimObject != null).ToList())
-            {
-                this.TrafficManager.SimConnect.AIRemoveObject(aircraft.AISimObject.ObjectID, RequestIdentifier.QUAVELIN_TrafficManager_Remove);
-            }
-            alrazo.ResetTrafficInjection();
+            this.TrafficManager?.RemoveALRAZOTraffic();
         }
 
         /// <summary>
