@@ -16,6 +16,8 @@ using GaltaRa.Connector.General;
 using GaltaRa.Connector.Interface.P3D;
 using GaltaRa.Connector.SimObject;
 using GaltaRa.Connector.Time;
+using GaltaRa.Databases.Airports;
+using GaltaRa.Common.FlightSimualator.SceneryBGL;
 using GaltaRa.TrafficController.Classes.Cache;
 using GaltaRa.TrafficController.Classes.Manager;
 using GaltaRa.TrafficController.Classes.Manager.Moduls;
@@ -64,6 +66,10 @@ namespace GaltaRa.Tests.Traffic
             this.tcc.FSType = FSType.P3DV5;
             this.tcc.ALRAZOPacks = new ObservableCollection<ALRAZOPack>();
             this.tcc.BGLPacks = new ObservableCollection<BGLPack>();
+            AirportDB airportDB = new AirportDB();
+            airportDB.Open();
+            set(this.tcc, "airportDB", airportDB);
+            this.tcc.airportBGLInfos = new List<AirportBGLInfo>();
             this.tcc.simObjectInfos = new List<SimObjectInfo>() { new SimObjectInfo() { Fltsims = new FltsimInfoList() { new FltsimInfo() { Title = "A320 Lufthansa" } }, ContactPoints = new ContactPointInfoList(), InteractionPoints = new InteractionPointInfoList() } };
 
             uint user = this.simulator.UserObjectID;
