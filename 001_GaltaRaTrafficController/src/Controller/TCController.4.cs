@@ -118,6 +118,7 @@ namespace GaltaRa.TrafficController.Controller
             {
                 this.TrafficManager.SimConnect.AIRemoveObject(vehicle.AISimObject.ObjectID, RequestIdentifier.AIRCRAFT);
                 this.TrafficManager.AIGroundVehicles.Remove(vehicle);
+                vehicle.AssignedAirport.Vehicles.Remove(vehicle);
             }
         }
 

@@ -1,23 +1,21 @@
-using System;
-using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using GaltaRa.Common.Aviation.Weather;
 using GaltaRa.Common.FlightSimualator.SceneryBGL;
 using GaltaRa.Common.FlightSimulator.Flightplans;
 using GaltaRa.Common.FlightSimulator.Times;
-using GaltaRa.Connector.General;
-using GaltaRa.Connector.Interface;
-using GaltaRa.Connector.Interface.P3D;
 using GaltaRa.Connector.SimObject;
 using GaltaRa.TrafficController.Classes.Manager.Moduls;
 using GaltaRa.TrafficController.Classes.Objects.AirportOperations;
 using GaltaRa.TrafficController.Classes.Objects.Airports;
-using GaltaRa.TrafficController.Classes.Objects.Airports.AirportTraffic;
 using GaltaRa.TrafficController.Classes.Objects.Airports.GroundVehicles;
-using GaltaRa.TrafficController.Classes.Objects.Airports.Humans;
 using GaltaRa.TrafficController.Classes.Objects.Aviation;
-using GaltaRa.TrafficController.Classes.TrafficFiles;
 using GaltaRa.TrafficController.Controller;
+using GaltaRa.TrafficController.Properties;
+using GaltaRa.Databases.Combined;
+using GaltaRa.Tests.Traffic;
+using GaltaRa.Utilities.FlightSimulator;
 using Microsoft.FlightSimulator.SimConnect;
 using Xunit;
 
@@ -27,14 +25,14 @@ namespace GaltaRa.Tests.Airports
     /// Airport EDDX from a scenery file made here: a vehicle road from point 1 east over 2 to 5
     /// and south to 6, where the parking path of stand PARKING 1 (a ramp without jetway, facing
     /// south) starts; a taxiway 1-0-6, shorter than the road; a vehicle parking place right in
-    /// front of the stand.
+    /// front of the stand. The traffic sessions get it as EDDF.
     /// </summary>
     [Collection("Simulator")]
     public class GroundOperationsTests
     {
         private static readonly double[,] points = { { 50.0000, 8.0000 }, { 50.0010, 8.0000 }, { 50.0010, 8.0010 }, { 50.0010, 8.0020 }, { 50.0010, 8.0030 }, { 50.0010, 8.0040 }, { 50.0000, 8.0030 } };
 
-        private static QUAVELIN_Airport airport()
+        private static AirportBGLInfo scenery(string icao)
         {
             byte[] taxiPoints = SceneryBGLTests.Subrecord(0x001A, 7, w =>
             {
@@ -69,7 +67,12 @@ namespace GaltaRa.Tests.Airports
                     w.Write(new byte[8]);
                 }
             });
-            AirportBGLInfo info = AirportBGLInfo.Read(SceneryBGLTests.WriteFile(SceneryBGLTests.AirportRecord(taxiPoints.Concat(stands).Concat(paths).ToArray())), true).Single();
+            return AirportBGLInfo.Read(SceneryBGLTests.WriteFile(SceneryBGLTests.AirportRecord(taxiPoints.Concat(stands).Concat(paths).ToArray(), icao)), true).Single();
+        }
+
+        private static QUAVELIN_Airport airport()
+        {
+            AirportBGLInfo info = scenery("EDDX");
             QUAVELIN_Airport airport = new QUAVELIN_Airport(info.ICAO);
             airport.AddBGL(info);
             airport.ReadAirportBGLRecord();
@@ -108,107 +111,136 @@ namespace GaltaRa.Tests.Airports
             airport.METAR = new METAR_NOAA("EDDX 121150Z 24012KT 6000 +TSRA 12/09 Q1012");
             Assert.Equal(AIRPORT_WEATHER_STATUS.CLOSED, airport.AirportWeatherStatus);
             Assert.True(airport.IsClosed);
+
+            airport.METAR = new METAR_NOAA("EDDX 121250Z 24012KT CAVOK 12/09 Q1012");
+            Assert.Equal(AIRPORT_WEATHER_STATUS.OPEN, airport.AirportWeatherStatus);
+            Assert.False(airport.IsClosed);
         }
 
         /// <summary>
-        /// ManageGroundOperations needs WPF's dispatcher, which does not run here, so the test takes
-        /// the steps of its cycles for one stand: the aircraft gets its stand, a turnaround and the
-        /// vehicles it needs 45 minutes before departure; the vehicles left at the pushback go home.
+        /// The traffic session at Frankfurt (TrafficTests) with service vehicles switched on, the
+        /// injection past its first passes and the simulator reporting this scenery's airport under
+        /// the name EDDF, which AirportDB holds.
         /// </summary>
-        [Fact]
-        public void AircraftOnItsStandGetsItsVehiclesWhichGoHomeAfterThePushback()
+        private static TrafficTests session(FSType fsType)
         {
-            Simulator simulator = new Simulator();
-            Simulator.Current = simulator;
-            SimConnect_P3D simConnect = new SimConnect_P3D();
-            simConnect.Connect(IntPtr.Zero, 0x4032);
-            simConnect.SubscribeToSystemEvent(EventIdentifier.TrafficController_1sec, "1sec");
-            AICollector collector = new AICollector(simConnect);
-            simConnect.RecvAssignedObjectId += (s, e) => AirportManager.BindCreatedObject(simConnect, collector, e as RECV_ASSIGNED_OBJECT_ID);
-            Action oneSecond = () =>
-            {
-                simulator.TriggerEvent("1sec");
-                simConnect.ReceiveMessage();
-            };
-            QUAVELIN_Airport airport = GroundOperationsTests.airport();
-            QUAVELIN_ParkingSpot stand = airport.ParkingSpots.OfType<QUAVELIN_ParkingSpot>().Single(n => n.Number == 1);
+            TrafficTests session = new TrafficTests();
+            session.tcc.FSType = fsType;
+            session.tcc.airportBGLInfos.Add(scenery("EDDF"));
+            session.trafficManager.ALRAZO_TrafficManager.Stop();
+            session.trafficManager.BGL_TrafficManager.Stop();
+            session.trafficManager.AirportManager.blockManageGroudOps = false;
+            Settings.Default.QUAVELIN_AIRPORTMANAGER_USEVEHICLES = true;
+            session.simulator.AddAirport("EDDF");
+            return session;
+        }
 
-            // The fleet at the start of the road, created as the spawn loop creates it.
-            QUAVELIN_AIGroundVehicle_Stairs stairs = new QUAVELIN_AIGroundVehicle_Stairs(airport, simConnect) { Title = "VEH_Stairs" };
-            QUAVELIN_AIGroundVehicle_Fuerltruck fuel = new QUAVELIN_AIGroundVehicle_Fuerltruck(airport, simConnect) { Title = "VEH_Fuel_Truck" };
-            QUAVELIN_AIGroundVehicle_RampAgent car = new QUAVELIN_AIGroundVehicle_RampAgent(airport, simConnect) { Title = "VEH_Ramp_Agent_Car" };
-            string agent = MSFSFltsimTitleBuilder.GetTitle(HUMAN_TYPE.RAMP_AGENT, "Summer", "EDDX", new Random(1));
-            car.RampAgent_Human = new QUAVELIN_AIHuman_RampAgent(car, simConnect) { Title = agent };
-            foreach (QUAVELIN_AIGroundVehicle vehicle in new QUAVELIN_AIGroundVehicle[] { stairs, fuel, car })
+        /// <summary>
+        /// One second of the simulator: its replies while the simulation is paused, then its tick
+        /// with the simulation running, and the ground operations cycle that tick starts.
+        /// </summary>
+        private static void cycle(TrafficTests session)
+        {
+            SimConnectController scc = session.tcc.SimConnectController;
+            session.oneSecond();
+            TrafficTests.set(scc, "SimulationPaused", false);
+            session.oneSecond();
+            TrafficTests.set(scc, "SimulationPaused", true);
+            FieldInfo busy = typeof(AirportManager).GetField("manageGroundOpsInProgress", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.True(SpinWait.SpinUntil(() => !(bool)busy.GetValue(session.trafficManager.AirportManager), 10000));
+        }
+
+        /// <summary>
+        /// HB-JLA, 165 seats, parked on PARKING 1 in the given state, leaving at 07:00, 20 minutes
+        /// from now. The simulator moves each vehicle to where it was sent.
+        /// </summary>
+        private static QUAVELIN_AIAirplane parked(TrafficTests session, string state)
+        {
+            uint objectID = session.simulator.AddObject(SIMCONNECT_SIMOBJECT_TYPE.AIRCRAFT, "A320 Lufthansa", "HB-JLA");
+            session.simulator.Set(objectID, "PLANE LATITUDE", 49.9996);
+            session.simulator.Set(objectID, "PLANE LONGITUDE", 8.0030);
+            session.simulator.Set(objectID, "PLANE HEADING DEGREES TRUE", 180.0);
+            session.simulator.Set(objectID, "SIM ON GROUND", 1);
+            session.simulator.Set(objectID, "AI TRAFFIC STATE", state);
+            session.simulator.Set(objectID, "AI TRAFFIC ASSIGNED PARKING", "Ramp 1, medium");
+            session.oneSecond();
+            Registration_Schedule registration = new Registration_Schedule("HB-JLA", new Variation_Installed("A320 Lufthansa", new CombinedDB()["Airbus A320 Neo Asobo"], null, new Flightplan_Installed().Schedule)) { Rotation = 10080 };
+            Leg arrival = new Leg(registration) { STD = new FSTime(300, 10080), STA = new FSTime(360, 10080) };
+            arrival.Flight_Following = new Leg(registration) { STD = new FSTime(420, 10080), STA = new FSTime(480, 10080), Flight_Prevoius = arrival };
+            QUAVELIN_AISimObject_Aviation reported = session.trafficManager.AIAircraft.Single();
+            QUAVELIN_AIAirplane aircraft = new QUAVELIN_AIAirplane(reported.AISimObject as AISimObject_Airplane, registration, session.simConnect);
+            aircraft.SetupCurrentLeg(arrival);
+            aircraft.SetupNextLeg(arrival.Flight_Following);
+            session.trafficManager.AIAircraft.Remove(reported);
+            session.trafficManager.AIAircraft.Add(aircraft);
+            for (int i = 0; i < 4; i++)
             {
-                vehicle.InjectionLocation = point(airport, 1).Location;
-                airport.Vehicles.Add(vehicle);
-                QUAVELIN_GroundVehicle.Requested(vehicle, simConnect);
-                simConnect.AICreateSimulatedObject(vehicle.Title, new DATA_INITPOSITION { Latitude = points[1, 0], Longitude = points[1, 1], OnGround = 1 }, REQUEST_IDENTIFIER_QUAVELIN.REQUEST_ADD_SIMOBJECT_GROUNDVEHICLE);
+                cycle(session);
+                foreach (QUAVELIN_AIGroundVehicle vehicle in session.trafficManager.AIGroundVehicles.Where(n => n.AISimObject != null && n.FinalPosition != null))
+                {
+                    session.simulator.Set(vehicle.AISimObject.ObjectID, "PLANE LATITUDE", vehicle.FinalPosition.getLAT());
+                    session.simulator.Set(vehicle.AISimObject.ObjectID, "PLANE LONGITUDE", vehicle.FinalPosition.getLON());
+                }
             }
 
-            // An aircraft on the stand after its arrival; on the ground for 60 minutes, so it needs fuel.
-            uint objectID = simulator.AddObject(SIMCONNECT_SIMOBJECT_TYPE.AIRCRAFT, "A320 Lufthansa", "D-AIPA");
-            simulator.Set(objectID, "PLANE LATITUDE", 49.9996);
-            simulator.Set(objectID, "PLANE LONGITUDE", 8.0030);
-            simulator.Set(objectID, "PLANE HEADING DEGREES TRUE", 180.0);
-            simulator.Set(objectID, "SIM ON GROUND", 1);
-            simulator.Set(objectID, "AI TRAFFIC STATE", "ENGINE_SHUTDOWN");
-            simulator.Set(objectID, "AI TRAFFIC ASSIGNED PARKING", "Ramp 1, medium");
-            oneSecond();
-            Registration_Schedule registration = new Registration_Schedule("D-AIPA", new Variation_Installed("A320 Lufthansa", null, null, new Flightplan_Installed().Schedule)) { Rotation = 1440 };
-            Leg arrival = new Leg(registration) { STD = new FSTime(480, 1440), STA = new FSTime(540, 1440) };
-            Leg departure = new Leg(registration) { STD = new FSTime(600, 1440), STA = new FSTime(660, 1440), Flight_Prevoius = arrival };
-            QUAVELIN_AIAirplane aircraft = new QUAVELIN_AIAirplane(collector.AIObjects.OfType<AISimObject_Airplane>().Single(), registration, simConnect);
+            // Seven vehicles started on five road segments; the agent's car and the agent, the ramp
+            // worker, the docked stairs and the pilot serve the aircraft; all passengers are off.
+            QUAVELIN_Turnaround turnaround = aircraft.AssingedParking.Turnaround;
+            Assert.Equal(7, aircraft.ManagedAirport.Vehicles.Count);
+            Assert.Equal(5, aircraft.ManagedAirport.Taxiways.Count(n => n.Type == 6));
+            Assert.True(turnaround.RampAgent_Human.Spawned && turnaround.RampWorker_Vehicle != null && turnaround.FirstFrontStairs.Docked && aircraft.Pilot.Spawned);
+            Assert.Same(turnaround.RampAgent_Vehicle, aircraft.AssingedParking.VehicleParkingSpot_InnerRight.Vehicle);
+            Assert.Equal(165, turnaround.TotalPaxDeboarded);
+            return aircraft;
+        }
 
-            AirportManager.AssignParkingSpots(airport, new[] { aircraft }.ToList<QUAVELIN_AISimObject_Aviation>());
-            Assert.Same(aircraft, stand.AssignedSimObject);
-            stand.Turnaround = new QUAVELIN_Turnaround(aircraft, new QUAVELIN_Leg(arrival), new QUAVELIN_Leg(departure), TURNAROUND_TYPE.FULL_SERVIVE);
-            airport.SetupVehicleCount(1);
-            Assert.True(stand.Turnaround.RequiresRampAgent(45) && stand.Turnaround.RequiresFrontStairs() && stand.Turnaround.RequiresFuel(45) && stand.Turnaround.IsReadyForFuel(45));
-            AirportManager.SendRampAgentToGate(aircraft);
-            AirportManager.SendFirstFrontStairsToGate(aircraft);
-            AirportManager.SendFuelTruckToGate(aircraft);
-
-            // Each drives along the road and the stand's entry to its place at the aircraft.
-            Assert.Equal(new object[] { car, stairs, fuel }, new object[] { stand.Turnaround.RampAgent_Vehicle, stand.Turnaround.FirstFrontStairs, stand.Turnaround.Fuerltruck });
-            foreach (QUAVELIN_AIGroundVehicle vehicle in new QUAVELIN_AIGroundVehicle[] { stairs, fuel, car })
-            {
-                SIMCONNECT_DATA_WAYPOINT[] route = waypoints(simulator, vehicle);
-                Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }.Select(n => points[n, 1]), route.Take(6).Select(n => Math.Round(n.Longitude, 4)));
-                Assert.Equal(vehicle.FinalPosition.getLAT(), route.Last().Latitude);
-                Assert.Same(stand, vehicle.ParkingSpot);
-            }
-            Assert.True(stand.VehicleParkingSpot_InnerRight.Location.distance(car.FinalPosition) < QUAVELIN_ParkingSpot.Metre);
-            Assert.Same(car, stand.VehicleParkingSpot_InnerRight.Vehicle);
-
-            // At its place the ramp agent gets out.
-            foreach (QUAVELIN_AIGroundVehicle vehicle in new QUAVELIN_AIGroundVehicle[] { stairs, car })
-            {
-                simulator.Set(vehicle.AISimObject.ObjectID, "PLANE LATITUDE", vehicle.FinalPosition.getLAT());
-                simulator.Set(vehicle.AISimObject.ObjectID, "PLANE LONGITUDE", vehicle.FinalPosition.getLON());
-            }
-            oneSecond();
-            Assert.True(car.RampAgent_Human.Spawned);
-            Assert.Same(car.RampAgent_Human, stand.Turnaround.RampAgent_Human);
-            Assert.Contains(simulator.Sent, n => (string)n[0] == "AICreateSimulatedObject" && (string)n[1] == agent);
+        [WpfFact]
+        public void ParkedAircraftGetsItsTurnaroundThroughTheTickAndItsVehiclesGoHomeAfterThePushback()
+        {
+            TrafficTests session = GroundOperationsTests.session(FSType.MSFS2020);
+            QUAVELIN_AIAirplane aircraft = parked(session, "ENGINE_SHUTDOWN");
+            QUAVELIN_ParkingSpot stand = aircraft.AssingedParking;
+            QUAVELIN_Turnaround turnaround = stand.Turnaround;
+            QUAVELIN_AIGroundVehicle stairs = turnaround.FirstFrontStairs;
 
             // Pushback: the stairs go home, the agent back to the car; then the stand is free.
-            simulator.Set(objectID, "AI TRAFFIC STATE", "AIRCRAFT_PUSHBACK");
-            oneSecond();
-            AirportManager.AssignParkingSpots(airport, new[] { aircraft }.ToList<QUAVELIN_AISimObject_Aviation>());
-            stand.Turnaround.FirstFrontStairs.SetInactiveDuty();
-            AirportManager.ReturnRampAgentToCar(stand);
+            session.simulator.Set(aircraft.AISimObject.ObjectID, "AI TRAFFIC STATE", "AIRCRAFT_PUSHBACK");
+            cycle(session);
             Assert.Equal(VEHICLE_OPERTAION_STATE.RETURNING, stairs.Operateion_State);
-            Assert.Equal(new[] { 6, 5, 4, 3, 2, 1, 1 }.Select(n => points[n, 1]), waypoints(simulator, stairs).Select(n => Math.Round(n.Longitude, 4)));
-            Assert.Equal(VEHICLE_OPERTAION_STATE.STAND_BY, car.Operateion_State);
+            Assert.Equal(stairs.InjectionLocation.getLON(), waypoints(session.simulator, stairs).Last().Longitude, 6);
+            Assert.Equal(VEHICLE_OPERTAION_STATE.STAND_BY, turnaround.RampAgent_Vehicle.Operateion_State);
             Assert.Same(stand, aircraft.AssingedParking);
 
-            simulator.Set(objectID, "AI TRAFFIC STATE", "START_TAXI");
-            oneSecond();
-            AirportManager.AssignParkingSpots(airport, new[] { aircraft }.ToList<QUAVELIN_AISimObject_Aviation>());
+            session.simulator.Set(aircraft.AISimObject.ObjectID, "AI TRAFFIC STATE", "START_TAXI");
+            cycle(session);
             Assert.Null(stand.AssignedSimObject);
+            Assert.Null(stand.Turnaround);
             Assert.Null(aircraft.AssingedParking);
+        }
+
+        [WpfFact]
+        public void Prepar3DAircraftOnItsStandGetsItsTurnaround()
+        {
+            parked(GroundOperationsTests.session(FSType.P3DV5), "SLEEP");
+        }
+
+        [WpfFact]
+        public void VehiclesRemovedAndSwitchedOnAgainAreCreatedAgain()
+        {
+            TrafficTests session = GroundOperationsTests.session(FSType.P3DV5);
+            cycle(session);
+            cycle(session);
+            QUAVELIN_Airport airport = session.trafficManager.AirportManager.ManagedAirports.Single();
+            Assert.Equal(7, airport.Vehicles.Count(n => n.AISimObject != null));
+
+            Settings.Default.QUAVELIN_AIRPORTMANAGER_USEVEHICLES = false;
+            session.tcc.RemoveGroundOpVehicles();
+            Settings.Default.QUAVELIN_AIRPORTMANAGER_USEVEHICLES = true;
+            cycle(session);
+            cycle(session);
+
+            Assert.Equal(7, airport.Vehicles.Count);
+            Assert.All(airport.Vehicles, n => Assert.True(session.simulator.Objects.ContainsKey(n.AISimObject.ObjectID)));
         }
 
         private static SIMCONNECT_DATA_WAYPOINT[] waypoints(Simulator simulator, QUAVELIN_AIGroundVehicle vehicle)

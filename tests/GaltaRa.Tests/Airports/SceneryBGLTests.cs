@@ -96,9 +96,9 @@ namespace GaltaRa.Tests.Airports
         }
 
         /// <summary>
-        /// Airport EDDX with the subrecords.
+        /// Airport EDDX, or the given ICAO, with the subrecords.
         /// </summary>
-        internal static byte[] AirportRecord(byte[] subrecords)
+        internal static byte[] AirportRecord(byte[] subrecords, string icao = "EDDX")
         {
             MemoryStream record = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(record);
@@ -108,7 +108,7 @@ namespace GaltaRa.Tests.Airports
             writer.Write(Lon(8.5706));
             writer.Write(Lat(50.0333));
             writer.Write(new byte[20]);
-            writer.Write(Ident("EDDX"));
+            writer.Write(Ident(icao));
             writer.Write(new byte[12]);
             writer.Write(subrecords);
             return record.ToArray();

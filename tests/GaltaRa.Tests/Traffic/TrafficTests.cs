@@ -45,10 +45,10 @@ namespace GaltaRa.Tests.Traffic
     [Collection("Simulator")]
     public class TrafficTests
     {
-        private readonly Simulator simulator = new Simulator();
-        private readonly SimConnect_P3D simConnect = new SimConnect_P3D();
-        private readonly TCController tcc = (TCController)FormatterServices.GetUninitializedObject(typeof(TCController));
-        private readonly TrafficManager trafficManager;
+        internal readonly Simulator simulator = new Simulator();
+        internal readonly SimConnect_P3D simConnect = new SimConnect_P3D();
+        internal readonly TCController tcc = (TCController)FormatterServices.GetUninitializedObject(typeof(TCController));
+        internal readonly TrafficManager trafficManager;
         private readonly Airport eddf = FlightplanPackTests.Airport("EDDF", 50.03, 8.57);
         private readonly Airport edds = FlightplanPackTests.Airport("EDDS", 48.69, 9.22);
 
@@ -84,12 +84,12 @@ namespace GaltaRa.Tests.Traffic
             set(this.tcc, "TrafficManager", this.trafficManager);
         }
 
-        private static void set(object target, string property, object value)
+        internal static void set(object target, string property, object value)
         {
             target.GetType().GetProperty(property, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
 
-        private void oneSecond()
+        internal void oneSecond()
         {
             this.simulator.TriggerEvent("1sec");
             this.simConnect.ReceiveMessage();

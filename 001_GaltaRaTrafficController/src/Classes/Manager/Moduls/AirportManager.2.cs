@@ -557,11 +557,9 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                             int randomPoint = rnd.Next(0, taxiways.Count);
                                             // usedTaxiwayPoints holds the taxiway indexes already
                                             // handed out in this spawn run at this airport, so no
-                                            // two vehicles start on the same point. The retry ends
-                                            // only when it draws an unused index, so the airport
-                                            // needs more type 6 taxiways than vehicles placed this
-                                            // way in one run.
-                                            while (usedTaxiwayPoints.Contains(randomPoint))
+                                            // two vehicles start on the same point while unused
+                                            // ones are left; once all are used, points are shared.
+                                            while (usedTaxiwayPoints.Contains(randomPoint) && usedTaxiwayPoints.Count < taxiways.Count)
                                             {
                                                 System.Threading.Thread.Sleep(1);
                                                 randomPoint = rnd.Next(0, taxiways.Count);
@@ -761,14 +759,14 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         }
 
                                     }
-                                    // Parked phase, either ENGINE_SHUTDOWN or
-                                    // AWAITING_START_REQUEST. Each cycle runs these steps in a
+                                    // Parked phase: ENGINE_SHUTDOWN or AWAITING_START_REQUEST
+                                    // (MSFS), SHUTDOWN or SLEEP (Prepar3D). Each cycle runs these steps in a
                                     // fixed order: follow-me release, passenger deboarding, ramp
                                     // staff, stairs, cargo, crew bus, cleaning, crew boarding,
                                     // catering, fuel, technical service, pilot, boarding. A later
                                     // step can therefore see state that an earlier step changed in
                                     // the same cycle.
-                                    if (spotAtAIGate.AssignedSimObject.AISimObject.AI_TRAFFIC_STATE == GaltaRa.Connector.AITraffic.AI_TRAFFIC_STATE.ENGINE_SHUTDOWN || spotAtAIGate.AssignedSimObject.AISimObject.AI_TRAFFIC_STATE == GaltaRa.Connector.AITraffic.AI_TRAFFIC_STATE.AWAITING_START_REQUEST)
+                                    if (isParked(spotAtAIGate.AssignedSimObject))
                                     {
                                         if (spotAtAIGate.Turnaround == null)
                                             return;
@@ -1446,8 +1444,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             }
             foreach (QUAVELIN_AIAirplane ac in aircraft.OfType<QUAVELIN_AIAirplane>().Where(n => n.AISimObject != null && !string.IsNullOrEmpty(n.AISimObject.AI_TRAFFIC_ASSIGNED_PARKING)))
             {
-                AI_TRAFFIC_STATE state = ac.AISimObject.AI_TRAFFIC_STATE;
-                if ((state != AI_TRAFFIC_STATE.AWAITING_TAXI_TO_GATE_REQUEST && state != AI_TRAFFIC_STATE.ENGINE_SHUTDOWN && state != AI_TRAFFIC_STATE.AWAITING_START_REQUEST)
+                if ((ac.AISimObject.AI_TRAFFIC_STATE != AI_TRAFFIC_STATE.AWAITING_TAXI_TO_GATE_REQUEST && !isParked(ac))
                     || airport.ParkingSpots.OfType<QUAVELIN_ParkingSpot>().Any(n => n.AssignedSimObject == ac))
                 {
                     continue;
@@ -1466,8 +1463,19 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 {
                     spot.AssignedSimObject = ac;
                     ac.AssingedParking = spot;
+                    ac.ManagedAirport = airport;
                 }
             }
+        }
+
+        /// <summary>
+        /// On its stand: MSFS reports ENGINE_SHUTDOWN or AWAITING_START_REQUEST, Prepar3D SHUTDOWN
+        /// or SLEEP.
+        /// </summary>
+        private static bool isParked(QUAVELIN_AISimObject_Aviation ac)
+        {
+            AI_TRAFFIC_STATE state = ac.AISimObject.AI_TRAFFIC_STATE;
+            return state == AI_TRAFFIC_STATE.ENGINE_SHUTDOWN || state == AI_TRAFFIC_STATE.AWAITING_START_REQUEST || state == AI_TRAFFIC_STATE.SHUTDOWN || state == AI_TRAFFIC_STATE.SLEEP;
         }
 
         private static bool isPushingBack(QUAVELIN_AISimObject_Aviation ac)

@@ -255,7 +255,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
         }
 
         /// <summary>
-        /// Derives AirportWeatherStatus and IsClosed from currentWeather, so it must run after
+        /// Derives AirportWeatherStatus and IsClosed from currentWeather alone, so it must run after
         /// currentWeather is filled.
         /// </summary>
         private void updateOperationStatus()
@@ -278,17 +278,13 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     return;
 
                 }
-
-                // Severe weather that is neither shallow nor a thunderstorm reopens the airport.
-                // Non-severe weather never touches IsClosed.
-                IsClosed = false;
-
             }
+            IsClosed = false;
 
             var rvr = GetCurrentRVR();
 
             // Thresholds in metres: 301–549 is CAT_II, 176–300 CAT_IIIa, 51–175 CAT_IIIb, and 50
-            // or less CLOSED. An RVR of 550 or more leaves the previous status in place. Example:
+            // or less CLOSED. An RVR of 550 or more is OPEN. Example:
             // 300 m visibility times 1.5 gives 450, which is CAT_II. A closure here sets
             // AirportWeatherStatus only, not IsClosed.
             if (rvr < 550)
@@ -322,6 +318,8 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     return;
                 }
             }
+            AirportWeatherStatus = AIRPORT_WEATHER_STATUS.OPEN;
+            NotifyPropertyChanged("AirportWeatherStatus");
         }
 
         //Runway Visual Range
