@@ -104,8 +104,8 @@ namespace GaltaRa.TrafficController.Controller
         }
 
         /// <summary>
-        /// Takes the spawned ground vehicles out of the simulator and the vehicle list, as the traffic
-        /// limiter does for the ones it filters.
+        /// Takes the spawned ground vehicles out of the simulator, the vehicle list and their airport's
+        /// list, so the airport spawns its vehicles anew once they are switched on again.
         /// </summary>
         internal void RemoveGroundOpVehicles()
         {

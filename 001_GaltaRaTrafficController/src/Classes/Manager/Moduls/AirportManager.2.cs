@@ -759,8 +759,8 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         }
 
                                     }
-                                    // Parked phase: ENGINE_SHUTDOWN or AWAITING_START_REQUEST
-                                    // (MSFS), SHUTDOWN or SLEEP (Prepar3D). Each cycle runs these steps in a
+                                    // Parked phase: ENGINE_SHUTDOWN, AWAITING_START_REQUEST,
+                                    // SHUTDOWN or SLEEP. Each cycle runs these steps in a
                                     // fixed order: follow-me release, passenger deboarding, ramp
                                     // staff, stairs, cargo, crew bus, cleaning, crew boarding,
                                     // catering, fuel, technical service, pilot, boarding. A later
@@ -1422,7 +1422,8 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
         /// <summary>
         /// Frees the stands whose aircraft has gone, or has been pushed back and moves on, and gives
         /// each aircraft arriving at the airport or parked there the stand the simulator assigned
-        /// it: the airport's stand of that name, if the aircraft is within AirportReach of it.
+        /// it: the airport's stand of that name, if the aircraft is within AirportReach of it. The
+        /// aircraft's ground operations are then those of this airport.
         /// </summary>
         internal static void AssignParkingSpots(QUAVELIN_Airport airport, List<QUAVELIN_AISimObject_Aviation> aircraft)
         {
