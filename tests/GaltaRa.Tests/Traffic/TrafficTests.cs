@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
+using GaltaRa.Common.Aviation.Aircraft;
 using GaltaRa.Common.Aviation.Airports;
 using GaltaRa.Common.FlightSimulator.Flightplans;
 using GaltaRa.Common.FlightSimulator.Times;
@@ -70,7 +71,7 @@ namespace GaltaRa.Tests.Traffic
             airportDB.Open();
             set(this.tcc, "airportDB", airportDB);
             this.tcc.airportBGLInfos = new List<AirportBGLInfo>();
-            this.tcc.simObjectInfos = new List<SimObjectInfo>() { new SimObjectInfo() { Fltsims = new FltsimInfoList() { new FltsimInfo() { Title = "A320 Lufthansa" } }, ContactPoints = new ContactPointInfoList(), InteractionPoints = new InteractionPointInfoList() } };
+            this.tcc.simObjectInfos = new List<SimObjectInfo>() { new SimObjectInfo() { Fltsims = new FltsimInfoList() { new FltsimInfo() { Title = "A320 Lufthansa" }, new FltsimInfo() { Title = "H135 Rega" } }, ContactPoints = new ContactPointInfoList(), InteractionPoints = new InteractionPointInfoList() } };
 
             uint user = this.simulator.UserObjectID;
             this.simulator.Set(user, "ZULU YEAR", 2024);
@@ -106,17 +107,22 @@ namespace GaltaRa.Tests.Traffic
         }
 
         /// <summary>
-        /// D-AIAB flies Frankfurt-Stuttgart from 06:00 to 07:40; D-AIAC stands at Frankfurt until its
-        /// flight at 10:00. After the first pass creates both, the simulator reports them and the
-        /// second pass gives each registration its simulator object.
+        /// D-AIAB flies Frankfurt-Stuttgart from 06:00 to 07:40 and back at 10:00, the helicopter
+        /// D-HELI flies Frankfurt-Stuttgart from 06:00 to 07:40; D-AIAC stands at Frankfurt until its
+        /// flight at 10:00. ModelDB knows none of the models.
+        /// After the first pass creates them, the simulator reports them and the second pass gives
+        /// each registration its simulator object.
         /// </summary>
         private void injectPack()
         {
             Flightplan_Installed flightplan = new Flightplan_Installed();
             Variation_Installed variation = new Variation_Installed("A320 Lufthansa", null, null, flightplan.Schedule);
-            leg(new Registration_Schedule("D-AIAB", variation) { Rotation = 10080 }, 360, 460, this.eddf, this.edds);
+            Registration_Schedule flying = new Registration_Schedule("D-AIAB", variation) { Rotation = 10080 };
+            leg(flying, 600, 700, this.edds, this.eddf).Flight_Prevoius = leg(flying, 360, 460, this.eddf, this.edds);
             Registration_Schedule parked = new Registration_Schedule("D-AIAC", variation) { Rotation = 10080 };
             leg(parked, 600, 700, this.eddf, this.edds).Flight_Prevoius = leg(parked, 800, 900, this.edds, this.eddf);
+            Variation_Installed helicopter = new Variation_Installed("H135 Rega", null, null, flightplan.Schedule) { Category = AircraftCategory.Helicopter };
+            leg(new Registration_Schedule("D-HELI", helicopter) { Rotation = 10080 }, 360, 460, this.eddf, this.edds);
             foreach (Leg flight in flightplan.Schedule.Flights)
             {
                 flightplan.Schedule.SectorCrossings.AddRange(Sector.BuildSectorCrossings(flight));
@@ -126,6 +132,7 @@ namespace GaltaRa.Tests.Traffic
 
             this.trafficManager.InjectTraffic();
             this.pass();
+            this.simulator.Objects.Values.Single(n => (string)n.Vars["TITLE"] == "H135 Rega").Type = SIMCONNECT_SIMOBJECT_TYPE.HELICOPTER;
             this.oneSecond();
             this.pass();
         }
@@ -141,11 +148,39 @@ namespace GaltaRa.Tests.Traffic
             Assert.True(File.Exists((string)enroute[4]));
             object[] parked = this.simulator.Sent.Single(n => (string)n[0] == "AICreateParkedATCAircraft");
             Assert.Equal(new object[] { "A320 Lufthansa", "D-AIAC", "EDDF" }, parked.Skip(1).Take(3));
-            Assert.Equal(2, this.trafficManager.AIAircraft.Count);
+            Assert.Equal(3, this.trafficManager.AIAircraft.Count);
             foreach (QUAVELIN_AISimObject_Aviation aircraft in this.trafficManager.AIAircraft)
             {
                 Assert.Equal(aircraft.Registration.Registration, this.simulator.Objects[aircraft.AISimObject.ObjectID].Vars["ATC ID"]);
             }
+        }
+
+        [WpfFact]
+        public void HelicopterInFlightIsMergedAndGetsItsWaypointList()
+        {
+            this.injectPack();
+
+            QUAVELIN_AIHelicopter helicopter = this.trafficManager.AIAircraft.OfType<QUAVELIN_AIHelicopter>().Single();
+            Assert.Same(this.trafficManager.ALRAZO_TrafficManager, helicopter.Injection_TrafficManager);
+            Assert.Equal(AI_HELICOPTER_TRAFFIC_STATUS.FLYING_ENROUTE, helicopter.HelicopterStatus);
+            Assert.Equal("EDDS", helicopter.Waypoints.Single().ID);
+            Assert.Single((object[])this.simulator.Objects[helicopter.AISimObject.ObjectID].Vars["AI WAYPOINT LIST"]);
+        }
+
+        [WpfFact]
+        public void AirplaneWhoseModelIsNotInModelDBGetsItsNextLegAfterItsFlight()
+        {
+            this.injectPack();
+            QUAVELIN_AIAirplane airplane = this.trafficManager.AIAircraft.OfType<QUAVELIN_AIAirplane>().Single(n => n.Reg == "D-AIAB");
+            this.simulator.Set(this.simulator.UserObjectID, "ZULU TIME", 7 * 3600 + 50 * 60.0);
+            foreach (string state in new[] { "climb", "active" })
+            {
+                this.simulator.Set(airplane.AISimObject.ObjectID, "AI TRAFFIC STATE", state);
+                this.oneSecond();
+                this.pass();
+            }
+
+            Assert.Equal(600, airplane.NextLeg.Leg.STD.MinutesTotal);
         }
 
         [WpfFact]
@@ -166,13 +201,13 @@ namespace GaltaRa.Tests.Traffic
                 this.trafficManager.AIAircraft.Add(airplane);
             }
             this.trafficManager.AIAircraft.Add(new QUAVELIN_AIHelicopter(new Registration_Schedule("D-HELI", variation)));
-            this.trafficManager.TrafficLimiter.DesAptICAO = "EDDS";
+            this.trafficManager.TrafficLimiter.DepAptICAO = "edds";
+            this.trafficManager.TrafficLimiter.DesAptICAO = "lfpg";
 
             this.trafficManager.TrafficLimiter.Enable();
 
-            Assert.Equal("EDDF", this.trafficManager.TrafficLimiter.DepAptICAO);
-            Assert.Equal(new[] { "D-EDDF", "D-EDDS" }, this.simulator.Objects.Values.Where(n => n.Type == SIMCONNECT_SIMOBJECT_TYPE.AIRCRAFT).Select(n => n.Vars["ATC ID"]));
-            Assert.Equal(new[] { "D-EDDF", "D-EDDS", "D-HELI" }, this.trafficManager.AIAircraft.Where(n => n.Registration != null).Select(n => n.Registration.Registration));
+            Assert.Equal(new[] { "D-EDDS", "D-LFPG" }, this.simulator.Objects.Values.Where(n => n.Type == SIMCONNECT_SIMOBJECT_TYPE.AIRCRAFT).Select(n => n.Vars["ATC ID"]));
+            Assert.Equal(new[] { "D-EDDS", "D-LFPG", "D-HELI" }, this.trafficManager.AIAircraft.Where(n => n.Registration != null).Select(n => n.Registration.Registration));
         }
 
         [WpfFact]
@@ -190,13 +225,13 @@ namespace GaltaRa.Tests.Traffic
 
                 List<AircraftData> traffic = client.GetALRAZOInjectedTraffic();
                 AircraftData flying = traffic.Single(n => n.Registration == "D-AIAB");
-                Assert.Equal(new[] { "D-AIAB", "D-AIAC" }, traffic.Select(n => n.Registration).OrderBy(n => n));
+                Assert.Equal(new[] { "D-AIAB", "D-AIAC", "D-HELI" }, traffic.Select(n => n.Registration).OrderBy(n => n));
                 Assert.Equal(new object[] { "A320 Lufthansa", "EDDF", "EDDS", 360, 460 }, new object[] { flying.Title, flying.DepartureApt, flying.DestinationApt, flying.STD, flying.STA });
 
                 client.RemoveALRAZOSimObject(flying.ID);
 
                 Assert.False(this.simulator.Objects.ContainsKey(flying.ID));
-                Assert.Equal("D-AIAC", client.GetALRAZOInjectedTraffic().Single().Registration);
+                Assert.Equal(new[] { "D-AIAC", "D-HELI" }, client.GetALRAZOInjectedTraffic().Select(n => n.Registration).OrderBy(n => n));
                 client.Close();
             }
             finally

@@ -42,7 +42,7 @@ namespace GaltaRa.TrafficController.Classes.Manager
         internal AirportManager AirportManager { get; }
         internal ALRAZO_TrafficManager ALRAZO_TrafficManager { get; }
         internal BGL_TrafficManager BGL_TrafficManager { get; }
-        internal TrafficLimiter TrafficLimiter { get; }
+        public TrafficLimiter TrafficLimiter { get; }
         internal AICollector AICollector { get; }
 
         public ObservableCollection<QUAVELIN_AISimObject_Aviation> AIAircraft { get; } = new ObservableCollection<QUAVELIN_AISimObject_Aviation>();

@@ -411,7 +411,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     Init.Bank = 0;
                     Init.Heading = heading;
                     Init.OnGround = 0;
-                    Init.Airspeed = (uint)(aiaircraft as QUAVELIN_AIHelicopter).Registration.DBEntry.AviationDBEntry.Speed;
+                    Init.Airspeed = (uint)((aiaircraft as QUAVELIN_AIHelicopter).Registration.DBEntry?.AviationDBEntry?.Speed ?? 0);
                 }
                 else
                 {
@@ -487,7 +487,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                             int TimeForTurnaround = GaltaRa.Utilities.General.Math.Mod(nextleg.STD.MinutesTotal - aiaircraft.ATA.MinutesTotal, aiaircraft.Registration.Rotation);
 
-                            int MinTurnaroundTime = aiaircraft.Registration.DBEntry.Title.MinTurnaroundTime;
+                            int MinTurnaroundTime = aiaircraft.Registration.DBEntry?.Title?.MinTurnaroundTime ?? 0;
                             // A late-arrival delay is set only when the schedule allows the
                             // minimum turnaround but the actual arrival does not. For example,
                             // with a minimum of 45, a scheduled 60 and an actual 30, the delay is

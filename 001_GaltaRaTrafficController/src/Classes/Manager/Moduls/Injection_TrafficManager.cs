@@ -343,6 +343,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                                     // waypoint wait from the placeholder, so its ground
                                                     // or flight logic continues where it was.
                                                     injectaircraft = new QUAVELIN_AIHelicopter(atc_sim_aircraft.AISimObject as AISimObject_Helicopter, atc_aircraft.Registration, SimConnect);
+                                                    injectaircraft.Injection_TrafficManager = this;
                                                     (injectaircraft as QUAVELIN_AIHelicopter).HeliPad = ((atc_aircraft as QUAVELIN_AIHelicopter).HeliPad);
                                                     (injectaircraft as QUAVELIN_AIHelicopter).Waypoints = ((atc_aircraft as QUAVELIN_AIHelicopter).Waypoints);
                                                     (injectaircraft as QUAVELIN_AIHelicopter).HelicopterStatus = ((atc_aircraft as QUAVELIN_AIHelicopter).HelicopterStatus);

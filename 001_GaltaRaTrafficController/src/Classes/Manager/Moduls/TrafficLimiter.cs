@@ -74,11 +74,11 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             TrafficControllerLogger.log("Enabled Traffic Limiter");
             GroundTrafficOnlyAtDepDes = true;
             IsActive = true;
-            // The user's departure is the managed airport nearest to the user when the limiter is
-            // switched on.
+            // The departure given on the Status page stays; without one it is the managed airport
+            // nearest to the user when the limiter is switched on.
             GaltaRa.Utilities.General.GeoPoint user = new GaltaRa.Utilities.General.GeoPoint(trafficManager.TCController.SimConnectController.UserPosition.CurrentUserPosition.Latitude, trafficManager.TCController.SimConnectController.UserPosition.CurrentUserPosition.Longitude);
             var departure = trafficManager.AirportManager.ManagedAirports.Where(n => n.Location != null).OrderBy(n => n.Location.distance(user)).FirstOrDefault();
-            if (departure != null)
+            if (departure != null && string.IsNullOrEmpty(DepAptICAO))
             {
                 DepAptICAO = departure.ID;
             }
