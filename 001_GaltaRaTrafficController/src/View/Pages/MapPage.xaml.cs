@@ -241,6 +241,8 @@ namespace GaltaRa.TrafficController.View.Pages
                                 CarMarker marker = new CarMarker(new PointLatLng(aiaircraft.AISimObject.CurrentLocation.getLAT(), aiaircraft.AISimObject.CurrentLocation.getLON()), aiaircraft);
                                 vehicleMarkers.Add(marker);
                                 gmapLiveTraffic.Markers.Add(marker);
+                                marker.Shape.MouseLeftButtonDown += AIIconSelected;
+                                marker.Shape.MouseRightButtonDown += FollowAIIcon;
                                 marker.OnMap = true;
                             }
                             else
