@@ -65,11 +65,11 @@ namespace GaltaRa.TrafficController.Controller
                 Random r = new Random();
 
                 // Only dynamic plans get a generated schedule, which then replaces the loaded
-                // flightplan. Other plans keep their loaded legs.
+                // flightplan and stays marked dynamic. Other plans keep their loaded legs.
                 if (package.Flightplan.FPType == FlighplanType.FLIGHTPHASE)
                 {
                     
-                    Flightplan_Installed flightplan = new Flightplan_Installed() { DBEntry = package.DBEntry };
+                    Flightplan_Installed flightplan = new Flightplan_Installed() { DBEntry = package.DBEntry, FPType = FlighplanType.FLIGHTPHASE };
                     
                     // Variations whose title contains "NO PAINT" or "NO MODEL" get no schedule.
                     // The sector loop below uses the same filter.
@@ -109,7 +109,7 @@ namespace GaltaRa.TrafficController.Controller
                                 // and airports within the full 200. Routes count only when their
                                 // first waypoint is the current airport.
                                 poss.AddRange(reg.POIFlights.Where(n => n.DaysOfOperation.Contains(day) && depApt.Location.distance(new Utilities.General.GeoPoint(n.POI.Latitude, n.POI.Longitude)) < rangeNM / 2));
-                                poss.AddRange(reg.AirportFlights.Where(n => n.DaysOfOperation.Contains(day) && depApt.Location.distance(new Utilities.General.GeoPoint(n.Airport.Location.getLAT(), n.Airport.Location.getLON())) < rangeNM));
+                                poss.AddRange(reg.AirportFlights.Where(n => n.DaysOfOperation.Contains(day) && n.Airport.ID != depApt.ID && depApt.Location.distance(new Utilities.General.GeoPoint(n.Airport.Location.getLAT(), n.Airport.Location.getLON())) < rangeNM));
                                 poss.AddRange(reg.RouteFlights.Where(n => n.DaysOfOperation.Contains(day) && n.LANVORARoute.Waypoints.First().ID == depApt.ID));
 
                                 // This is the start of the day in week minutes; day 3, for
@@ -153,7 +153,7 @@ namespace GaltaRa.TrafficController.Controller
                                     // since the previous leg moved the aircraft.
                                     poss = new List<Flight_DynamicFP>();
                                     poss.AddRange(reg.POIFlights.Where(n => n.DaysOfOperation.Contains(day) && depApt.Location.distance(new Utilities.General.GeoPoint(n.POI.Latitude, n.POI.Longitude)) < rangeNM / 2));
-                                    poss.AddRange(reg.AirportFlights.Where(n => n.DaysOfOperation.Contains(day) && depApt.Location.distance(new Utilities.General.GeoPoint(n.Airport.Location.getLAT(), n.Airport.Location.getLON())) < rangeNM));
+                                    poss.AddRange(reg.AirportFlights.Where(n => n.DaysOfOperation.Contains(day) && n.Airport.ID != depApt.ID && depApt.Location.distance(new Utilities.General.GeoPoint(n.Airport.Location.getLAT(), n.Airport.Location.getLON())) < rangeNM));
                                     poss.AddRange(reg.RouteFlights.Where(n => n.DaysOfOperation.Contains(day) && n.LANVORARoute.Waypoints.First().ID == depApt.ID));
 
                                     foreach (Flight_DynamicFP apt in poss.Where(n => n.Possibility < r.NextDouble()).ToList())
@@ -197,13 +197,17 @@ namespace GaltaRa.TrafficController.Controller
                                         else if (!sendHome && flight.Flighttype == ALRAZO_FLIGHTTYPE.OtherFlight)
                                         {
                                             // After a non-revenue flight away from home, only
-                                            // non-revenue flights back home remain, which can
-                                            // leave the list empty and end the day. In 80% of
+                                            // non-revenue flights back home remain, or else the
+                                            // positioning flight home. In 80% of
                                             // cases the next departure follows the last arrival by
                                             // 10 to 60 minutes, because Next excludes 61.
                                             var filteredpos = new List<Flight_DynamicFP>(poss.Where(n => ((n is AirportFlight_DynamicFP && (n as AirportFlight_DynamicFP).Airport.ID == reg.Homebase.ID) || (n is RouteFlight_DynamicFP && (n as RouteFlight_DynamicFP).ArrivalAirport.ID == reg.Homebase.ID)) && n.Flighttype == ALRAZO_FLIGHTTYPE.OtherFlight));
                                             poss.Clear();
                                             poss.AddRange(filteredpos);
+                                            if (poss.Count == 0)
+                                            {
+                                                poss.Add(new AirportFlight_DynamicFP() { Airport = reg.Homebase, DaysOfOperation = new ObservableCollection<int>() { day }, Flighttype = ALRAZO_FLIGHTTYPE.OtherFlight });
+                                            }
                                             if (r.NextDouble() > 0.2)
                                             {
                                                 providedSpecial = true;
@@ -696,6 +700,9 @@ namespace GaltaRa.TrafficController.Controller
                                                     for(int s = 1; s < leg.LANVORARoute.Waypoints.Count - 1; s++)
                                                         leg.LANVORARoute.Waypoints[s].Altitude = maxAlt;
                                                 }
+
+                                                // Named as the rebuilt routes are, so each leg's plan file is its own.
+                                                leg.LANVORARoute.Name = "QUAVELIN_" + leg.DepartureAirport.ID + "-" + leg.ArrivalAirport.ID + "_" + leg.LANVORARoute.FlightRule + "_FL" + (leg.LANVORARoute.CruiseAlt / 100).ToString();
                                             }
 
                                             // 1260 minutes is 21:00. An arrival later than that in

@@ -242,7 +242,8 @@ namespace GaltaRa.TrafficController.Controller
                 }
             }
 
-            if (reload)
+            // A dynamic pack's file keeps its candidate flights; its generated week is not saved.
+            if (reload && pack.Flightplan.FPType != FlighplanType.FLIGHTPHASE)
             {
                 ALRAZOSource flight = null;
 

@@ -143,10 +143,11 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                     else
                     {
                         // The old cycle's data is used but flagged as out of date, so UpdateData
-                        // can be called later.
+                        // can be called later. Cycle names the cycle of the data loaded.
                         IsUpToDate = false;
                         NavigationLogger.logStackTrace("Load from cache");
                         loadFromCache(System.IO.Directory.EnumerateFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora").First<string>());
+                        Cycle = System.IO.Path.GetFileNameWithoutExtension(System.IO.Directory.EnumerateFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora").First<string>());
                         NavigationLogger.logStackTrace("Loaded from cache");
                     }
                 }
@@ -184,6 +185,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
         {
             NavigationLogger.logStackTrace("Create new cache");
             System.IO.File.Delete(System.IO.Directory.EnumerateFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora").First<string>());
+            this.readCycleInfo();
 
             readFIR();
             readAPT();
