@@ -3,10 +3,14 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using ClosedXML.Excel;
 using GaltaRa.Common.Aviation.Airports;
 using GaltaRa.Common.Aviation.Navigation;
 using GaltaRa.Common.Aviation.Navigation.Dataprovider;
 using GaltaRa.Common.FlightSimulator.Flightplans;
+using GaltaRa.Tests.Traffic;
 using GaltaRa.Utilities.General;
 using Xunit;
 
@@ -14,23 +18,83 @@ namespace GaltaRa.Tests.Navigation
 {
     /// <summary>
     /// A LittleNavMap database made here: FIR ALPHA (west), CHARLIE (a box in the middle) and BRAVO (east),
-    /// airports EDDA and EDDB and their waypoints. The airway reader needs WPF, so the airways are laid
-    /// here as it lays them: a direct jet airway J1 through CHARLIE and a longer one J2 around it.
+    /// airports EDDA and EDDB and their waypoints, a jet airway J1 from EDDA to MIKEA and from MIKEB to
+    /// EDDB and a longer one J2 around CHARLIE. The free-route workbook links MIKEA and MIKEB across
+    /// CHARLIE; the FIR rules beside the program close CHARLIE to operators from Ruritania.
     /// All tests share the process-wide cache folder, so they run one after another in this class.
     /// </summary>
     public class NavigationDataTests
     {
         private static readonly string ProgramData = Path.Combine(Path.GetTempPath(), "galtara-nav-" + Guid.NewGuid().ToString("N"));
 
-        private static string CreateDatabase()
+        static NavigationDataTests()
         {
             System.Environment.SetEnvironmentVariable("PROGRAMDATA", ProgramData);
+            WebRequest.RegisterPrefix("https://www.eurocontrol.int/", new Eurocontrol());
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Resources", "Navigation", "LANVORA_FIRRulesDB.xml"),
+                "<LANVORA_FIRRulesDB><Version>20250101_0001</Version><Country name=\"Centralia\"><BLOCKED_OPS>Ruritania</BLOCKED_OPS><FIRS><FIR id=\"CCCC\" name=\"CHARLIE\" /></FIRS></Country></LANVORA_FIRRulesDB>");
+        }
+
+        /// <summary>
+        /// Stand-in for the Eurocontrol server: every address under it serves a free-route workbook
+        /// whose FRA "CHARLIE FRA" has the entry and exit points MIKEA and MIKEB.
+        /// </summary>
+        private class Eurocontrol : WebRequest, IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri) => this;
+
+            public override string Method { get; set; }
+
+            public override WebResponse GetResponse() => new Workbook();
+        }
+
+        private class Workbook : WebResponse
+        {
+            private readonly MemoryStream stream = new MemoryStream();
+
+            public Workbook()
+            {
+                using (var workbook = new XLWorkbook())
+                {
+                    IXLWorksheet sheet = workbook.AddWorksheet("FRA Points");
+                    string[][] rows =
+                    {
+                        new[] { "Change record", "FRA Point", "FRA Point Latitude", "FRA Point Longitude", "FRA Name", "FRA Relevance En-route", "FRA Relevance Arr/Dep", "Level Availability" },
+                        new[] { "NEW", "MIKEA", "N500000", "E0090000", "CHARLIE FRA", "EX", "", "FL195/UNL" },
+                        new[] { "NEW", "MIKEB", "N500000", "E0110000", "CHARLIE FRA", "EX", "", "FL195/UNL" },
+                    };
+                    for (int row = 0; row < rows.Length; row++)
+                    {
+                        for (int column = 0; column < rows[row].Length; column++)
+                        {
+                            sheet.Cell(row + 1, column + 1).Value = rows[row][column];
+                        }
+                    }
+                    workbook.SaveAs(this.stream);
+                }
+                this.stream.Position = 0;
+            }
+
+            public override long ContentLength { get => this.stream.Length; set { } }
+
+            public override Stream GetResponseStream() => this.stream;
+        }
+
+        /// <summary>
+        /// A new database of the cycle; the caches of earlier tests are removed, so a load reads it.
+        /// </summary>
+        internal static string CreateDatabase(string cycle = "2501")
+        {
             Directory.CreateDirectory(ProgramData);
+            if (Directory.Exists(NavigationData.NAV_CACHE_DIRECTORY))
+            {
+                Array.ForEach(Directory.GetFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora"), File.Delete);
+            }
             string path = Path.Combine(ProgramData, Guid.NewGuid().ToString("N") + ".sqlite");
             using (var connection = new SQLiteConnection("URI = file:" + path))
             {
                 connection.Open();
-                Execute(connection, "CREATE TABLE metadata (airac_cycle TEXT)", "INSERT INTO metadata VALUES ('2501')");
+                Execute(connection, "CREATE TABLE metadata (airac_cycle TEXT)", "INSERT INTO metadata VALUES ('" + cycle + "')");
                 Execute(connection, "CREATE TABLE boundary (name TEXT, type TEXT, geometry BLOB)");
                 AddBoundary(connection, "ALPHA (FIR)", 40, 60, 0, 9.5);
                 AddBoundary(connection, "CHARLIE (FIR)", 49, 51, 9.5, 10.5);
@@ -41,7 +105,9 @@ namespace GaltaRa.Tests.Navigation
                     "INSERT INTO airport VALUES (1, 'EDDA', 'ED', 50.0, 6.0), (2, 'EDDB', 'ED', 50.0, 14.0)",
                     "CREATE TABLE waypoint (waypoint_id INTEGER, ident TEXT, region TEXT, airport_id INTEGER, type TEXT, laty REAL, lonx REAL)",
                     "INSERT INTO waypoint VALUES (10, 'ALFA1', 'ED', 1, 'WN', 50.0, 6.4), (11, 'MIKEA', 'ED', NULL, 'WN', 50.0, 9.0), (12, 'MIKEB', 'ED', NULL, 'WN', 50.0, 11.0), "
-                        + "(13, 'BRAV1', 'ED', 2, 'WN', 50.0, 13.6), (14, 'NORTH', 'ED', NULL, 'WN', 52.0, 10.0)");
+                        + "(13, 'BRAV1', 'ED', 2, 'WN', 50.0, 13.6), (14, 'NORTH', 'ED', NULL, 'WN', 52.0, 10.0)",
+                    "CREATE TABLE airway (airway_id INTEGER, airway_name TEXT, airway_type TEXT, from_waypoint_id INTEGER, to_waypoint_id INTEGER, direction TEXT, minimum_altitude INTEGER, maximum_altitude INTEGER)",
+                    "INSERT INTO airway VALUES (1, 'J1', 'J', 10, 11, 'N', 0, 60000), (2, 'J1', 'J', 12, 13, 'N', 0, 60000), (3, 'J2', 'J', 10, 14, 'N', 0, 45000), (4, 'J2', 'J', 14, 13, 'N', 0, 45000)");
             }
             return path;
         }
@@ -82,34 +148,6 @@ namespace GaltaRa.Tests.Navigation
             return BitConverter.IsLittleEndian ? Enumerable.Reverse(bytes).ToArray() : bytes;
         }
 
-        private static LittleNavMap Load(string database)
-        {
-            var nav = new LittleNavMap(database, false);
-            if (nav.Airways.Count == 0)
-            {
-                Airway(nav, "J1", 60000, "ALFA1", "MIKEA", "MIKEB", "BRAV1");
-                Airway(nav, "J2", 45000, "ALFA1", "NORTH", "BRAV1");
-            }
-            return nav;
-        }
-
-        private static void Airway(NavigationData nav, string name, int maxAlt, params string[] codes)
-        {
-            var airway = new NAV_AIRWAY() { ID = name };
-            for (int i = 1; i < codes.Length; i++)
-            {
-                NAV_WAYPOINT from = nav.Waypoints.Single(n => n.Code == codes[i - 1]);
-                NAV_WAYPOINT to = nav.Waypoints.Single(n => n.Code == codes[i]);
-                GeoPoint start = new GeoPoint(from.Latitude, from.Longitude);
-                GeoPoint middle = start.IntermediatePoint(new GeoPoint(to.Latitude, to.Longitude), start.distance(new GeoPoint(to.Latitude, to.Longitude)) / 2);
-                var segment = new NAV_AIRWAY_SEGMENT() { Airway = name, Start = from.Code, End = to.Code, Type = 6, MaxAlt = maxAlt, FIR = nav.FIRs.FirstOrDefault(n => middle.IsInPolygon(n.Polygon)) };
-                airway.segments.Add(segment);
-                from.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = to, ConnectedVia = segment });
-                to.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = from, ConnectedVia = segment });
-            }
-            nav.Airways.Add(airway);
-        }
-
         private static Leg Leg(int flightLevel)
         {
             return new Leg()
@@ -125,7 +163,7 @@ namespace GaltaRa.Tests.Navigation
             return path.Select(n => n.Code).ToArray();
         }
 
-        [Fact]
+        [WpfFact]
         public void ReadsFirsAirportsAndWaypointsFromTheDatabase()
         {
             var nav = new LittleNavMap(CreateDatabase(), false);
@@ -139,61 +177,50 @@ namespace GaltaRa.Tests.Navigation
 
             Assert.Equal(new[] { "EDDA", "EDDB" }, nav.Waypoints.Where(n => n.Type == "APT").Select(n => n.Code).ToArray());
             NAV_WAYPOINT alfa = nav.Waypoints.Single(n => n.Code == "ALFA1");
-            Assert.Equal("EDDA", alfa.AssignedAirportCode);
+            Assert.Equal("EDDA", alfa.AssignedAirport.Code);
+            Assert.Equal("ALPHA", alfa.FIR.Name);
             Assert.Equal(6.4, alfa.Longitude);
             Assert.Equal("", nav.Waypoints.Single(n => n.Code == "NORTH").AssignedAirportCode);
+            Assert.Equal("20250101_0001", nav.LANVORAAirspaceDB);
         }
 
-        [Fact]
+        [WpfFact]
         public void PathForALegFollowsTheShortestAirwaysAndAvoidsAFirClosedForTheOperator()
         {
-            var nav = Load(CreateDatabase());
-            NAV_FIR charlie = nav.FIRs.Single(n => n.Name == "CHARLIE");
-            var rule = new AvoidanceRule_FIR(charlie, "Centralia");
-            rule.ClosedForOperatorsFrom.Add("Ruritania");
-            nav.AvoidanceRules_FIR.Add(rule);
+            var nav = new LittleNavMap(CreateDatabase(), false);
 
             List<NAV_WAYPOINT> direct = nav.GetPathForLeg(Leg(350), false, nav.GetGlobalClosedFIR("Freedonia"), false, 0);
             List<NAV_WAYPOINT> around = nav.GetPathForLeg(Leg(350), false, nav.GetGlobalClosedFIR("Ruritania"), false, 0);
 
-            // GetPathForLeg drops the first and the last en-route point of the A* path.
+            // GetPathForLeg drops the first and the last en-route point of the A* path; MIKEA-MIKEB
+            // is the free-route link.
             Assert.Equal(new[] { "EDDA", "MIKEA", "MIKEB", "EDDB" }, Codes(direct));
             Assert.Equal(new[] { "EDDA", "NORTH", "EDDB" }, Codes(around));
             Assert.Equal(45000, around[1].maxAltatWaypoint[0]);
         }
 
-        [Fact]
+        [WpfFact]
         public void ClosedDepartureFirThrowsUnlessIgnored()
         {
-            var nav = Load(CreateDatabase());
-            nav.AvoidanceRules_FIR.Add(new AvoidanceRule_FIR(nav.FIRs.Single(n => n.Name == "ALPHA"), "Westland") { Closed_Always = true });
+            var nav = new LittleNavMap(CreateDatabase(), false);
+            nav.AvoidanceRules_FIR.Single(n => n.FIR.Name == "ALPHA").Closed_Always = true;
             List<NAV_FIR> closed = nav.GetGlobalClosedFIR("Freedonia");
 
             Assert.Throws<ClosedAirspaceException>(() => nav.GetPathForLeg(Leg(350), false, closed, false, 0));
             Assert.Equal("EDDB", nav.GetPathForLeg(Leg(350), false, closed, true, 0).Last().Code);
         }
 
-        [Fact]
-        public void PathSearchWorksOnDataLoadedFromTheCache()
+        [WpfFact]
+        public void DataOfAnOlderCachedCycleLoadsUnderItsOwnCycle()
         {
-            string database = CreateDatabase();
-            var fresh = Load(database);
-            string[] expected = Codes(fresh.GetPathForLeg(Leg(350), false, new List<NAV_FIR>(), false, 0));
-            fresh.saveCache();
-            try
-            {
-                var cached = new LittleNavMap(database, false);
+            string newer = CreateDatabase("2502");
+            string[] expected = Codes(new LittleNavMap(CreateDatabase(), false).GetPathForLeg(Leg(350), false, new List<NAV_FIR>(), false, 0));
 
-                Assert.True(cached.IsUpToDate);
-                Assert.Equal(expected, Codes(cached.GetPathForLeg(Leg(350), false, new List<NAV_FIR>(), false, 0)));
-            }
-            finally
-            {
-                foreach (string file in Directory.GetFiles(ProgramData, "*.lanvora", SearchOption.AllDirectories))
-                {
-                    File.Delete(file);
-                }
-            }
+            var cached = new LittleNavMap(newer, false);
+
+            Assert.False(cached.IsUpToDate);
+            Assert.Equal("2501", cached.Cycle);
+            Assert.Equal(expected, Codes(cached.GetPathForLeg(Leg(350), false, new List<NAV_FIR>(), false, 0)));
         }
     }
 }
