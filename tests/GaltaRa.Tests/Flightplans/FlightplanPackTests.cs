@@ -1,13 +1,25 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.Serialization;
 using GaltaRa.Common.Aviation.Airports;
 using GaltaRa.Common.Flightplans;
 using GaltaRa.Common.Flightplans.ALRAZO;
 using GaltaRa.Common.Flightplans.ALRAZO.LANVORARoute;
 using GaltaRa.Common.FlightSimulator.Flightplans;
+using GaltaRa.Common.Flightplans.Database.Local;
 using GaltaRa.Common.FlightSimulator.Times;
+using GaltaRa.Common.Aviation.Navigation.Dataprovider;
+using GaltaRa.Tests.Navigation;
+using GaltaRa.Tests.Traffic;
 using GaltaRa.TrafficController.Classes.TrafficFiles;
+using GaltaRa.TrafficController.Classes.Util.Files;
+using GaltaRa.TrafficController.Controller;
+using GaltaRa.Utilities.FlightSimulator;
 using GaltaRa.Utilities.General;
 using Xunit;
 
@@ -27,13 +39,55 @@ namespace GaltaRa.Tests.Flightplans
             return route;
         }
 
+        /// <summary>
+        /// Saves the plan as pack.zip in a new pack folder whose FlightplanDatabase.xml names the pack
+        /// as LoadFlightplanPackage does (after the last backslash) with a Ruritanian operator.
+        /// </summary>
         private static string SaveAndReload(Flightplan flightplan)
         {
             string folder = Path.Combine(Path.GetTempPath(), "galtara-pack-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             string zip = Path.Combine(folder, "pack.zip");
             FlightplanExporter.ExportToALRAZO(flightplan).Save(zip, Path.Combine(folder, "pack"));
+            File.WriteAllText(Path.Combine(folder, "FlightplanDatabase.xml"), "<Airlines><Airline Filename=\"" + zip.Split('\\').Last() + "\" Country=\"Ruritania\" /></Airlines>");
             return zip;
+        }
+
+        private static ALRAZOPack LoadPackage(TCController tcc, string zip)
+        {
+            Type package = typeof(TCController).GetNestedType("Package", BindingFlags.NonPublic);
+            object context = Activator.CreateInstance(package, true);
+            package.GetField("db", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(context, new LANVORAFlightplanDatabaseLocal(Path.GetDirectoryName(zip)));
+            package.GetField("directory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(context, Path.GetDirectoryName(zip));
+            package.GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(context, tcc);
+            typeof(TCController).GetMethod("LoadFlightplanPackage", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new[] { zip, context });
+            return tcc.ALRAZOPacks.Last();
+        }
+
+        /// <summary>
+        /// Six helicopters based at Munich fly on every day to Augsburg (other flight), Salzburg and
+        /// Munich (revenue); a route flight Munich-Salzburg has an old IFR route.
+        /// </summary>
+        private static string DynamicPack()
+        {
+            Airport eddm = Airport("EDDM", 48.35, 11.79);
+            Flightplan_Installed flightplan = new Flightplan_Installed() { FPType = FlighplanType.FLIGHTPHASE };
+            Variation_Installed variation = new Variation_Installed("EC135 ADAC", null, null, flightplan.Schedule);
+            var candidates = new[] { (Airport("EDMA", 48.43, 10.93), ALRAZO_FLIGHTTYPE.OtherFlight), (Airport("LOWS", 47.79, 13.00), ALRAZO_FLIGHTTYPE.RevenueFlight), (eddm, ALRAZO_FLIGHTTYPE.RevenueFlight) };
+            for (int i = 1; i <= 6; i++)
+            {
+                Registration_DynamicFP registration = new Registration_DynamicFP("D-EFL" + i, variation) { Homebase = eddm };
+                registration.AirportFlights.AddRange(candidates.Select(n => new AirportFlight_DynamicFP() { Airport = n.Item1, Flighttype = n.Item2, Possibility = 1, DaysOfOperation = new System.Collections.ObjectModel.ObservableCollection<int>(Enumerable.Range(0, 7)) }));
+                registration.RouteFlights.Add(new RouteFlight_DynamicFP() { LANVORARoute = Route(eddm, candidates[1].Item1), ArrivalAirport = candidates[1].Item1, Possibility = 1, Flighttype = ALRAZO_FLIGHTTYPE.RevenueFlight, DaysOfOperation = registration.AirportFlights[1].DaysOfOperation });
+            }
+            return SaveAndReload(flightplan);
+        }
+
+        private static TCController Controller()
+        {
+            TCController tcc = (TCController)FormatterServices.GetUninitializedObject(typeof(TCController));
+            tcc.ALRAZOPacks = new System.Collections.ObjectModel.ObservableCollection<ALRAZOPack>();
+            return tcc;
         }
 
         [Fact]
@@ -89,6 +143,57 @@ namespace GaltaRa.Tests.Flightplans
             Assert.Equal("7", reg.AirportFlights.Single().Flightnumber);
             Assert.Same(reg.AirportFlights.Single().Airport, reg.RouteFlights.Single().ArrivalAirport);
             Assert.Equal("LOWI", reg.RouteFlights.Single().LANVORARoute.Waypoints.First().ID);
+        }
+
+        [WpfFact]
+        public void DynamicPackGetsAWeekThatStrandsNoAircraftAndHasNoLegToItsOwnAirport()
+        {
+            Flightplan week = LoadPackage(Controller(), DynamicPack()).Flightplan;
+
+            Assert.Equal(6, week.Schedule.Aircraft.Count());
+            Assert.All(week.Schedule.Aircraft, n => Assert.True(n.Flights.Select(l => l.STD.Day).Distinct().Count() > 1, n.Registration + " flies on one day only"));
+            Assert.DoesNotContain(week.Schedule.Flights, n => n.DepartureAirport.ID == n.ArrivalAirport.ID);
+        }
+
+        [WpfFact]
+        public void RouteRebuildSavesAStaticPacksNewRoutesAndLeavesADynamicPacksFile()
+        {
+            TCController tcc = Controller();
+            LittleNavMap nav = new LittleNavMap(NavigationDataTests.CreateDatabase(), false);
+            typeof(TCController).GetProperty("NavigationData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tcc, nav);
+            Flightplan_Installed flightplan = new Flightplan_Installed();
+            Airport edda = Airport("EDDA", 50.0, 6.0);
+            Airport eddb = Airport("EDDB", 50.0, 14.0);
+            new Leg(new Registration_Schedule("D-AIAB", new Variation_Installed("A320 Lufthansa", null, null, flightplan.Schedule)) { Rotation = 10080 }) { STD = new FSTime(360, 10080), STA = new FSTime(460, 10080), DepartureAirport = edda, ArrivalAirport = eddb, LANVORARoute = Route(edda, eddb), FlightLevel = 350 };
+            string staticZip = SaveAndReload(flightplan);
+            string dynamicZip = DynamicPack();
+
+            // Called as the start calls it, with no progress bar: reflection cannot pass WPF's
+            // ProgressBar, whose type does not load here, so the call is emitted.
+            DynamicMethod update = new DynamicMethod("update", null, new[] { typeof(TCController), typeof(ALRAZOPack), typeof(string), typeof(string) }, typeof(TCController), true);
+            ILGenerator il = update.GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Newobj, typeof(BackgroundWorker).GetConstructor(Type.EmptyTypes));
+            il.Emit(OpCodes.Ldarg_2);
+            il.Emit(OpCodes.Ldarg_3);
+            il.Emit(OpCodes.Ldc_R8, 0d);
+            il.Emit(OpCodes.Ldnull);
+            il.Emit(OpCodes.Ldc_I4_1);
+            il.Emit(OpCodes.Call, typeof(TCController).GetMethod("UpdateRouteFiles", BindingFlags.Instance | BindingFlags.NonPublic));
+            il.Emit(OpCodes.Ret);
+            foreach (ALRAZOPack pack in new[] { LoadPackage(tcc, staticZip), LoadPackage(tcc, dynamicZip) })
+            {
+                update.Invoke(null, new object[] { tcc, pack, nav.Cycle, nav.LANVORAAirspaceDB });
+            }
+
+            LANVORARouteFile rebuilt = FlightplanLoader.LoadFromALRAZO(null, null, staticZip).Schedule.Flights.Single().LANVORARoute;
+            Assert.Equal(new[] { "EDDA", "NORTH", "EDDB" }, rebuilt.Waypoints.Select(n => n.ID));
+            Assert.Equal(new[] { "2501", "20250101_0001" }, new[] { rebuilt.AIRACCycle, rebuilt.LANVORA_FIR_DB });
+            Assert.Equal(FlighplanType.FLIGHTPHASE, FlightplanLoader.LoadFromALRAZO(null, null, dynamicZip).FPType);
+            string plans = Path.Combine(Path.GetDirectoryName(dynamicZip), "plans");
+            IEnumerable<IGrouping<string, Leg>> files = tcc.ALRAZOPacks.Last().Flightplan.Schedule.Flights.GroupBy(n => PLNGenerator.GeneratePLNFile(n, n.LANVORARoute, plans, FSType.MSFS2020).Name);
+            Assert.All(files, n => Assert.Single(n.Select(l => l.DepartureAirport.ID + "-" + l.ArrivalAirport.ID).Distinct()));
         }
     }
 }

@@ -29,7 +29,6 @@ namespace GaltaRa.Tests.Navigation
 
         static NavigationDataTests()
         {
-            System.Environment.SetEnvironmentVariable("PROGRAMDATA", ProgramData);
             WebRequest.RegisterPrefix("https://www.eurocontrol.int/", new Eurocontrol());
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Resources", "Navigation", "LANVORA_FIRRulesDB.xml"),
                 "<LANVORA_FIRRulesDB><Version>20250101_0001</Version><Country name=\"Centralia\"><BLOCKED_OPS>Ruritania</BLOCKED_OPS><FIRS><FIR id=\"CCCC\" name=\"CHARLIE\" /></FIRS></Country></LANVORA_FIRRulesDB>");
@@ -85,11 +84,12 @@ namespace GaltaRa.Tests.Navigation
         /// </summary>
         internal static string CreateDatabase(string cycle = "2501")
         {
+            // Under Mono a WCF call earlier in the run leaves an ambient transaction on the thread;
+            // SQLite connections would enlist in it and lock the database against each other.
+            System.Transactions.Transaction.Current = null;
+            System.Environment.SetEnvironmentVariable("PROGRAMDATA", ProgramData);
             Directory.CreateDirectory(ProgramData);
-            if (Directory.Exists(NavigationData.NAV_CACHE_DIRECTORY))
-            {
-                Array.ForEach(Directory.GetFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora"), File.Delete);
-            }
+            Array.ForEach(Directory.GetFiles(ProgramData, "*.lanvora", SearchOption.AllDirectories), File.Delete);
             string path = Path.Combine(ProgramData, Guid.NewGuid().ToString("N") + ".sqlite");
             using (var connection = new SQLiteConnection("URI = file:" + path))
             {
