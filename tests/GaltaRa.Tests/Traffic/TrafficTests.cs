@@ -208,6 +208,12 @@ namespace GaltaRa.Tests.Traffic
 
             Assert.Equal(new[] { "D-EDDS", "D-LFPG" }, this.simulator.Objects.Values.Where(n => n.Type == SIMCONNECT_SIMOBJECT_TYPE.AIRCRAFT).Select(n => n.Vars["ATC ID"]));
             Assert.Equal(new[] { "D-EDDS", "D-LFPG", "D-HELI" }, this.trafficManager.AIAircraft.Where(n => n.Registration != null).Select(n => n.Registration.Registration));
+
+            // Without a given departure, Enable takes the managed airport nearest to the user.
+            this.trafficManager.TrafficLimiter.Disable();
+            this.trafficManager.TrafficLimiter.DepAptICAO = "";
+            this.trafficManager.TrafficLimiter.Enable();
+            Assert.Equal("EDDF", this.trafficManager.TrafficLimiter.DepAptICAO);
         }
 
         [WpfFact]
