@@ -146,8 +146,9 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                         // can be called later. Cycle names the cycle of the data loaded.
                         IsUpToDate = false;
                         NavigationLogger.logStackTrace("Load from cache");
-                        loadFromCache(System.IO.Directory.EnumerateFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora").First<string>());
-                        Cycle = System.IO.Path.GetFileNameWithoutExtension(System.IO.Directory.EnumerateFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora").First<string>());
+                        string cache = System.IO.Directory.EnumerateFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora").First<string>();
+                        loadFromCache(cache);
+                        Cycle = System.IO.Path.GetFileNameWithoutExtension(cache);
                         NavigationLogger.logStackTrace("Loaded from cache");
                     }
                 }
