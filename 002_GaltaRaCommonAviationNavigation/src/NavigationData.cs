@@ -476,10 +476,35 @@ namespace GaltaRa.Common.Aviation.Navigation
 
         protected void loadFromCache(string path)
         {
-            IFormatter formatter = new BinaryFormatter();
-            Stream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
-            NavigationDataSet = (NavigationDataSet)formatter.Deserialize(stream);
-            stream.Close();
+            IFormatter formatter = new BinaryFormatter() { Binder = new NavigationCacheBinder() };
+            using (Stream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                NavigationDataSet = (NavigationDataSet)formatter.Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// The cache folder is shared by all users, so a cache may only hold the navigation types,
+        /// their lists and GeoPoint; any other type in the file stops the load.
+        /// </summary>
+        private sealed class NavigationCacheBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsAllowed(type))
+                    throw new SerializationException("Type not allowed in a navigation cache: " + type);
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType)
+                    return type.GetGenericTypeDefinition() == typeof(List<>) && type.GetGenericArguments().All(IsAllowed);
+                return type.IsPrimitive || type == typeof(string) || type == typeof(GeoPoint) || type.Assembly == typeof(NavigationDataSet).Assembly;
+            }
         }
 
         public void saveCache()
@@ -488,9 +513,10 @@ namespace GaltaRa.Common.Aviation.Navigation
             if (File.Exists(path))
                 File.Delete(path);
             BinaryFormatter formatter = new BinaryFormatter();
-            Stream stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
-            formatter.Serialize(stream, NavigationDataSet);
-            stream.Close();
+            using (Stream stream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+            {
+                formatter.Serialize(stream, NavigationDataSet);
+            }
         }
 
 
@@ -615,14 +641,17 @@ namespace GaltaRa.Common.Aviation.Navigation
                                     }
                                     airway.segments.Add(segment);
                                     Airways.Add(airway);
-                                    if (segment.Direction == 0)
+                                    lock (this.NavigationDataSet)
                                     {
-                                        wp.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp2.NAV_WAYPOINT, ConnectedVia = segment });
-                                        wp2.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp.NAV_WAYPOINT, ConnectedVia = segment });
-                                    }
-                                    else if (segment.Direction == 1)
-                                    {
-                                        wp.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp2.NAV_WAYPOINT, ConnectedVia = segment });
+                                        if (segment.Direction == 0)
+                                        {
+                                            wp.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp2.NAV_WAYPOINT, ConnectedVia = segment });
+                                            wp2.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp.NAV_WAYPOINT, ConnectedVia = segment });
+                                        }
+                                        else if (segment.Direction == 1)
+                                        {
+                                            wp.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp2.NAV_WAYPOINT, ConnectedVia = segment });
+                                        }
                                     }
 
                                     GeoPoint p1 = new GeoPoint(wp.NAV_WAYPOINT.Latitude, wp.NAV_WAYPOINT.Longitude);
@@ -641,18 +670,21 @@ namespace GaltaRa.Common.Aviation.Navigation
                                 }
                                 catch { }
                             }
-                            foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_ArrivalAirports)
+                            lock (this.NavigationDataSet)
                             {
-                                if (!wp.NAV_WAYPOINT.connectedSTARAirports.Contains(apt))
+                                foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_ArrivalAirports)
                                 {
-                                    wp.NAV_WAYPOINT.connectedSTARAirports.Add(apt);
+                                    if (!wp.NAV_WAYPOINT.connectedSTARAirports.Contains(apt))
+                                    {
+                                        wp.NAV_WAYPOINT.connectedSTARAirports.Add(apt);
+                                    }
                                 }
-                            }
-                            foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_DepartureAirports)
-                            {
-                                if (!apt.sid_waypoints.Contains(wp.NAV_WAYPOINT))
+                                foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_DepartureAirports)
                                 {
-                                    apt.sid_waypoints.Add(wp.NAV_WAYPOINT);
+                                    if (!apt.sid_waypoints.Contains(wp.NAV_WAYPOINT))
+                                    {
+                                        apt.sid_waypoints.Add(wp.NAV_WAYPOINT);
+                                    }
                                 }
                             }
                         }
@@ -685,7 +717,10 @@ namespace GaltaRa.Common.Aviation.Navigation
                                     airway.segments.Add(segment);
                                     Airways.Add(airway);
 
-                                    wp.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp2.NAV_WAYPOINT, ConnectedVia = segment });
+                                    lock (this.NavigationDataSet)
+                                    {
+                                        wp.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp2.NAV_WAYPOINT, ConnectedVia = segment });
+                                    }
 
                                     GeoPoint p1 = new GeoPoint(wp.NAV_WAYPOINT.Latitude, wp.NAV_WAYPOINT.Longitude);
                                     GeoPoint p2 = new GeoPoint(wp2.NAV_WAYPOINT.Latitude, wp2.NAV_WAYPOINT.Longitude);
@@ -703,18 +738,21 @@ namespace GaltaRa.Common.Aviation.Navigation
                                 }
                                 catch { }
                             }
-                            foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_ArrivalAirports)
+                            lock (this.NavigationDataSet)
                             {
-                                if (!wp.NAV_WAYPOINT.connectedSTARAirports.Contains(apt))
+                                foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_ArrivalAirports)
                                 {
-                                    wp.NAV_WAYPOINT.connectedSTARAirports.Add(apt);
+                                    if (!wp.NAV_WAYPOINT.connectedSTARAirports.Contains(apt))
+                                    {
+                                        wp.NAV_WAYPOINT.connectedSTARAirports.Add(apt);
+                                    }
                                 }
-                            }
-                            foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_DepartureAirports)
-                            {
-                                if (!apt.sid_waypoints.Contains(wp.NAV_WAYPOINT))
+                                foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_DepartureAirports)
                                 {
-                                    apt.sid_waypoints.Add(wp.NAV_WAYPOINT);
+                                    if (!apt.sid_waypoints.Contains(wp.NAV_WAYPOINT))
+                                    {
+                                        apt.sid_waypoints.Add(wp.NAV_WAYPOINT);
+                                    }
                                 }
                             }
                         }
@@ -747,7 +785,10 @@ namespace GaltaRa.Common.Aviation.Navigation
                                     airway.segments.Add(segment);
                                     Airways.Add(airway);
 
-                                    wp2.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp.NAV_WAYPOINT, ConnectedVia = segment });
+                                    lock (this.NavigationDataSet)
+                                    {
+                                        wp2.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp.NAV_WAYPOINT, ConnectedVia = segment });
+                                    }
 
                                     GeoPoint p1 = new GeoPoint(wp.NAV_WAYPOINT.Latitude, wp.NAV_WAYPOINT.Longitude);
                                     GeoPoint p2 = new GeoPoint(wp2.NAV_WAYPOINT.Latitude, wp2.NAV_WAYPOINT.Longitude);
@@ -765,18 +806,21 @@ namespace GaltaRa.Common.Aviation.Navigation
                                 }
                                 catch { }
                             }
-                            foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_ArrivalAirports)
+                            lock (this.NavigationDataSet)
                             {
-                                if (!wp.NAV_WAYPOINT.connectedSTARAirports.Contains(apt))
+                                foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_ArrivalAirports)
                                 {
-                                    wp.NAV_WAYPOINT.connectedSTARAirports.Add(apt);
+                                    if (!wp.NAV_WAYPOINT.connectedSTARAirports.Contains(apt))
+                                    {
+                                        wp.NAV_WAYPOINT.connectedSTARAirports.Add(apt);
+                                    }
                                 }
-                            }
-                            foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_DepartureAirports)
-                            {
-                                if (!apt.sid_waypoints.Contains(wp.NAV_WAYPOINT))
+                                foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_DepartureAirports)
                                 {
-                                    apt.sid_waypoints.Add(wp.NAV_WAYPOINT);
+                                    if (!apt.sid_waypoints.Contains(wp.NAV_WAYPOINT))
+                                    {
+                                        apt.sid_waypoints.Add(wp.NAV_WAYPOINT);
+                                    }
                                 }
                             }
                         }
@@ -813,8 +857,11 @@ namespace GaltaRa.Common.Aviation.Navigation
                                     airway.segments.Add(segment);
                                     Airways.Add(airway);
 
-                                    wp.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp2.NAV_WAYPOINT, ConnectedVia = segment });
-                                    wp2.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp.NAV_WAYPOINT, ConnectedVia = segment });
+                                    lock (this.NavigationDataSet)
+                                    {
+                                        wp.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp2.NAV_WAYPOINT, ConnectedVia = segment });
+                                        wp2.NAV_WAYPOINT.Connections.Add(new NAV_WAYPOINT_CONNECTION() { ConnectedWaypoint = wp.NAV_WAYPOINT, ConnectedVia = segment });
+                                    }
 
                                     GeoPoint p1 = new GeoPoint(wp.NAV_WAYPOINT.Latitude, wp.NAV_WAYPOINT.Longitude);
                                     GeoPoint p2 = new GeoPoint(wp2.NAV_WAYPOINT.Latitude, wp2.NAV_WAYPOINT.Longitude);
@@ -832,18 +879,21 @@ namespace GaltaRa.Common.Aviation.Navigation
                                 }
                                 catch { }
                             }
-                            foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_ArrivalAirports)
+                            lock (this.NavigationDataSet)
                             {
-                                if (!wp.NAV_WAYPOINT.connectedSTARAirports.Contains(apt))
+                                foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_ArrivalAirports)
                                 {
-                                    wp.NAV_WAYPOINT.connectedSTARAirports.Add(apt);
+                                    if (!wp.NAV_WAYPOINT.connectedSTARAirports.Contains(apt))
+                                    {
+                                        wp.NAV_WAYPOINT.connectedSTARAirports.Add(apt);
+                                    }
                                 }
-                            }
-                            foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_DepartureAirports)
-                            {
-                                if (!apt.sid_waypoints.Contains(wp.NAV_WAYPOINT))
+                                foreach (NAV_WAYPOINT_AIRPORT apt in wp.NAV_DepartureAirports)
                                 {
-                                    apt.sid_waypoints.Add(wp.NAV_WAYPOINT);
+                                    if (!apt.sid_waypoints.Contains(wp.NAV_WAYPOINT))
+                                    {
+                                        apt.sid_waypoints.Add(wp.NAV_WAYPOINT);
+                                    }
                                 }
                             }
                         }
@@ -1065,10 +1115,10 @@ namespace GaltaRa.Common.Aviation.Navigation
                         string[] data = line.Split(',');
                         double lati = double.Parse(data[3].Replace("\"", ""), CultureInfo.InvariantCulture);
                         double lonni = double.Parse(data[4].Replace("\"", ""), CultureInfo.InvariantCulture);
-                        int alt = int.Parse(data[6]);
+                        int alt = int.Parse(data[5]);
                         int head = int.Parse(data[7]);
 
-                        if ((lastHeading + 5) % 360 > head && ((lastHeading - 5) % 360) < head) //Checks if heading did not change significantly
+                        if (Utilities.General.Math.Mod(head - lastHeading + 5, 360) is > 0 and < 10) //Checks if heading did not change significantly
                         {
                             if (holding)
                             {

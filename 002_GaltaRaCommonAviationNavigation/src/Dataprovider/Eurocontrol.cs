@@ -55,7 +55,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
         }
         private void loadXLSX()
         {
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
 
             // An earlier copy is removed first, so the workbook opened below comes only from this
             // download or from the user.
@@ -268,6 +268,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
             }
             // The downloaded file is deleted once parsing ends; an exception in parsing leaves it
             // on disk.
+            workbook.Dispose();
             if (File.Exists(Path.Combine(new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName!, Resources.EUROCONTROL_FRA_EXCEL)))
                 File.Delete(Path.Combine(new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName!, Resources.EUROCONTROL_FRA_EXCEL));
         }

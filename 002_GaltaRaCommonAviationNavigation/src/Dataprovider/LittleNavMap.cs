@@ -1,5 +1,6 @@
 using GaltaRa.Utilities.General;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
@@ -46,9 +47,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
         /// </summary>
         private void readCycleInfo()
         {
-            SQLiteConnection m_dbConnection;
-
-            m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
+            using SQLiteConnection m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
             m_dbConnection.Open();
 
             using (SQLiteDataReader sqlite_datareader1 = new SQLiteCommand("SELECT airac_cycle FROM metadata", m_dbConnection).ExecuteReader())
@@ -187,6 +186,9 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
             NavigationLogger.logStackTrace("Create new cache");
             System.IO.File.Delete(System.IO.Directory.EnumerateFiles(NavigationData.NAV_CACHE_DIRECTORY, "*.lanvora").First<string>());
             this.readCycleInfo();
+            this.NavigationDataSet = new NavigationDataSet();
+            this.Airways = new ConcurrentBag<NAV_AIRWAY>();
+            this.AvoidanceRules_FIR.Clear();
 
             readFIR();
             readAPT();
@@ -377,9 +379,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
         {
             NavigationLogger.logStackTrace("\tRead FIRs");
 
-            SQLiteConnection m_dbConnection;
-
-            m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
+            using SQLiteConnection m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
             m_dbConnection.Open();
 
             using (SQLiteDataReader sqlite_datareader1 = new SQLiteCommand("SELECT name,geometry FROM boundary WHERE type is 'C'", m_dbConnection).ExecuteReader())
@@ -427,9 +427,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
         {
             NavigationLogger.logStackTrace("\tRead Airports");
 
-            SQLiteConnection m_dbConnection;
-
-            m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
+            using SQLiteConnection m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
             m_dbConnection.Open();
 
             using (SQLiteDataReader sqlite_datareader1 = new SQLiteCommand("SELECT ident,region,laty,lonx FROM airport", m_dbConnection).ExecuteReader())
@@ -461,9 +459,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
         {
             NavigationLogger.logStackTrace("\tRead Waypoints");
 
-            SQLiteConnection m_dbConnection;
-
-            m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
+            using SQLiteConnection m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
             m_dbConnection.Open();
 
             using (SQLiteDataReader sqlite_datareader1 = new SQLiteCommand("SELECT waypoint_id,ident,region,airport_id,type,laty,lonx FROM waypoint", m_dbConnection).ExecuteReader())
@@ -565,11 +561,9 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
         {
             NavigationLogger.logStackTrace("\tRead Routes");
 
-            SQLiteConnection m_dbConnection;
-
             NavigationLogger.logStackTrace("\t\tOpen LNM SQLite");
 
-            m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
+            using SQLiteConnection m_dbConnection = new SQLiteConnection("URI = file:" + pathLittleNavMap);
             m_dbConnection.Open();
 
             using (SQLiteDataReader sqlite_datareader1 = new SQLiteCommand("SELECT airway_id,airway_name,airway_type,from_waypoint_id,to_waypoint_id,direction,minimum_altitude,maximum_altitude FROM airway", m_dbConnection).ExecuteReader())

@@ -20,7 +20,8 @@ namespace GaltaRa.Tests.Navigation
     /// A LittleNavMap database made here: FIR ALPHA (west), CHARLIE (a box in the middle) and BRAVO (east),
     /// airports EDDA and EDDB and their waypoints, a jet airway J1 from EDDA to MIKEA and from MIKEB to
     /// EDDB and a longer one J2 around CHARLIE. The free-route workbook links MIKEA and MIKEB across
-    /// CHARLIE; the FIR rules beside the program close CHARLIE to operators from Ruritania.
+    /// CHARLIE; MIKEC, a point of another FRA that the database lacks, takes its position from the
+    /// workbook. The FIR rules beside the program close CHARLIE to operators from Ruritania.
     /// All tests share the process-wide cache folder, so they run one after another in this class.
     /// </summary>
     public class NavigationDataTests
@@ -61,6 +62,7 @@ namespace GaltaRa.Tests.Navigation
                         new[] { "Change record", "FRA Point", "FRA Point Latitude", "FRA Point Longitude", "FRA Name", "FRA Relevance En-route", "FRA Relevance Arr/Dep", "Level Availability" },
                         new[] { "NEW", "MIKEA", "N500000", "E0090000", "CHARLIE FRA", "EX", "", "FL195/UNL" },
                         new[] { "NEW", "MIKEB", "N500000", "E0110000", "CHARLIE FRA", "EX", "", "FL195/UNL" },
+                        new[] { "NEW", "MIKEC", "S123456", "W0012345", "OTHER FRA", "EX", "", "FL195/UNL" },
                     };
                     for (int row = 0; row < rows.Length; row++)
                     {
@@ -182,6 +184,9 @@ namespace GaltaRa.Tests.Navigation
             Assert.Equal(6.4, alfa.Longitude);
             Assert.Equal("", nav.Waypoints.Single(n => n.Code == "NORTH").AssignedAirportCode);
             Assert.Equal("20250101_0001", nav.LANVORAAirspaceDB);
+            NAV_WAYPOINT mikec = nav.Waypoints.Single(n => n.Code == "MIKEC");
+            Assert.Equal(-(12 + 34 / 60.0 + 56 / 3600.0), mikec.Latitude, 6);
+            Assert.Equal(-(1 + 23 / 60.0 + 45 / 3600.0), mikec.Longitude, 6);
         }
 
         [WpfFact]
@@ -221,6 +226,39 @@ namespace GaltaRa.Tests.Navigation
             Assert.False(cached.IsUpToDate);
             Assert.Equal("2501", cached.Cycle);
             Assert.Equal(expected, Codes(cached.GetPathForLeg(Leg(350), false, new List<NAV_FIR>(), false, 0)));
+
+            cached.UpdateData();
+
+            Assert.True(cached.IsUpToDate);
+            Assert.Equal("2502", cached.Cycle);
+            Assert.Single(cached.Waypoints, n => n.Code == "EDDA");
+            Assert.Contains("Ruritania", cached.AvoidanceRules_FIR.Single(n => n.FIR.Name == "CHARLIE").ClosedForOperatorsFrom);
+            Assert.Equal(new[] { "EDDA", "NORTH", "EDDB" }, Codes(cached.GetPathForLeg(Leg(350), false, cached.GetGlobalClosedFIR("Ruritania"), false, 0)));
+        }
+
+        /// <summary>
+        /// A flight's track (Timestamp,UTC,Callsign,"lat,lon",Altitude,Speed,Direction): a turn, then
+        /// a steady heading, a turn to 358 and a steady heading across north. Each turn is paired with
+        /// the point where the heading settles, with its altitude.
+        /// </summary>
+        [WpfFact]
+        public void TrackGivesEachTurnWithThePointWhereItsHeadingSettles()
+        {
+            System.Environment.SetEnvironmentVariable("PROGRAMDATA", ProgramData);
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[]
+            {
+                "Timestamp,UTC,Callsign,Position,Altitude,Speed,Direction",
+                "1,2025-01-01T10:00:00Z,TST1,\"50.0,8.0\",3000,250,90",
+                "2,2025-01-01T10:01:00Z,TST1,\"50.0,8.1\",4000,260,91",
+                "3,2025-01-01T10:02:00Z,TST1,\"50.1,8.2\",5000,270,358",
+                "4,2025-01-01T10:03:00Z,TST1,\"50.2,8.2\",6000,280,2",
+            });
+
+            List<Tuple<GeoPoint, int>> path = NavigationData.ConvertFR24ToGeoPoint(file);
+
+            Assert.Equal(new[] { 3000, 4000, 5000, 6000 }, path.Select(n => n.Item2).ToArray());
+            Assert.Equal(new[] { 8.0, 8.1, 8.2, 8.2 }, path.Select(n => n.Item1.getLON()).ToArray());
         }
     }
 }
