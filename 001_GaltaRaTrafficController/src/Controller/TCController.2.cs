@@ -729,8 +729,13 @@ namespace GaltaRa.TrafficController.Controller
                                     catch (Exception ex)
                                     {
                                         // Any failure while building one leg is printed, and the
-                                        // loop tries again with new draws.
+                                        // loop tries again with new draws; it counts as a rejected
+                                        // candidate, so a leg that always fails ends the day.
                                         Console.WriteLine(ex.ToString());
+                                        if (++offset > 10)
+                                        {
+                                            continueSched = false;
+                                        }
                                     }
                                 }
                             }

@@ -255,7 +255,7 @@ namespace GaltaRa.TrafficController.Controller
                 }
                 catch (Exception)
                 {
-                    Log.Warning("Export aborted due export of flight " + ((LANVORAFlightplanDatabaseLocalEntry)((Flightplan_Installed)pack.Flightplan).DBEntry).Filename + ". Probably invalid FlightLevel, check SmartEditor logger.");
+                    Log.Warning("Export aborted due export of flight " + ((pack.Flightplan as Flightplan_Installed)?.DBEntry as LANVORAFlightplanDatabaseLocalEntry)?.Filename + ". Probably invalid FlightLevel, check SmartEditor logger.");
                 }
 
                 if (flight != null)

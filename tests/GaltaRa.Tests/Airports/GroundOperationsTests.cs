@@ -117,6 +117,40 @@ namespace GaltaRa.Tests.Airports
             Assert.False(airport.IsClosed);
         }
 
+        [Fact]
+        public void AirportWithoutVehicleStandsWaitsForNoVehicles()
+        {
+            QUAVELIN_Airport airport = new QUAVELIN_Airport("EDDX");
+
+            airport.SetupVehicleCount(1);
+
+            Assert.True(airport.AllVehicleAdded);
+            Assert.Equal(0, airport.CountAllVehicles);
+        }
+
+        /// <summary>
+        /// A pad reached from its area over A then B: the departure leaves over B and A, then
+        /// taxis to the runway and flies the departure.
+        /// </summary>
+        [Fact]
+        public void HelicopterDepartureLeavesThePadTheWayItCameIn()
+        {
+            QUAVELIN_Airport airport = new QUAVELIN_Airport("EDDX");
+            Airport_Helicopter_ParkingArea area = new Airport_Helicopter_ParkingArea();
+            Airport_Helicopter_Parking pad = new Airport_Helicopter_Parking() { ParkingArea = area };
+            pad.Waypoints_TaxiIn.AddRange(new[] { new AI_Waypoint() { ID = "A" }, new AI_Waypoint() { ID = "B" } });
+            Airport_TaxiInstruction taxi = new Airport_TaxiInstruction() { ID = "DEP1" };
+            taxi.Waypoints.Add(new AI_Waypoint() { ID = "TAXI" });
+            area.Taxi_Instruction.Add(taxi);
+            Airport_Runway runway = new Airport_Runway();
+            Airport_FlightInstruction departure = new Airport_FlightInstruction() { ID = "DEP1" };
+            departure.Waypoints.Add(new AI_Waypoint() { ID = "OUT" });
+            runway.Departures.Add(departure);
+            airport.Runways.Add(runway);
+
+            Assert.Equal(new[] { "B", "A", "TAXI", "OUT" }, airport.GetWayPointsForParkingAndDepartures("DEP1", pad).Select(n => n.ID));
+        }
+
         /// <summary>
         /// The traffic session at Frankfurt (TrafficTests) with service vehicles switched on, the
         /// injection past its first passes and the simulator reporting this scenery's airport under
@@ -224,13 +258,19 @@ namespace GaltaRa.Tests.Airports
             parked(GroundOperationsTests.session(FSType.P3DV5), "SLEEP");
         }
 
+        /// <summary>
+        /// The simulator also reports EDDZ, whose scenery is there but which AirportDB lacks: it gets
+        /// no ground operations, EDDF still does.
+        /// </summary>
         [WpfFact]
         public void VehiclesRemovedAndSwitchedOnAgainAreCreatedAgain()
         {
             TrafficTests session = GroundOperationsTests.session(FSType.P3DV5);
+            session.tcc.airportBGLInfos.Add(scenery("EDDZ"));
+            session.simulator.AddAirport("EDDZ");
             cycle(session);
             cycle(session);
-            QUAVELIN_Airport airport = session.trafficManager.AirportManager.ManagedAirports.Single();
+            QUAVELIN_Airport airport = session.trafficManager.AirportManager.ManagedAirports.Single(n => n.ID == "EDDF");
             Assert.Equal(7, airport.Vehicles.Count(n => n.AISimObject != null));
 
             Settings.Default.QUAVELIN_AIRPORTMANAGER_USEVEHICLES = false;

@@ -48,5 +48,17 @@ namespace GaltaRa.Tests.Flightplans
             Assert.Equal(new[] { "KJFK", "KBOS" }, shortLeg.Waypoints.Select(n => n.ID));
             Assert.Equal(new[] { "KJFK", "USR", "KORD" }, longLeg.Waypoints.Select(n => n.ID));
         }
+
+        [Fact]
+        public void PlansOfAVfrLegAreVfr()
+        {
+            Leg leg = Leg(FlightplanPackTests.Airport("KJFK", 40.64, -73.78), FlightplanPackTests.Airport("KBOS", 42.36, -71.01));
+            leg.LANVORARoute.FlightRule = "VFR";
+
+            foreach (PLN pln in new[] { PLNGenerator.GeneratePLNFile(leg, Folder, FSType.P3DV5), PLNGenerator.GeneratePLNFile_WorkaroundForMSFS(leg, Folder, FSType.MSFS2020) })
+            {
+                Assert.Equal("VFR", (string)XDocument.Load(pln.GetPath()).Root.Element("FlightPlan.FlightPlan").Element("FPType"));
+            }
+        }
     }
 }

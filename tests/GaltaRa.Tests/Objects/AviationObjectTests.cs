@@ -10,6 +10,7 @@ using GaltaRa.Connector.SimObject;
 using GaltaRa.Tests.Flightplans;
 using GaltaRa.TrafficController.Classes.Objects;
 using GaltaRa.TrafficController.Classes.Objects.Aviation;
+using GaltaRa.TrafficController.Classes.Timetable;
 using Microsoft.FlightSimulator.SimConnect;
 using Xunit;
 
@@ -125,6 +126,31 @@ namespace GaltaRa.Tests.Objects
             Assert.Equal(new[] { "C" }, helicopter.Waypoints.Select(n => n.ID));
             this.moveTo(helicopter.AISimObject.ObjectID, 0, 0.3);
             Assert.Equal(AI_HELICOPTER_TRAFFIC_STATUS.FLYING_LAST_WAYPOINT, helicopter.HelicopterStatus);
+        }
+
+        /// <summary>
+        /// A departure on the board whose aircraft is at its gate: the entry follows the aircraft's
+        /// delay, and once the aircraft is taken off the board its reports no longer reach it.
+        /// </summary>
+        [Fact]
+        public void BoardEntryFollowsItsAircraftsDelayUntilTheAircraftLeavesIt()
+        {
+            Registration_Schedule registration = AviationObjectTests.registration(1440);
+            Leg leg = new Leg(registration) { DepartureAirport = FlightplanPackTests.Airport("EDDF", 50, 8.5), ArrivalAirport = FlightplanPackTests.Airport("EDDM", 48.3, 11.8), STD = new FSTime(600, 1440), STA = new FSTime(700, 1440) };
+            uint objectID = this.simulator.AddObject(SIMCONNECT_SIMOBJECT_TYPE.AIRCRAFT, "EC135", "D-HABC");
+            this.simulator.Set(objectID, "AI TRAFFIC STATE", "ASSIGN_GATE_COMPLETED");
+            this.moveTo(objectID, 50, 8.5);
+            QUAVELIN_AIAirplane airplane = new QUAVELIN_AIAirplane((AISimObject_Airplane)this.collector.AIObjects.Single(), registration, this.simConnect);
+            LiveTimetableEntry entry = new LiveTimetableEntry(leg, TimetableEntryType.DEPARTING) { LiveObject = airplane };
+            Assert.Equal(LiveTimetableTrafficState.ONTIME, entry.TimetableState);
+
+            airplane.Departure_Delay = new QUAVELIN_DELAY() { Reason = QUAVELIN_DELAY_REASON.TECHNICAL, Timespan = new TimeSpan(0, 20, 0) };
+            Assert.Equal(LiveTimetableTrafficState.DELAYED, entry.TimetableState);
+
+            entry.LiveObject = null;
+            this.simulator.Set(objectID, "AI TRAFFIC STATE", "PUSHBACK");
+            this.moveTo(objectID, 50, 8.5);
+            Assert.Equal(LiveTimetableTrafficState.DELAYED, entry.TimetableState);
         }
     }
 }

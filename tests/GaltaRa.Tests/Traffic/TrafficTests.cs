@@ -109,13 +109,16 @@ namespace GaltaRa.Tests.Traffic
         /// <summary>
         /// D-AIAB flies Frankfurt-Stuttgart from 06:00 to 07:40 and back at 10:00, the helicopter
         /// D-HELI flies Frankfurt-Stuttgart from 06:00 to 07:40; D-AIAC stands at Frankfurt until its
-        /// flight at 10:00. ModelDB knows none of the models.
+        /// flight at 10:00. ModelDB knows none of the models. Before them all, D-GLID of a category
+        /// that no manager injects (a pack may give any number) flies at the same time.
         /// After the first pass creates them, the simulator reports them and the second pass gives
         /// each registration its simulator object.
         /// </summary>
         private void injectPack()
         {
             Flightplan_Installed flightplan = new Flightplan_Installed();
+            Variation_Installed glider = new Variation_Installed("ASK 21", null, null, flightplan.Schedule) { Category = (AircraftCategory)2 };
+            leg(new Registration_Schedule("D-GLID", glider) { Rotation = 10080 }, 360, 460, this.eddf, this.edds);
             Variation_Installed variation = new Variation_Installed("A320 Lufthansa", null, null, flightplan.Schedule);
             Registration_Schedule flying = new Registration_Schedule("D-AIAB", variation) { Rotation = 10080 };
             leg(flying, 600, 700, this.edds, this.eddf).Flight_Prevoius = leg(flying, 360, 460, this.eddf, this.edds);
@@ -165,6 +168,48 @@ namespace GaltaRa.Tests.Traffic
             Assert.Equal(AI_HELICOPTER_TRAFFIC_STATUS.FLYING_ENROUTE, helicopter.HelicopterStatus);
             Assert.Equal("EDDS", helicopter.Waypoints.Single().ID);
             Assert.Single((object[])this.simulator.Objects[helicopter.AISimObject.ObjectID].Vars["AI WAYPOINT LIST"]);
+        }
+
+        /// <summary>
+        /// D-HELJ stands at Frankfurt, which nothing has reported yet, until its flight at 10:00.
+        /// </summary>
+        [WpfFact]
+        public void ParkedHelicopterGetsItsAirportManaged()
+        {
+            Flightplan_Installed flightplan = new Flightplan_Installed();
+            Variation_Installed helicopter = new Variation_Installed("H135 Rega", null, null, flightplan.Schedule) { Category = AircraftCategory.Helicopter };
+            Registration_Schedule parked = new Registration_Schedule("D-HELJ", helicopter) { Rotation = 10080 };
+            leg(parked, 600, 700, this.eddf, this.edds).Flight_Prevoius = leg(parked, 800, 900, this.edds, this.eddf);
+            foreach (Leg flight in flightplan.Schedule.Flights)
+            {
+                flightplan.Schedule.SectorCrossings.AddRange(Sector.BuildSectorCrossings(flight));
+            }
+            this.tcc.ALRAZOPacks.Add(new ALRAZOPack(null, Path.GetTempPath()) { Flightplan = flightplan });
+
+            this.trafficManager.InjectTraffic();
+            this.pass();
+
+            Assert.Single(this.trafficManager.AirportManager.ManagedAirports, n => n.ID == "EDDF");
+        }
+
+        /// <summary>
+        /// The weather of a managed airport comes from the simulator's report for it; a report asked
+        /// for by someone else is left alone.
+        /// </summary>
+        [WpfFact]
+        public void WeatherManagerGivesAManagedAirportTheSimulatorsReport()
+        {
+            QUAVELIN_Airport airport = new QUAVELIN_Airport("EDDF") { Location = this.eddf.Location };
+            this.trafficManager.AirportManager.ManagedAirports.Add(airport);
+            this.simulator.Metars["EDDF"] = "EDDF 010630Z 24012KT 0300 FG 12/09 Q1012";
+            new WeatherManager(this.tcc);
+
+            this.oneSecond();
+            this.simConnect.ReceiveMessage();
+            Assert.Equal(AIRPORT_WEATHER_STATUS.CAT_II, airport.AirportWeatherStatus);
+
+            this.simConnect.WeatherRequestObservationAtStation(RequestIdentifier.REQUEST_WEATHERUPDATE, "EDDF");
+            this.simConnect.ReceiveMessage();
         }
 
         [WpfFact]

@@ -66,8 +66,8 @@ namespace GaltaRa.TrafficController.Classes.Manager
         private void SimConnect_RecvWeatherObservation(object sender, EventArgs e)
         {
             // The event carries plain EventArgs, and only a RECV_WEATHER_OBSERVATION holds the
-            // report.
-            if (e is RECV_WEATHER_OBSERVATION)
+            // report. A report no request of this manager waits for is left alone.
+            if (e is RECV_WEATHER_OBSERVATION && WeatherRequestPendingFor != null)
             {
                 METAR_Simulator metar = new METAR_Simulator((e as RECV_WEATHER_OBSERVATION).Data);
                 // Update times come from the simulator clock when the reply arrives, not when the

@@ -164,6 +164,7 @@ namespace GaltaRa.TrafficController.Classes.Timetable
             TrafficControllerLogger.logStackTrace("Time UTC: " + controller.SimConnectController.CurrentSimTime.CurrentSimTime.ToString());
             if (airport != null)
             {
+                Airport_FlightSimulator building = airport;
                 TrafficControllerLogger.logStackTrace("Airport ID: " + airport.ID);
                 //Check all schedules for Flights which operate on given airport
                 try
@@ -189,6 +190,12 @@ namespace GaltaRa.TrafficController.Classes.Timetable
                         // Legs that touch this airport at either end.
                         foreach (GaltaRa.Common.FlightSimulator.Flightplans.Leg flight in pack.Flightplan.Schedule.Flights.Where(n => n.ArrivalAirport.ID == this.airport.ID || n.DepartureAirport.ID == this.airport.ID))
                         {
+                            // Another airport chosen while DoEvents below ran has rebuilt the
+                            // lists already; this rebuild stops.
+                            if (building != this.airport)
+                            {
+                                return;
+                            }
 
                             // Day within the aircraft's rotation that the current sim time falls
                             // on. A leg is listed only when its STD or STA day equals this value,

@@ -52,14 +52,21 @@ namespace GaltaRa.TrafficController.Classes.Timetable
         }
 
         /// <summary>
-        /// The state is computed immediately either way. Without an AISimObject it is EXPECTED, and
-        /// the wrapper is watched so the entry can attach once an AISimObject appears.
+        /// The state is computed immediately either way. Without an AISimObject it is EXPECTED. The
+        /// wrapper is always watched, so the entry attaches once an AISimObject appears and follows
+        /// its delay; a replaced object is no longer watched.
         /// </summary>
         public QUAVELIN_AISimObject_Aviation LiveObject
         {
             get => quavelin_aiobject;
             set
             {
+                if (quavelin_aiobject != null)
+                {
+                    quavelin_aiobject.PropertyChanged -= Quavelin_aiobject_PropertyChanged;
+                    if (quavelin_aiobject.AISimObject != null)
+                        quavelin_aiobject.AISimObject.PropertyChanged -= OnLiveObjectPropertyChange;
+                }
                 quavelin_aiobject = value;
                 if(value != null)
                 {
@@ -67,6 +74,7 @@ namespace GaltaRa.TrafficController.Classes.Timetable
                     {
                         quavelin_aiobject.AISimObject.PropertyChanged += OnLiveObjectPropertyChange;
                         ChangeTimetableState();
+                        quavelin_aiobject.PropertyChanged += Quavelin_aiobject_PropertyChanged;
                     }
                     else
                     {

@@ -214,8 +214,17 @@ namespace GaltaRa.TrafficController.View.Pages
                 {
                     // Clears every marker, including cached AI markers and all route and grid
                     // lines. Airports, the user icon, routes and the grid are created again below.
-                    // Cached AI markers are only re-added, so their click handlers stay attached.
+                    // Cached AI markers are only re-added, so their click handlers stay attached;
+                    // until then they count as off the map.
                     gmapLiveTraffic.Markers.Clear();
+                    foreach (var marker in aviationMarkers)
+                    {
+                        marker.OnMap = false;
+                    }
+                    foreach (var marker in vehicleMarkers)
+                    {
+                        marker.OnMap = false;
+                    }
 
                     if (checkBoxHideUser.IsChecked == false)
                     {
@@ -355,6 +364,10 @@ namespace GaltaRa.TrafficController.View.Pages
                         }
                         else if (checkBoxShowAllRoutes.IsChecked == true)
                         {
+                            if (marker.Selected)
+                            {
+                                marker.Selected = false;
+                            }
                             addFlownRoute(marker.AviationObject, false);
                         }
                         else

@@ -52,17 +52,17 @@ namespace GaltaRa.TrafficController.View.Pages
         }
 
         /// <summary>
-        /// Assumes tcc.SpotterManager is set. Unlike the zoom handlers, there is no null check
-        /// here.
+        /// As the zoom handlers, these do nothing before the simulator has loaded and the spotter
+        /// manager exists.
         /// </summary>
         private void buttonEnableAutoSpotting_Click(object sender, RoutedEventArgs e)
         {
-            tcc.SpotterManager.StartAutoSpotter();
+            tcc.SpotterManager?.StartAutoSpotter();
         }
 
         private void buttonDisableAutoSpotting_Click(object sender, RoutedEventArgs e)
         {
-            tcc.SpotterManager.StopAutoSpotter();
+            tcc.SpotterManager?.StopAutoSpotter();
         }
     }
 }

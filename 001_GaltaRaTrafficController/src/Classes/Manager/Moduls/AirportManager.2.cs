@@ -1129,7 +1129,10 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                                 Title = MSFSFltsimTitleBuilder.GetTitle(HUMAN_TYPE.PILOT_COMERCIAL, "Summer", managedAirport.ID, rnd)
                                             };
                                             (spotAtAIGate.AssignedSimObject as QUAVELIN_AIAirplane).Pilot = pilot;
-                                            TrafficManager.AIHumans.Add(pilot);
+                                            System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Send, new System.Threading.ThreadStart(() =>
+                                            {
+                                                TrafficManager.AIHumans.Add(pilot);
+                                            }));
                                         }
                                         else if (spotAtAIGate.Turnaround.RequiresPreflightWalksaround(timeAtGate) && !(spotAtAIGate.AssignedSimObject as QUAVELIN_AIAirplane).Pilot.Spawned)
                                         {

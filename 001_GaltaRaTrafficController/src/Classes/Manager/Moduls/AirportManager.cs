@@ -328,8 +328,9 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
         {
             List<QUAVELIN_Airport> newActiveAirports = new List<QUAVELIN_Airport>();
             GeoPoint position = new GeoPoint(TrafficManager.TCController.SimConnectController.UserPosition.CurrentUserPosition.Latitude, TrafficManager.TCController.SimConnectController.UserPosition.CurrentUserPosition.Longitude);
-            // Distance is measured to the database entry's location, not to Location.
-            foreach (QUAVELIN_Airport source in ManagedAirports.Where(x => { return (position.distance(x.DBEntry.Location.GetLocation()) < TrafficManager.ActiveAirportRange); }))
+            // Distance is measured to the database entry's location, not to Location; an airport
+            // the database lacks is never active.
+            foreach (QUAVELIN_Airport source in ManagedAirports.Where(x => { return (x.DBEntry != null && position.distance(x.DBEntry.Location.GetLocation()) < TrafficManager.ActiveAirportRange); }))
             {
                 newActiveAirports.Add(source);
                 if (!source.InRealityBubble)

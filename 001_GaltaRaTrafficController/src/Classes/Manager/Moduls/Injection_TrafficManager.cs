@@ -234,12 +234,10 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         }
 
 
-                                        // A category other than airplane or helicopter ends the
-                                        // whole pass, not only this crossing. Later sectors, the
-                                        // MSFS cleanup and the status checks are then skipped this
-                                        // tick.
+                                        // A category other than airplane or helicopter skips only
+                                        // this crossing.
                                         if (aiaircraft == null)
-                                            return;
+                                            continue;
 
                                         try
                                         {
@@ -645,8 +643,10 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 aiaircraft.Injected = DateTime.Now;
             }else if(aiaircraft is QUAVELIN_AIHelicopter)
             {
-                // Single() throws unless the departure airport appears exactly once in
-                // ManagedAirports. With no free platform, nothing is spawned.
+                // The departure airport is registered as managed first, as for an airplane, so it
+                // appears exactly once in ManagedAirports. With no free platform, nothing is
+                // spawned.
+                TrafficManager.AirportManager.AddManagedAirportInternally(nextLeg.DepartureAirport.ID);
                 var heli = TrafficManager.AirportManager.ManagedAirports.Where(n => n.ID == nextLeg.DepartureAirport.ID).Single().GetFreeHelicopterPlatform("");
 
                 if (heli == null)

@@ -202,7 +202,8 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
 
         /// <summary>
         /// DepID must match exactly one departure and exactly one taxi instruction of the parking's
-        /// area; otherwise Single throws.
+        /// area; otherwise Single throws. The route leaves the parking along its taxi-in points in
+        /// reverse, then follows the taxi and the departure.
         /// </summary>
         internal List<AI_Waypoint> GetWayPointsForParkingAndDepartures(string DepID, Airport_Helicopter_Parking parking)
         {
@@ -212,7 +213,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
 
             Airport_TaxiInstruction taxi = parking.ParkingArea.Taxi_Instruction.Where(n => n.ID == DepID).Single();
 
-            returnVALUE.AddRange(parking.Waypoints_TaxiIn);
+            returnVALUE.AddRange(parking.Waypoints_TaxiIn.AsEnumerable().Reverse());
 
             returnVALUE.AddRange(taxi.Waypoints);
 
@@ -1121,8 +1122,9 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
 
                 catch
                 {
-                    // Any failure in the steps above lands here. The listed types get zero and are
-                    // marked complete, so the airport does not wait for vehicles it cannot place.
+                    // Any failure in the steps above lands here. Every type gets zero and is marked
+                    // complete, so the airport does not wait for vehicles it cannot place.
+                    CountAllVehicles = 0;
                     this.CountFollowMeVehicles = 0;
                     AllFollwMeVehicleAdded = true;
                     this.CountBusVehicles = 0;
@@ -1149,6 +1151,10 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     AllRampAgentVehicleAdded = true;
                     this.CountRampWorkerVehicles = 0;
                     AllRampWorkerVehicleAdded = true;
+                    this.CountCrewBusVehicles = 0;
+                    AllCrewBusVehicleAdded = true;
+                    this.CountSupervisorVehicles = 0;
+                    AllSupervisorVehicleAdded = true;
                 }
 
                 TrafficControllerLogger.logStackTrace("Setuped Vehicles for " + ID + ": " + CountAllVehicles);

@@ -85,10 +85,9 @@ namespace GaltaRa.TrafficController.Classes.Util.Files
                     tmp_PLN.FPType = Common.Flightplans.Enum.FlightRule.IFR;
                     break;
                 default:
+                    tmp_PLN.FPType = Common.Flightplans.Enum.FlightRule.IFR;
                     break;
             }
-
-            tmp_PLN.FPType = Common.Flightplans.Enum.FlightRule.IFR;
 
             tmp_PLN.Save(fSType);
 
@@ -249,10 +248,9 @@ namespace GaltaRa.TrafficController.Classes.Util.Files
                     tmp_PLN.FPType = Common.Flightplans.Enum.FlightRule.IFR;
                     break;
                 default:
+                    tmp_PLN.FPType = Common.Flightplans.Enum.FlightRule.IFR;
                     break;
             }
-
-            tmp_PLN.FPType = Common.Flightplans.Enum.FlightRule.IFR;
 
             tmp_PLN.Save(fSType);
 
