@@ -130,12 +130,14 @@ namespace GaltaRa.TrafficController.Controller
                     {
                         try
                         {
-                            // Exceptions from reading a message are dropped, and the message still
+                            // Exceptions from reading a message are logged, and the message still
                             // counts as handled, so one failure does not stop later messages.
                             SimConnect.ReceiveMessage();
                         }
-                        catch (Exception)
+                        catch (Exception e)
                         {
+                            TrafficControllerLogger.logStackTrace(e.Message);
+                            TrafficControllerLogger.logStackTrace(e.StackTrace);
                         }
                         isHandled = true;
                     }

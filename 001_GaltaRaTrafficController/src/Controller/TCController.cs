@@ -156,7 +156,8 @@ namespace GaltaRa.TrafficController.Controller
                 return;
             }
 
-            if (this.startupParam != "")
+            // A simulator named at the start that is not installed is chosen as without a name.
+            if (this.startupParam != "" && installedFSVersions.Any(n => this.startupParam.ToUpper().Split(' ').Contains("-" + n.FSType)))
             {
                 if (!this.startupParam.ToUpper().Contains("-NETWORK"))
                 {
@@ -352,7 +353,11 @@ namespace GaltaRa.TrafficController.Controller
                     {
                         this.loadConfigFiles();
                     }
-                    catch (Exception) { }
+                    catch (Exception e)
+                    {
+                        GaltaRa.TrafficController.Classes.Util.TrafficControllerLogger.logStackTrace("Unable to load the simulator's configuration");
+                        GaltaRa.TrafficController.Classes.Util.TrafficControllerLogger.logStackTrace(e.Message);
+                    }
                 };
                 loadConfig.RunWorkerCompleted += (s, args) =>
                 {
@@ -591,6 +596,8 @@ namespace GaltaRa.TrafficController.Controller
                 {
 
                 }
+                // The response and its stream are released whether or not the page was read.
+                reqResponse?.Close();
             }
             catch (Exception e)
             {
@@ -640,7 +647,8 @@ namespace GaltaRa.TrafficController.Controller
                         File.Delete(file);
 
                     MessageBox.Show("QUAVELIN is unable to load the database, start it again. If it still fails report with the logs over at the Forum");
-                    System.Windows.Application.Current.Shutdown();
+                    // This runs on the loader's worker; the application is shut down on its own thread.
+                    System.Windows.Application.Current.Dispatcher.Invoke(() => System.Windows.Application.Current.Shutdown());
                 }
             }
         }

@@ -171,9 +171,11 @@ namespace GaltaRa.TrafficController.View
                 updateButtonLayout(page);
                 currentPage = page;
             }
-            catch
+            catch (Exception ex)
             {
                 // tcc not initialized
+                Classes.Util.TrafficControllerLogger.logStackTrace(ex.Message);
+                Classes.Util.TrafficControllerLogger.logStackTrace(ex.StackTrace);
             }
         }
 

@@ -252,15 +252,29 @@ namespace GaltaRa.Tests.Airports
             Assert.Null(aircraft.AssingedParking);
         }
 
+        /// <summary>
+        /// Then the user flies away: the airport leaves the active range, and its vehicles, those
+        /// serving the stand too, leave the simulator.
+        /// </summary>
         [WpfFact]
         public void Prepar3DAircraftOnItsStandGetsItsTurnaround()
         {
-            parked(GroundOperationsTests.session(FSType.P3DV5), "SLEEP");
+            TrafficTests session = GroundOperationsTests.session(FSType.P3DV5);
+            QUAVELIN_AIAirplane aircraft = parked(session, "SLEEP");
+            uint[] vehicles = aircraft.ManagedAirport.Vehicles.Select(n => n.AISimObject.ObjectID).ToArray();
+            typeof(SimConnectController).GetField("<UserControls>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(session.tcc.SimConnectController, new UserControls(session.tcc));
+
+            session.simulator.Set(session.simulator.UserObjectID, "PLANE LATITUDE", 40.0);
+            session.oneSecond();
+            typeof(AirportManager).GetMethod("Timer_updateActiveAirports_Elapsed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(session.trafficManager.AirportManager, new object[] { null, null });
+
+            Assert.DoesNotContain(session.simulator.Objects.Keys, vehicles.Contains);
         }
 
         /// <summary>
         /// The simulator also reports EDDZ, whose scenery is there but which AirportDB lacks: it gets
-        /// no ground operations, EDDF still does.
+        /// no ground operations, EDDF still does. EDDM, which AirportDB holds but no scenery has, is
+        /// managed all the same.
         /// </summary>
         [WpfFact]
         public void VehiclesRemovedAndSwitchedOnAgainAreCreatedAgain()
@@ -268,8 +282,10 @@ namespace GaltaRa.Tests.Airports
             TrafficTests session = GroundOperationsTests.session(FSType.P3DV5);
             session.tcc.airportBGLInfos.Add(scenery("EDDZ"));
             session.simulator.AddAirport("EDDZ");
+            session.simulator.AddAirport("EDDM");
             cycle(session);
             cycle(session);
+            Assert.Contains(session.trafficManager.AirportManager.ManagedAirports, n => n.ID == "EDDM");
             QUAVELIN_Airport airport = session.trafficManager.AirportManager.ManagedAirports.Single(n => n.ID == "EDDF");
             Assert.Equal(7, airport.Vehicles.Count(n => n.AISimObject != null));
 

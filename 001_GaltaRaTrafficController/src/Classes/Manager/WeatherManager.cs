@@ -91,11 +91,13 @@ namespace GaltaRa.TrafficController.Classes.Manager
 
         private void requestWeatherNOAA()
         {
+            // The worker keeps the airport of this request, whatever a later request sets.
+            QUAVELIN_Airport airport = WeatherRequestPendingFor;
             BackgroundWorker backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += new DoWorkEventHandler((object o, DoWorkEventArgs args) =>
             {
                 // Asks for the raw report text for the airport ID, without the TAF.
-                string URL = "https://aviationweather.gov/cgi-bin/data/metar.php?ids=" + WeatherRequestPendingFor.ID + "&format=raw&taf=false";
+                string URL = "https://aviationweather.gov/cgi-bin/data/metar.php?ids=" + airport.ID + "&format=raw&taf=false";
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URL);
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
@@ -111,19 +113,26 @@ namespace GaltaRa.TrafficController.Classes.Manager
                 METAR_NOAA metar_noaa = new METAR_NOAA(responseString);
                 // This runs on a worker thread. Only the METAR is set here, and the timestamps and
                 // clearing are left to RunWorkerCompleted.
-                WeatherRequestPendingFor.METAR = metar_noaa;
+                airport.METAR = metar_noaa;
             });
 
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((object o, RunWorkerCompletedEventArgs args) =>
             {
                 // Any exception in this block is swallowed, and the pending flag below is reset
-                // either way.
+                // either way. A failed request is logged and stamps nothing.
                 try
                 {
-                    TrafficControllerLogger.logStackTrace("Returned NOAA: " + WeatherRequestPendingFor.METAR.Report);
-                    WeatherRequestPendingFor.lastWeatherUpdate = this.tcc.SimConnectController.CurrentSimTime.CurrentSimTime;
-                    WeatherRequestPendingFor.lastWeatherUpdate_timeofday = this.tcc.SimConnectController.CurrentSimTime.CurrentTimeOfDay;
-                    WeatherRequestPendingFor = null;
+                    if (args.Error != null)
+                    {
+                        TrafficControllerLogger.logStackTrace("NOAA request failed: " + args.Error.Message);
+                    }
+                    else
+                    {
+                        TrafficControllerLogger.logStackTrace("Returned NOAA: " + airport.METAR.Report);
+                        airport.lastWeatherUpdate = this.tcc.SimConnectController.CurrentSimTime.CurrentSimTime;
+                        airport.lastWeatherUpdate_timeofday = this.tcc.SimConnectController.CurrentSimTime.CurrentTimeOfDay;
+                        WeatherRequestPendingFor = null;
+                    }
                 }
                 catch { }
                 WeatherRequestPending = false;

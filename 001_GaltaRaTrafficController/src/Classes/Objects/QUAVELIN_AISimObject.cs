@@ -111,9 +111,9 @@ namespace GaltaRa.TrafficController.Classes.Objects
             double testyLeft = GaltaRa.Utilities.General.Math.Mod(AISimObject.PLANE_HEADING_DEGREES_TRUE - 90, 360);
             double testyRight = GaltaRa.Utilities.General.Math.Mod(AISimObject.PLANE_HEADING_DEGREES_TRUE + 90, 360);
 
-            // Headings strictly between 180 and 270 use this branch. Exactly 90, 180 and 270 fall
-            // through to the default test below.
-            if (AISimObject.PLANE_HEADING_DEGREES_TRUE < 270 && AISimObject.PLANE_HEADING_DEGREES_TRUE > 180)
+            // Headings from 180 up to 270 use this branch, those from 90 up to 180 the next one.
+            // Exactly 270 falls through to the default test below.
+            if (AISimObject.PLANE_HEADING_DEGREES_TRUE < 270 && AISimObject.PLANE_HEADING_DEGREES_TRUE >= 180)
             {
                 if (headingToOtherObject > testyRight)
                     return true;
@@ -123,7 +123,7 @@ namespace GaltaRa.TrafficController.Classes.Objects
 
                 return false;
             }
-            else if (AISimObject.PLANE_HEADING_DEGREES_TRUE > 90 && AISimObject.PLANE_HEADING_DEGREES_TRUE < 180)
+            else if (AISimObject.PLANE_HEADING_DEGREES_TRUE >= 90 && AISimObject.PLANE_HEADING_DEGREES_TRUE < 180)
             {
                 if (headingToOtherObject > testyRight)
                     return true;

@@ -331,8 +331,9 @@ namespace GaltaRa.TrafficController.View.Pages
                         }
                     }
 
-                    // Runs every tick. When info is hidden, the hover handlers are first removed
-                    // and then added, so each icon keeps exactly one subscription per handler.
+                    // Runs every tick. When info is hidden, a box not under the mouse is closed and
+                    // the hover handlers are first removed and then added, so each icon keeps
+                    // exactly one subscription per handler.
                     foreach (AirplaneMarker marker in aviationMarkers.Where(n => n.OnMap == true))
                     {
                         //Show Icon info box
@@ -342,6 +343,10 @@ namespace GaltaRa.TrafficController.View.Pages
                         }
                         else
                         {
+                            if (!marker.Shape.IsMouseOver)
+                            {
+                                (marker.Shape as AircraftIcon).borderInfo.Visibility = Visibility.Collapsed;
+                            }
                             (marker.Shape as AircraftIcon).MouseEnter -= AircraftIcon_MouseEnter;
                             (marker.Shape as AircraftIcon).MouseEnter += AircraftIcon_MouseEnter;
                             (marker.Shape as AircraftIcon).MouseLeave -= AircraftIcon_MouseLeave;
@@ -503,9 +508,9 @@ namespace GaltaRa.TrafficController.View.Pages
         /// <param name="isSelected">if set to <c>true</c> [is selected].</param>
         private void addFlownRoute(QUAVELIN_AISimObject_Aviation aiaircraft, bool isSelected)
         {
-            // Flown route colours, checked in this order: selected gives orange (235, 125, 17), on
-            // the ground gives dark grey, taxiing or in position and hold gives blue, otherwise
-            // yellow.
+            // Flown route colours, checked in this order: selected gives orange (235, 125, 17),
+            // taxiing or in position and hold gives blue, otherwise on the ground gives dark grey,
+            // and yellow in the air.
             var routeBrush = new SolidColorBrush(Colors.Yellow);
             List<PointLatLng> points = new List<PointLatLng>();
             foreach (Utilities.General.GeoPoint p in aiaircraft.AISimObject.Positions)
@@ -518,13 +523,13 @@ namespace GaltaRa.TrafficController.View.Pages
             {
                 routeBrush = new SolidColorBrush(Color.FromRgb(235, 125, 17));
             }
-            else if (!aiaircraft.AISimObject.IsAirborn)
-            {
-                routeBrush = new SolidColorBrush(Colors.DarkGray);
-            }
             else if (aiaircraft.AISimObject.AI_TRAFFIC_STATE == Connector.AITraffic.AI_TRAFFIC_STATE.ONGOING_TAXI || aiaircraft.AISimObject.AI_TRAFFIC_STATE == Connector.AITraffic.AI_TRAFFIC_STATE.IN_POSITION_AND_HOLD)
             {
                 routeBrush = new SolidColorBrush(Colors.Blue);
+            }
+            else if (!aiaircraft.AISimObject.IsAirborn)
+            {
+                routeBrush = new SolidColorBrush(Colors.DarkGray);
             }
 
             GMap.NET.WindowsPresentation.GMapRoute route = new GMap.NET.WindowsPresentation.GMapRoute(points)

@@ -29,11 +29,11 @@ namespace GaltaRa.TrafficController.View.Pages
             this.textBoxOCIDirectoryPath.Text = this.tcc.OCIDirectory;
             textBoxLNMDBPath.Text = Properties.Settings.Default.QUAVELIN_NAVIGATION_LNM_PATH;
 
-            // If either directory setting is null, the foreach throws and the catch swallows it.
-            // The ALRAZO list is read first, so a failure there also leaves the airport list empty.
+            // A directory setting that is null (never saved) lists nothing; the airport list is
+            // still read.
             try
             {
-                foreach (string customDir in Properties.Settings.Default.QUAVELIN_AIGFPMANAGER_ALRAZO_DIRECTORIES)
+                foreach (string customDir in Properties.Settings.Default.QUAVELIN_AIGFPMANAGER_ALRAZO_DIRECTORIES ?? new StringCollection())
                 {
                     this.listview_Settings_ExtraALRAZO_Directories.Items.Add(customDir);
                 }

@@ -208,25 +208,23 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         {
                             var temp_source = TrafficManager.TCController.airportBGLInfos.Where(x => x.ICAO == new_airport).ToList();
                             // A single BGL record is used as is. With several records, the first
-                            // add-on one is taken, and First() throws when there is no add-on
-                            // record, including when nothing matches.
-                            if (temp_source.Count == 1)
+                            // add-on one is taken; without a usable record the airport is managed
+                            // without its layout.
+                            AirportBGLInfo source = temp_source.Count == 1 ? temp_source[0] : temp_source.FirstOrDefault(n => n.IsAddon);
+                            if (source != null)
                             {
-                                new_apt.AddBGL(temp_source[0]);
-                            }else
-                            {
-                                new_apt.AddBGL(temp_source.Where(n => n.IsAddon==true).First());
+                                new_apt.AddBGL(source);
+                                // The record can only be read after AddBGL has attached its source.
+                                new_apt.ReadAirportBGLRecord();
                             }
-
-                            // The record can only be read after AddBGL has attached its source.
-                            new_apt.ReadAirportBGLRecord();
                         }
 
                         // Add Airport to the managed airports
                         ManagedAirports.Add(new_apt);
 
-                        // Remove BGL Info
-                        if (!TrafficManager.SpawnSectors.Contains(TrafficManager.Sectors[Sector.CalculateLatID(new_apt.Location.getLAT()), Sector.CalculateLonID(new_apt.Location.getLON())]))
+                        // Remove BGL Info; an airport that neither the database nor the scenery
+                        // places has none.
+                        if (new_apt.Location != null && !TrafficManager.SpawnSectors.Contains(TrafficManager.Sectors[Sector.CalculateLatID(new_apt.Location.getLAT()), Sector.CalculateLonID(new_apt.Location.getLON())]))
                         {
                             // The airport stays managed, but its scenery data is kept only while
                             // it lies in a spawn sector.
@@ -242,17 +240,14 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         if (TrafficManager.TCController.FSType != Utilities.FlightSimulator.FSType.NONE)
                         {
                             var temp_source = TrafficManager.TCController.airportBGLInfos.Where(x => x.ICAO == new_airport).ToList();
-                            if (temp_source.Count == 1)
+                            AirportBGLInfo source = temp_source.Count == 1 ? temp_source[0] : temp_source.FirstOrDefault(n => n.IsAddon);
+                            if (source != null)
                             {
-                                ManagedAirports.Where(x => x.ID == new_airport).Single().AddBGL(temp_source[0]);
+                                ManagedAirports.Where(x => x.ID == new_airport).Single().AddBGL(source);
+                                ManagedAirports.Where(x => x.ID == new_airport).Single().ReadAirportBGLRecord();
                             }
-                            else
-                            {
-                                ManagedAirports.Where(x => x.ID == new_airport).Single().AddBGL(temp_source.Where(n => n.IsAddon == true).First());
-                            }
-                            ManagedAirports.Where(x => x.ID == new_airport).Single().ReadAirportBGLRecord();
                         }
-                        if (!TrafficManager.SpawnSectors.Contains(TrafficManager.Sectors[Sector.CalculateLatID(ManagedAirports.Where(x => x.ID == new_airport).Single().Location.getLAT()), Sector.CalculateLonID(ManagedAirports.Where(x => x.ID == new_airport).Single().Location.getLON())]))
+                        if (ManagedAirports.Where(x => x.ID == new_airport).Single().Location != null && !TrafficManager.SpawnSectors.Contains(TrafficManager.Sectors[Sector.CalculateLatID(ManagedAirports.Where(x => x.ID == new_airport).Single().Location.getLAT()), Sector.CalculateLonID(ManagedAirports.Where(x => x.ID == new_airport).Single().Location.getLON())]))
                         {
                             ManagedAirports.Where(x => x.ID == new_airport).Single().ClearBGL();
                         }
@@ -381,10 +376,10 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 if (!newActiveAirports.Contains(oldactives))
                 {
                     TrafficControllerLogger.logStackTrace("Remove Vehicles at inactive Airport: " + oldactives.ID);
-                    // Only vehicles with status NotActive are removed from the UI list and from
-                    // the simulator. The Clear below then drops every vehicle from the airport's
-                    // list.
-                    foreach (QUAVELIN_AIGroundVehicle veh in oldactives.Vehicles.Where(n => n.Status == QUAVELIN_GroundVehicle.VehicleStatus.NotActive))
+                    // Every vehicle in the simulator, serving a stand or not, is removed from the
+                    // UI list and from the simulator. The Clear below then drops every vehicle from
+                    // the airport's list.
+                    foreach (QUAVELIN_AIGroundVehicle veh in oldactives.Vehicles.Where(n => n.AISimObject != null))
                     {
                         // Dispatcher.Invoke runs on the UI thread and blocks until the removal
                         // from the control's list is done.

@@ -235,8 +235,8 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         SetFlightplanForAircraft(aiaircraft.NextLeg.Leg, aiaircraft);
                     }
                 }
-                else if (aiaircraft.AISimObject.AI_TRAFFIC_STATE == AI_TRAFFIC_STATE.CLIMBING ||
-                         aiaircraft.AISimObject.AI_TRAFFIC_STATE == AI_TRAFFIC_STATE.CREATED)
+                else if (aiaircraft.AISimObject != null && (aiaircraft.AISimObject.AI_TRAFFIC_STATE == AI_TRAFFIC_STATE.CLIMBING ||
+                         aiaircraft.AISimObject.AI_TRAFFIC_STATE == AI_TRAFFIC_STATE.CREATED))
                 {
                     // ATD is stamped only on the first CLIMBING or CREATED check. Clearing ATA
                     // lets the arrival of the new leg be recorded afresh.

@@ -302,7 +302,9 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         }
                                         else if (combinedreg == 2)
                                         {
-                                            TrafficManager.AIAircraft.Remove(aiaircraft_test.First());
+                                            TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
+                                                TrafficManager.AIAircraft.Remove(aiaircraft_test.First());
+                                            }));
                                             continue;
                                         }
 

@@ -1218,8 +1218,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
 
             int number = 0;
 
-            // A parse failure is swallowed and leaves number at 0, so the lookup below then
-            // searches for stand number 0.
+            // A number that does not parse matches no stand.
             try
             {
                 // The number is parsed from the original text with the unshortened name and the
@@ -1237,7 +1236,10 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     number = int.Parse(parkingNameAndNumber.Replace(oldName, "").Replace(suffix, "").Trim());
                 }
             }
-            catch { }
+            catch
+            {
+                return null;
+            }
 
             // With no stands at all the result is null. Otherwise Single throws when no stand, or
             // more than one, matches the name, number and suffix.
