@@ -206,11 +206,8 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         // Append Scenery BGL Information
                         if (TrafficManager.TCController.FSType != Utilities.FlightSimulator.FSType.NONE)
                         {
-                            var temp_source = TrafficManager.TCController.airportBGLInfos.Where(x => x.ICAO == new_airport).ToList();
-                            // A single BGL record is used as is. With several records, the first
-                            // add-on one is taken; without a usable record the airport is managed
-                            // without its layout.
-                            AirportBGLInfo source = temp_source.Count == 1 ? temp_source[0] : temp_source.FirstOrDefault(n => n.IsAddon);
+                            // Without a usable record the airport is managed without its layout.
+                            AirportBGLInfo source = sceneryRecord(new_airport);
                             if (source != null)
                             {
                                 new_apt.AddBGL(source);
@@ -239,8 +236,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         // and re-read, because ClearBGL may have dropped it.
                         if (TrafficManager.TCController.FSType != Utilities.FlightSimulator.FSType.NONE)
                         {
-                            var temp_source = TrafficManager.TCController.airportBGLInfos.Where(x => x.ICAO == new_airport).ToList();
-                            AirportBGLInfo source = temp_source.Count == 1 ? temp_source[0] : temp_source.FirstOrDefault(n => n.IsAddon);
+                            AirportBGLInfo source = sceneryRecord(new_airport);
                             if (source != null)
                             {
                                 ManagedAirports.Where(x => x.ID == new_airport).Single().AddBGL(source);
@@ -401,6 +397,16 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
         }
 
         /// <summary>
+        /// The airport's scenery record: the only one, or else the first add-on one; null when
+        /// there is none.
+        /// </summary>
+        private AirportBGLInfo sceneryRecord(string icao)
+        {
+            List<AirportBGLInfo> sources = TrafficManager.TCController.airportBGLInfos.Where(x => x.ICAO == icao).ToList();
+            return sources.Count == 1 ? sources[0] : sources.FirstOrDefault(n => n.IsAddon);
+        }
+
+        /// <summary>
         /// Manages an airport the traffic needs that the simulator has not reported, such as the
         /// departure airport of a parked aircraft. It is kept while outside the reality bubble.
         /// </summary>
@@ -419,9 +425,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             }
             if (TrafficManager.TCController.FSType != Utilities.FlightSimulator.FSType.NONE)
             {
-                // As for a reported airport: the only record, or else the add-on one.
-                List<AirportBGLInfo> sources = TrafficManager.TCController.airportBGLInfos.Where(x => x.ICAO == icao).ToList();
-                AirportBGLInfo source = sources.Count == 1 ? sources[0] : sources.FirstOrDefault(n => n.IsAddon);
+                AirportBGLInfo source = sceneryRecord(icao);
                 if (source != null)
                 {
                     airport.AddBGL(source);
