@@ -77,9 +77,7 @@ namespace GaltaRa.TrafficController.Controller
                     {
                         // Each variation is copied into the new schedule. The loaded variation
                         // still supplies the registrations and the DBEntry.
-                        Variation_Installed variation_t = new Variation_Installed(variation.Title, variation.DBEntry, variation.Fltsim, flightplan.Schedule) { Category = variation.Category };
-
-                        Variation_Installed variation_ni = variation_t;
+                        Variation_Installed variation_ni = new Variation_Installed(variation.Title, variation.DBEntry, variation.Fltsim, flightplan.Schedule) { Category = variation.Category };
                         int rangeNM = 200;
 
                         foreach (Registration_DynamicFP reg in variation.Registrations.Cast<Registration_DynamicFP>())
@@ -114,16 +112,16 @@ namespace GaltaRa.TrafficController.Controller
 
                                 // This is the start of the day in week minutes; day 3, for
                                 // example, starts at 4320.
-                                int startUncertainty = day * 24 * 60;
+                                int dayStart = day * 24 * 60;
 
                                 // Each candidate survives with a chance equal to its Possibility.
                                 // It is dropped when a fresh draw exceeds it, so 1 always keeps it
                                 // and 0.25 keeps it about one time in four. ToList snapshots the
                                 // matches first, because removing from poss while enumerating it
                                 // would throw.
-                                foreach (Flight_DynamicFP apt in poss.Where(n => n.Possibility < r.NextDouble()).ToList())
+                                foreach (Flight_DynamicFP candidate in poss.Where(n => n.Possibility < r.NextDouble()).ToList())
                                 {
-                                    poss.Remove(apt);
+                                    poss.Remove(candidate);
                                 }
 
                                 bool continueSched = true;
@@ -156,9 +154,9 @@ namespace GaltaRa.TrafficController.Controller
                                     poss.AddRange(reg.AirportFlights.Where(n => n.DaysOfOperation.Contains(day) && n.Airport.ID != depApt.ID && depApt.Location.distance(new Utilities.General.GeoPoint(n.Airport.Location.getLAT(), n.Airport.Location.getLON())) < rangeNM));
                                     poss.AddRange(reg.RouteFlights.Where(n => n.DaysOfOperation.Contains(day) && n.LANVORARoute.Waypoints.First().ID == depApt.ID));
 
-                                    foreach (Flight_DynamicFP apt in poss.Where(n => n.Possibility < r.NextDouble()).ToList())
+                                    foreach (Flight_DynamicFP candidate in poss.Where(n => n.Possibility < r.NextDouble()).ToList())
                                     {
-                                        poss.Remove(apt);
+                                        poss.Remove(candidate);
                                     }
 
                                     try
@@ -187,7 +185,7 @@ namespace GaltaRa.TrafficController.Controller
                                                 if (r.NextDouble() < 0.2) { //Chance for everday
                                                     if (poss.Where(n => (n is AirportFlight_DynamicFP && (n as AirportFlight_DynamicFP).Airport.ID == reg.Homebase.ID) && n.Flighttype == ALRAZO_FLIGHTTYPE.RevenueFlight).Count() == 1)
                                                     {
-                                                        filtered = poss.Where(n => (n is AirportFlight_DynamicFP && (n as AirportFlight_DynamicFP).Airport.ID == reg.Homebase.ID) && n.Flighttype == ALRAZO_FLIGHTTYPE.RevenueFlight).Single() as Flight_DynamicFP;
+                                                        filtered = poss.Where(n => (n is AirportFlight_DynamicFP && (n as AirportFlight_DynamicFP).Airport.ID == reg.Homebase.ID) && n.Flighttype == ALRAZO_FLIGHTTYPE.RevenueFlight).Single();
                                                         providedSpecial = true; //Skip Refuelling
                                                         special = 5;  //Turnaround time of ground handling
                                                     }
@@ -231,7 +229,7 @@ namespace GaltaRa.TrafficController.Controller
                                                     {
                                                         if (poss.Where(n => (n is AirportFlight_DynamicFP && (n as AirportFlight_DynamicFP).Airport.ID == reg.Homebase.ID) && n.Flighttype == ALRAZO_FLIGHTTYPE.RevenueFlight).Count() == 1)
                                                         {
-                                                            filtered = poss.Where(n => (n is AirportFlight_DynamicFP && (n as AirportFlight_DynamicFP).Airport.ID == reg.Homebase.ID) && n.Flighttype == ALRAZO_FLIGHTTYPE.RevenueFlight).Single() as Flight_DynamicFP;
+                                                            filtered = poss.Where(n => (n is AirportFlight_DynamicFP && (n as AirportFlight_DynamicFP).Airport.ID == reg.Homebase.ID) && n.Flighttype == ALRAZO_FLIGHTTYPE.RevenueFlight).Single();
                                                             providedSpecial = true; //Skip Refuelling
                                                             special = 5;  //Turnaround time of ground handling
                                                         }
@@ -250,9 +248,7 @@ namespace GaltaRa.TrafficController.Controller
 
                                         if (filtered == null)
                                         {
-                                            int ind = r.Next(poss.Count);
-
-                                            filtered = poss[ind];
+                                            filtered = poss[r.Next(poss.Count)];
                                         }
                                        
                                         // This writes the registration's number onto the shared
@@ -323,7 +319,7 @@ namespace GaltaRa.TrafficController.Controller
 
                                         // GroundHandling Time
                                         flightDuration = flightDuration + 5;
-                                        int stdt = startUncertainty;
+                                        int stdt = dayStart;
 
                                         double probabilityT = 0;
 
@@ -596,7 +592,7 @@ namespace GaltaRa.TrafficController.Controller
                                             // 10.29 gives hod 10 and hh 17, so on day 2 stdt =
                                             // 2880 + 617 = 3497.
                                             int hod = (int)Math.Floor(probabilityT); int hh = (int)(60 * (probabilityT - hod));
-                                            stdt = startUncertainty + (hod * 60 + hh);
+                                            stdt = dayStart + (hod * 60 + hh);
                                         }
 
                                         double offLUTC = 0;
@@ -682,9 +678,9 @@ namespace GaltaRa.TrafficController.Controller
                                                 // point of the leg.
                                                 maxAlt = Math.Max(TrafficFile.CalculateMSA(leg.DepartureAirport.Location.getLAT(), leg.DepartureAirport.Location.getLON()), TrafficFile.CalculateMSA(leg.ArrivalAirport.Location.getLAT(), leg.ArrivalAirport.Location.getLON()));
 
-                                                foreach (var test in sectorcross)
+                                                foreach (var crossing in sectorcross)
                                                 {
-                                                    maxAlt = Math.Max(maxAlt, TrafficFile.CalculateMSA(test.Latitude, test.Longitude));
+                                                    maxAlt = Math.Max(maxAlt, TrafficFile.CalculateMSA(crossing.Latitude, crossing.Longitude));
                                                 }
 
                                                 // CalculateMSA results are in hundreds of feet. An

@@ -26,7 +26,7 @@ namespace GaltaRa.TrafficController.View
         {
             // Loaded fires after construction. The handler connects to the simulator and then
             // shows the status page.
-            Loaded += MainWindow_Initialized;
+            Loaded += MainWindow_Loaded;
             SourceInitialized += MainWindow_SourceInitialized;
             InitializeComponent();
             Title = "LANVORA Traffic Controller - " + FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
@@ -46,7 +46,6 @@ namespace GaltaRa.TrafficController.View
         /// </summary>
         private void MainWindow_SourceInitialized(object? sender, EventArgs e)
         {
-            // #92: Implement saving size and window state
             if (Properties.Settings.Default.QUAVELIN_UI_WINDOW_TOP != 0 && Properties.Settings.Default.QUAVELIN_UI_WINDOW_HEIGHT != 0)
             {
                 Top = Properties.Settings.Default.QUAVELIN_UI_WINDOW_TOP;
@@ -65,13 +64,12 @@ namespace GaltaRa.TrafficController.View
             }
         }
 
-        private void MainWindow_Initialized(object? sender, EventArgs e)
+        private void MainWindow_Loaded(object? sender, EventArgs e)
         {
             // currentPage stays null here, and updateButtonLayout treats null like the status
             // page.
             tcc.ConnectToSim();
-            Page page = new StatusPage(tcc);
-            mainWindowFrame.Content = page;
+            mainWindowFrame.Content = new StatusPage(tcc);
         }
 
         /// <summary>

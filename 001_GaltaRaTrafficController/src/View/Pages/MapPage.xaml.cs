@@ -243,11 +243,11 @@ namespace GaltaRa.TrafficController.View.Pages
                     {
                         // Objects without an AISimObject are skipped because the position is read
                         // from it.
-                        foreach (QUAVELIN_AIGroundVehicle aiaircraft in TCC.TrafficManager.AIGroundVehicles.Where(n => n.AISimObject != null))
+                        foreach (QUAVELIN_AIGroundVehicle aivehicle in TCC.TrafficManager.AIGroundVehicles.Where(n => n.AISimObject != null))
                         {
-                            if (vehicleMarkers.Where(n => n.Vehicle == aiaircraft).Count() == 0)
+                            if (vehicleMarkers.Where(n => n.Vehicle == aivehicle).Count() == 0)
                             {
-                                CarMarker marker = new CarMarker(new PointLatLng(aiaircraft.AISimObject.CurrentLocation.getLAT(), aiaircraft.AISimObject.CurrentLocation.getLON()), aiaircraft);
+                                CarMarker marker = new CarMarker(new PointLatLng(aivehicle.AISimObject.CurrentLocation.getLAT(), aivehicle.AISimObject.CurrentLocation.getLON()), aivehicle);
                                 vehicleMarkers.Add(marker);
                                 gmapLiveTraffic.Markers.Add(marker);
                                 marker.Shape.MouseLeftButtonDown += AIIconSelected;
@@ -256,7 +256,7 @@ namespace GaltaRa.TrafficController.View.Pages
                             }
                             else
                             {
-                                var obj = vehicleMarkers.Where(n => n.Vehicle == aiaircraft).Single();
+                                var obj = vehicleMarkers.Where(n => n.Vehicle == aivehicle).Single();
 
                                 if (!gmapLiveTraffic.Markers.Contains(obj))
                                 {
@@ -690,7 +690,7 @@ namespace GaltaRa.TrafficController.View.Pages
             bmi.UriSource = uri;
             bmi.EndInit();
 
-            icon.Image.Source = bmi as ImageSource;
+            icon.Image.Source = bmi;
         }
 
         internal GaltaRa.TrafficController.Controller.TCController TCC { get; set; }
