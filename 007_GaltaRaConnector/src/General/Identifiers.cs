@@ -50,8 +50,7 @@ namespace GaltaRa.Connector.General
     }
 
     /// <summary>
-    /// Request ids. The numbers are fixed: callers also pass them as numbers (196608 + 2 is
-    /// INJECTION, + 3 INJECTION_FLIGHTPLAN, 196618 AIRCRAFT when a ground vehicle is removed).
+    /// Request ids. The numbers are fixed.
     /// </summary>
     public enum RequestIdentifier
     {

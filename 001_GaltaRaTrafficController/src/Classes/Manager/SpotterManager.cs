@@ -233,9 +233,9 @@ namespace GaltaRa.TrafficController.Classes.Manager
 
             // Matches departure or destination exactly, and a null filter matches only aircraft
             // whose ICAO is null.
-            List<QUAVELIN_AISimObject_Aviation> selectedAIrport = aircrafts.Where(n => n.DepartureICAO == AirportFilter || n.DestinationICAO == AirportFilter).ToList();
+            List<QUAVELIN_AISimObject_Aviation> atFilteredAirport = aircrafts.Where(n => n.DepartureICAO == AirportFilter || n.DestinationICAO == AirportFilter).ToList();
             List<QUAVELIN_AISimObject_Aviation> AIObjects = new List<QUAVELIN_AISimObject_Aviation>();
-            foreach (QUAVELIN_AISimObject_Aviation a in selectedAIrport)
+            foreach (QUAVELIN_AISimObject_Aviation a in atFilteredAirport)
             {
                 if (TrafficState_Filter_P3D.Contains(a.AISimObject.AI_TRAFFIC_STATE))
                 {

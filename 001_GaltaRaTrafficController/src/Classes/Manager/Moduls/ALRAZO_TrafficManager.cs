@@ -151,13 +151,13 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 double heading = new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude)
                     .heading(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[1].Latitude, currentLeg.LANVORARoute.Waypoints[1].Longitude));
 
-                GaltaRa.Utilities.General.GeoPoint invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude), heading, distance / 2);
+                GaltaRa.Utilities.General.GeoPoint intermediatePoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude), heading, distance / 2);
                 currentLeg.LANVORARoute.Waypoints.Insert(1, new LANVORARoute_Waypoint()
                 {
                     ID = "USR",
                     Altitude = currentLeg.FlightLevel * 100,
-                    Latitude = invalidPoint.getLAT(),
-                    Longitude = invalidPoint.getLON(),
+                    Latitude = intermediatePoint.getLAT(),
+                    Longitude = intermediatePoint.getLON(),
                     WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.NONE },
                 });
 
@@ -166,13 +166,13 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 // midpoint and the arrival.
                 if (distance > 200)
                 {
-                    invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude), heading, distance - 100);
+                    intermediatePoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(currentLeg.LANVORARoute.Waypoints[0].Latitude, currentLeg.LANVORARoute.Waypoints[0].Longitude), heading, distance - 100);
                     currentLeg.LANVORARoute.Waypoints.Insert(2, new LANVORARoute_Waypoint()
                     {
                         ID = "USR",
                         Altitude = currentLeg.FlightLevel * 100,
-                        Latitude = invalidPoint.getLAT(),
-                        Longitude = invalidPoint.getLON(),
+                        Latitude = intermediatePoint.getLAT(),
+                        Longitude = intermediatePoint.getLON(),
                         WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.NONE },
                     });
                 }
@@ -193,7 +193,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             }
 
             int completeTime = currentLeg.Flighttime_Total_Minutes;
-            double position = (currentLeg.Route as Route_LANVORA).PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime));
+            double position = currentLeg.Route.PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime));
 
             // Rounds position to four decimals through format and parse, e.g. 2.123456 becomes
             // 2.1235. Both steps use the current culture, so the text round-trips.
@@ -319,28 +319,28 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             }
             else if(aiaircraft is QUAVELIN_AIHelicopter)
             {
-                GaltaRa.Common.FlightSimulator.Flightplans.Route_LANVORA route = currentLeg.Route as GaltaRa.Common.FlightSimulator.Flightplans.Route_LANVORA;
+                GaltaRa.Common.FlightSimulator.Flightplans.Route_LANVORA route = currentLeg.Route;
 
                 bool isBeforeWaypoint = true;
                 int wpID = 0;                   
-                int mgadwpID = Convert.ToInt32(Math.Floor(position));
-                double totalWaypointssec = 0;
+                int waypointIndex = Convert.ToInt32(Math.Floor(position));
+                double distanceFromWaypoint = 0;
                 
                 // The timeline walk runs only when some waypoint has a wait time. Otherwise
-                // mgadwpID stays at floor(position) and totalWaypointssec stays 0, so the
+                // waypointIndex stays at floor(position) and distanceFromWaypoint stays 0, so the
                 // helicopter spawns exactly at that waypoint.
                 if(currentLeg.LANVORARoute.Waypoints.Where(n => n.WaypointOption.TotalSeconds > 0).Count() != 0)
                 {
-                    mgadwpID = 0;
-                    int mg = 0;
-                    while (mg <= timeInLeg)
+                    waypointIndex = 0;
+                    int minuteInLeg = 0;
+                    while (minuteInLeg <= timeInLeg)
                     {                        
-                        GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT atcWaypoint1 = route.Waypoints[mgadwpID];
-                        GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT atcWaypoint2 = route.Waypoints[mgadwpID + 1];
+                        GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT atcWaypoint1 = route.Waypoints[waypointIndex];
+                        GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT atcWaypoint2 = route.Waypoints[waypointIndex + 1];
                         // The wait is converted to whole minutes by integer division, e.g. 90
                         // seconds becomes 1 minute. waitingEnd is the minute in the leg at which
                         // the wait at this waypoint ends.
-                        int waitingEnd = currentLeg.LANVORARoute.Waypoints[mgadwpID].WaypointOption.TotalSeconds / 60 + mg;
+                        int waitingEnd = currentLeg.LANVORARoute.Waypoints[waypointIndex].WaypointOption.TotalSeconds / 60 + minuteInLeg;
 
                         // timeInLeg falls inside this waypoint's wait, so the helicopter is
                         // spawned on the ground there. It takes off after the remaining minutes.
@@ -348,32 +348,32 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         // 2 minutes after the current sim time.
                         if (waitingEnd > timeInLeg)
                         {
-                            wpID = mgadwpID;
+                            wpID = waypointIndex;
                             isBeforeWaypoint = false;
                             int checkTime = waitingEnd - timeInLeg;
-                            (aiaircraft as QUAVELIN_AIHelicopter).waypointIDWithSpecialOperation = mgadwpID;
+                            (aiaircraft as QUAVELIN_AIHelicopter).waypointIDWithSpecialOperation = waypointIndex;
                             (aiaircraft as QUAVELIN_AIHelicopter).waypointTakeoffTime = (SimConnectController.CurrentSimTime.CurrentSimTime.AddMinutes(checkTime));
                             break;
                         }
 
-                        mg = waitingEnd;
-                        int lastdistTime = mg;
+                        minuteInLeg = waitingEnd;
+                        int lastdistTime = minuteInLeg;
 
                         // This adds the travel time in minutes to the next waypoint: distance
                         // divided by speed, then multiplied by 60.
-                        mg += (int)(atcWaypoint1.Location.distance(atcWaypoint2.Location) / aiaircraft.Registration.DBEntry.AviationDBEntry.Speed * 60);
+                        minuteInLeg += (int)(atcWaypoint1.Location.distance(atcWaypoint2.Location) / aiaircraft.Registration.DBEntry.AviationDBEntry.Speed * 60);
 
-                        if (mg <= timeInLeg)
+                        if (minuteInLeg <= timeInLeg)
                         {
-                            mgadwpID++;
+                            waypointIndex++;
                         }
                         else
                         {
-                            // The helicopter is between mgadwpID and the next waypoint. This is
+                            // The helicopter is between waypointIndex and the next waypoint. This is
                             // the distance covered since it left the waypoint, at speed per minute
                             // times elapsed minutes.
                             int timediff = timeInLeg - lastdistTime;
-                            totalWaypointssec = aiaircraft.Registration.DBEntry.AviationDBEntry.Speed / 60.0 * timediff;
+                            distanceFromWaypoint = aiaircraft.Registration.DBEntry.AviationDBEntry.Speed / 60.0 * timediff;
                         }
                     }
                 }
@@ -383,13 +383,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 {
                     (aiaircraft as QUAVELIN_AIHelicopter).HelicopterStatus = AI_HELICOPTER_TRAFFIC_STATUS.FLYING_INIT;
                     
-                    GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT atcWaypoint1 = route.Waypoints[mgadwpID];
-                    GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT nextATCWP = route.Waypoints[mgadwpID + 1];
+                    GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT atcWaypoint1 = route.Waypoints[waypointIndex];
+                    GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT nextATCWP = route.Waypoints[waypointIndex + 1];
 
-                    double dist = atcWaypoint1.Location.distance(nextATCWP.Location);
                     double heading = atcWaypoint1.Location.heading(nextATCWP.Location);
 
-                    GaltaRa.Utilities.General.GeoPoint point = new GaltaRa.Utilities.General.GeoPoint(atcWaypoint1.Location, heading, totalWaypointssec);
+                    GaltaRa.Utilities.General.GeoPoint point = new GaltaRa.Utilities.General.GeoPoint(atcWaypoint1.Location, heading, distanceFromWaypoint);
                     if (nextATCWP.Altitude > atcWaypoint1.Altitude)
                     {
                         Init.Altitude = nextATCWP.Altitude;
@@ -587,25 +586,25 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     double heading = new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude)
                         .heading(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[1].Latitude, leg.LANVORARoute.Waypoints[1].Longitude));
 
-                    GaltaRa.Utilities.General.GeoPoint invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude), heading, distance / 2);
+                    GaltaRa.Utilities.General.GeoPoint intermediatePoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude), heading, distance / 2);
                     leg.LANVORARoute.Waypoints.Insert(1, new LANVORARoute_Waypoint()
                     {
                         ID = "USR",
                         Altitude = leg.LANVORARoute.CruiseAlt,
-                        Latitude = invalidPoint.getLAT(),
-                        Longitude = invalidPoint.getLON(),
+                        Latitude = intermediatePoint.getLAT(),
+                        Longitude = intermediatePoint.getLON(),
                         WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.NONE },
                     });
 
                     if (distance > 200)
                     {
-                        invalidPoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude), heading, distance - 100);
+                        intermediatePoint = new GaltaRa.Utilities.General.GeoPoint(new GaltaRa.Utilities.General.GeoPoint(leg.LANVORARoute.Waypoints[0].Latitude, leg.LANVORARoute.Waypoints[0].Longitude), heading, distance - 100);
                         leg.LANVORARoute.Waypoints.Insert(2, new LANVORARoute_Waypoint()
                         {
                             ID = "USR",
                             Altitude = leg.LANVORARoute.CruiseAlt,
-                            Latitude = invalidPoint.getLAT(),
-                            Longitude = invalidPoint.getLON(),
+                            Latitude = intermediatePoint.getLAT(),
+                            Longitude = intermediatePoint.getLON(),
                             WaypointOption = new LANVORARoute_Waypoint_Option() { Operation = LANVORARoute_Waypoint_Operation.NONE },
                         });
                     }
@@ -685,7 +684,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 {
                     int completeTime = aiaircraft.CurrentLeg.Leg.Flighttime_Total_Minutes;
                     int timeInLeg = GaltaRa.Utilities.General.Math.Mod(timeInRotation - aiaircraft.CurrentLeg.Leg.STD.MinutesTotal, aiaircraft.Registration.Rotation);
-                    int posID = Convert.ToInt32(Math.Floor((aiaircraft.CurrentLeg.Leg.Route as GaltaRa.Common.FlightSimulator.Flightplans.Route_LANVORA).PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime))));
+                    int posID = Convert.ToInt32(Math.Floor(aiaircraft.CurrentLeg.Leg.Route.PositionInFlightPlan(Convert.ToDouble(timeInLeg) / Convert.ToDouble(completeTime))));
 
                     GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT wp1 = aiaircraft.CurrentLeg.Leg.Route.Waypoints[posID];
                     GaltaRa.Common.Aviation.ATC.ATC_WAYPOINT wp2 = aiaircraft.CurrentLeg.Leg.Route.Waypoints[posID + 1];
@@ -755,7 +754,6 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     }
                     else if(aiaircraft.HelicopterStatus == AI_HELICOPTER_TRAFFIC_STATUS.LANDING_WAYPOINT)
                     {
-                        int waitingTime = aiaircraft.waypointWaitTimeInSec; //seconds
                         // The takeoff time is now plus the wait seconds. For operations other than
                         // land or hover, the status stays LANDING_WAYPOINT and this time is set
                         // again on every call.
@@ -930,13 +928,13 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
         {
             TrafficControllerLogger.logStackTrace(simObject.Registration + ": Deploy Air2Air Boom");
             // Writes 1 to the boom animation value; retract writes 0.
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED, simObject.AISimObject.ObjectID, 0, Convert.ToInt32(1));
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED, simObject.AISimObject.ObjectID, 0, 1);
         }
 
         private void retractAir2AirBoom(QUAVELIN_AISimObject_Aviation simObject)
         {
             TrafficControllerLogger.logStackTrace(simObject.Registration + ": Retract Air2Air Boom");
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED, simObject.AISimObject.ObjectID, 0, Convert.ToInt32(0));
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.AI_REFUELING_BOOM_ANIMATION_IS_DEPLOYED, simObject.AISimObject.ObjectID, 0, 0);
         }
 
         #endregion

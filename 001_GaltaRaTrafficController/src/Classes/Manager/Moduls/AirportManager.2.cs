@@ -60,15 +60,15 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 {
                     TrafficControllerLogger.logStackTrace("Remove Vehicles outside the Grid");
                 }
-                foreach (QUAVELIN_AIGroundVehicle aiaircraft in removeAIModels)
+                foreach (QUAVELIN_AIGroundVehicle vehicle in removeAIModels)
                 {
                     // The object is removed from the simulator first, then from AIGroundVehicles
                     // on the dispatcher. Invoke waits for the delegate even at Background
                     // priority, so the list is updated before the next vehicle is handled.
-                    TrafficManager.SimConnect.AIRemoveObject(aiaircraft.AISimObject.ObjectID, RequestIdentifier.AIRCRAFT);
+                    TrafficManager.SimConnect.AIRemoveObject(vehicle.AISimObject.ObjectID, RequestIdentifier.AIRCRAFT);
                     System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new System.Threading.ThreadStart(() =>
                     {
-                        TrafficManager.AIGroundVehicles.Remove(aiaircraft);
+                        TrafficManager.AIGroundVehicles.Remove(vehicle);
                     }));
                 }
                 // Each airport has its own handler, so an exception at one airport skips only the
@@ -568,10 +568,10 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                             usedTaxiwayPoints.Add(randomPoint);
                                             vehicle.InjectionLocation = wp.Location;
                                         }
-                                        catch (Exception avkexception)
+                                        catch (Exception ex)
                                         {
-                                            Console.WriteLine(avkexception.Message);
-                                            Console.WriteLine(avkexception.StackTrace);
+                                            Console.WriteLine(ex.Message);
+                                            Console.WriteLine(ex.StackTrace);
                                         }
 
                                     }
@@ -579,8 +579,8 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                     // Airspeed 0.
                                     injectionPosition.Latitude = vehicle.InjectionLocation.getLAT();
                                     injectionPosition.Longitude = vehicle.InjectionLocation.getLON();
-                                    injectionPosition.OnGround = (uint)1;
-                                    injectionPosition.Airspeed = (uint)0;
+                                    injectionPosition.OnGround = 1;
+                                    injectionPosition.Airspeed = 0;
                                     vehicle.Title = vehicleDBEntry.SimObjectTitle;
                                     // The vehicle is in both the airport list and
                                     // TrafficManager.AIGroundVehicles before the simulator is
@@ -621,7 +621,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                 try
                                 {
 
-                                    var spotAtAIGate = parkingSpot as QUAVELIN_ParkingSpot;
+                                    var spotAtAIGate = parkingSpot;
                                     var timeInRotation = TrafficManager.SimTimeInRotation(spotAtAIGate.AssignedSimObject.Registration.Rotation);
                                     // Minutes left before this aircraft's ETD within its rotation:
                                     // ETD minus the current time in the rotation, taken modulo
@@ -648,7 +648,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendFollowMeCarToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.FollowMe != null && spotAtAIGate.Turnaround.FollowMe.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FollowMe.FinalPosition) < 0.062137 && parkingSpot.Location.distance(spotAtAIGate.AssignedSimObject.AISimObject.CurrentLocation) < 0.0005399568034557236d * (spotAtAIGate.Radius + 30))
+                                        else if (spotAtAIGate.Turnaround.FollowMe != null && spotAtAIGate.Turnaround.FollowMe.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FollowMe.FinalPosition) < 0.062137 && parkingSpot.Location.distance(spotAtAIGate.AssignedSimObject.AISimObject.CurrentLocation) < QUAVELIN_ParkingSpot.Metre * (spotAtAIGate.Radius + 30))
                                         {
                                             StartFollowMeCarAtSpot(spotAtAIGate);
                                         }
@@ -694,7 +694,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendFirstFrontStairsToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.FirstFrontStairs != null && !spotAtAIGate.Turnaround.FirstFrontStairs.InPosition && spotAtAIGate.Turnaround.FirstFrontStairs.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FirstFrontStairs.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.FirstFrontStairs != null && !spotAtAIGate.Turnaround.FirstFrontStairs.InPosition && spotAtAIGate.Turnaround.FirstFrontStairs.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FirstFrontStairs.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.FirstFrontStairs.InPosition = true;
                                         }
@@ -704,7 +704,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendBackStairsToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.BackStairs != null && !spotAtAIGate.Turnaround.BackStairs.InPosition && spotAtAIGate.Turnaround.BackStairs.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackStairs.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.BackStairs != null && !spotAtAIGate.Turnaround.BackStairs.InPosition && spotAtAIGate.Turnaround.BackStairs.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackStairs.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.BackStairs.InPosition = true;
                                         }
@@ -713,7 +713,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendFrontCargoToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.FrontCargo != null && !spotAtAIGate.Turnaround.FrontCargo.InPosition && spotAtAIGate.Turnaround.FrontCargo.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCargo.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.FrontCargo != null && !spotAtAIGate.Turnaround.FrontCargo.InPosition && spotAtAIGate.Turnaround.FrontCargo.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCargo.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.FrontCargo.InPosition = true;
                                         }
@@ -722,7 +722,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendBackCargoToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.BackCargo != null && !spotAtAIGate.Turnaround.BackCargo.InPosition && spotAtAIGate.Turnaround.BackCargo.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCargo.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.BackCargo != null && !spotAtAIGate.Turnaround.BackCargo.InPosition && spotAtAIGate.Turnaround.BackCargo.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCargo.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.BackCargo.InPosition = true;
                                         }
@@ -822,12 +822,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         // A bus starts deboarding when it is within 0.00108 of
                                         // FinalPosition and not already ActiveAtGate. Once
                                         // DeboardingDone is set, no bus starts deboarding again.
-                                        if (spotAtAIGate.Turnaround.FrontBus != null && !spotAtAIGate.Turnaround.DeboardingDone && !spotAtAIGate.Turnaround.FrontBus.ActiveAtGate && spotAtAIGate.Turnaround.FrontBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontBus.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        if (spotAtAIGate.Turnaround.FrontBus != null && !spotAtAIGate.Turnaround.DeboardingDone && !spotAtAIGate.Turnaround.FrontBus.ActiveAtGate && spotAtAIGate.Turnaround.FrontBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontBus.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.FrontBus.StartDeboarding();
                                         }
 
-                                        if (spotAtAIGate.Turnaround.BackBus != null && !spotAtAIGate.Turnaround.DeboardingDone && !spotAtAIGate.Turnaround.BackBus.ActiveAtGate && spotAtAIGate.Turnaround.BackBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackBus.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        if (spotAtAIGate.Turnaround.BackBus != null && !spotAtAIGate.Turnaround.DeboardingDone && !spotAtAIGate.Turnaround.BackBus.ActiveAtGate && spotAtAIGate.Turnaround.BackBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackBus.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.BackBus.StartDeboarding();
                                         }
@@ -874,7 +874,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendFirstFrontStairsToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.FirstFrontStairs != null && !spotAtAIGate.Turnaround.FirstFrontStairs.InPosition && spotAtAIGate.Turnaround.FirstFrontStairs.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FirstFrontStairs.FinalPosition) < 0.0005399568034557236d * 4f)
+                                        else if (spotAtAIGate.Turnaround.FirstFrontStairs != null && !spotAtAIGate.Turnaround.FirstFrontStairs.InPosition && spotAtAIGate.Turnaround.FirstFrontStairs.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FirstFrontStairs.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 4f)
                                         {
                                             spotAtAIGate.Turnaround.FirstFrontStairs.InPosition = true;
                                         }
@@ -897,7 +897,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendBackStairsToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.BackStairs != null && !spotAtAIGate.Turnaround.BackStairs.InPosition && spotAtAIGate.Turnaround.BackStairs.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackStairs.FinalPosition) < 0.0005399568034557236d * 4f)
+                                        else if (spotAtAIGate.Turnaround.BackStairs != null && !spotAtAIGate.Turnaround.BackStairs.InPosition && spotAtAIGate.Turnaround.BackStairs.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackStairs.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 4f)
                                         {
                                             spotAtAIGate.Turnaround.BackStairs.InPosition = true;
                                         }
@@ -913,7 +913,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendFrontCargoToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.FrontCargo != null && !spotAtAIGate.Turnaround.FrontCargo.InPosition && spotAtAIGate.Turnaround.FrontCargo.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCargo.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.FrontCargo != null && !spotAtAIGate.Turnaround.FrontCargo.InPosition && spotAtAIGate.Turnaround.FrontCargo.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCargo.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.FrontCargo.InPosition = true;
                                         }
@@ -929,7 +929,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendBackCargoToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.BackCargo != null && !spotAtAIGate.Turnaround.BackCargo.InPosition && spotAtAIGate.Turnaround.BackCargo.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCargo.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.BackCargo != null && !spotAtAIGate.Turnaround.BackCargo.InPosition && spotAtAIGate.Turnaround.BackCargo.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCargo.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.BackCargo.InPosition = true;
                                         }
@@ -945,7 +945,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendCrewBus(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.CrewBus != null && !spotAtAIGate.Turnaround.CrewDebordingInProgress && spotAtAIGate.Turnaround.CrewBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.CrewBus.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.CrewBus != null && !spotAtAIGate.Turnaround.CrewDebordingInProgress && spotAtAIGate.Turnaround.CrewBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.CrewBus.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.CrewBus.StartCrewDeboarding();
                                         }
@@ -954,7 +954,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendCleaningToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.CleaningCrew != null && !spotAtAIGate.Turnaround.CleaningDone && !spotAtAIGate.Turnaround.CleaningInProgress && spotAtAIGate.Turnaround.CleaningCrew.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.CleaningCrew.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.CleaningCrew != null && !spotAtAIGate.Turnaround.CleaningDone && !spotAtAIGate.Turnaround.CleaningInProgress && spotAtAIGate.Turnaround.CleaningCrew.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.CleaningCrew.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.CleaningCrew.StartCleaning();
                                         }
@@ -964,7 +964,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendCrewBus(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.CrewBus != null && !spotAtAIGate.Turnaround.CrewBordingInProgress && spotAtAIGate.Turnaround.CrewBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.CrewBus.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.CrewBus != null && !spotAtAIGate.Turnaround.CrewBordingInProgress && spotAtAIGate.Turnaround.CrewBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.CrewBus.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.CrewBus.StartCrewBoarding();
                                         }
@@ -1005,7 +1005,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                                         // done without ever getting a truck.
                                                         spotAtAIGate.Turnaround.FrontCateringDone = true;
                                                     }
-                                                    else if (spotAtAIGate.Turnaround.FrontCatering != null && !spotAtAIGate.Turnaround.FrontCatering.InPosition && spotAtAIGate.Turnaround.FrontCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCatering.FinalPosition) < 0.0005399568034557236d * 2f && spotAtAIGate.Turnaround.FrontCatering.AISimObject.AIRSPEED_TRUE == 0)
+                                                    else if (spotAtAIGate.Turnaround.FrontCatering != null && !spotAtAIGate.Turnaround.FrontCatering.InPosition && spotAtAIGate.Turnaround.FrontCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCatering.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f && spotAtAIGate.Turnaround.FrontCatering.AISimObject.AIRSPEED_TRUE == 0)
                                                     {
                                                         // The truck parks only within 0.00108 of
                                                         // FinalPosition with a true airspeed of exactly 0.
@@ -1014,7 +1014,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                                         spotAtAIGate.Turnaround.FrontCatering.ParkFrontCateringTruck();
                                                         spotAtAIGate.Turnaround.FrontCatering.InPosition = true;
                                                     }
-                                                    else if (spotAtAIGate.Turnaround.FrontCatering != null && spotAtAIGate.Turnaround.FrontCatering.InPosition && spotAtAIGate.Turnaround.FrontCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCatering.FinalPosition) < 0.0005399568034557236d * 2f && spotAtAIGate.Turnaround.FrontCatering.AISimObject.AIRSPEED_TRUE == 0)
+                                                    else if (spotAtAIGate.Turnaround.FrontCatering != null && spotAtAIGate.Turnaround.FrontCatering.InPosition && spotAtAIGate.Turnaround.FrontCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCatering.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f && spotAtAIGate.Turnaround.FrontCatering.AISimObject.AIRSPEED_TRUE == 0)
                                                     {
                                                         spotAtAIGate.Turnaround.FrontCatering.RiseContainer();
                                                     }
@@ -1036,12 +1036,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                                     {
                                                         spotAtAIGate.Turnaround.BackCateringDone = true;
                                                     }
-                                                    else if (spotAtAIGate.Turnaround.BackCatering != null && !spotAtAIGate.Turnaround.BackCatering.InPosition && spotAtAIGate.Turnaround.BackCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCatering.FinalPosition) < 0.0005399568034557236d * 2f && spotAtAIGate.Turnaround.BackCatering.AISimObject.AIRSPEED_TRUE == 0)
+                                                    else if (spotAtAIGate.Turnaround.BackCatering != null && !spotAtAIGate.Turnaround.BackCatering.InPosition && spotAtAIGate.Turnaround.BackCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCatering.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f && spotAtAIGate.Turnaround.BackCatering.AISimObject.AIRSPEED_TRUE == 0)
                                                     {
                                                         spotAtAIGate.Turnaround.BackCatering.ParkBackCatering();
                                                         spotAtAIGate.Turnaround.BackCatering.InPosition = true;
                                                     }
-                                                    else if (spotAtAIGate.Turnaround.BackCatering != null && spotAtAIGate.Turnaround.BackCatering.InPosition && spotAtAIGate.Turnaround.BackCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCatering.FinalPosition) < 0.0005399568034557236d * 2f && spotAtAIGate.Turnaround.BackCatering.AISimObject.AIRSPEED_TRUE == 0)
+                                                    else if (spotAtAIGate.Turnaround.BackCatering != null && spotAtAIGate.Turnaround.BackCatering.InPosition && spotAtAIGate.Turnaround.BackCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCatering.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f && spotAtAIGate.Turnaround.BackCatering.AISimObject.AIRSPEED_TRUE == 0)
                                                     {
                                                         spotAtAIGate.Turnaround.BackCatering.RiseContainer();
                                                     }
@@ -1050,7 +1050,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         }
                                         // After front catering is done, the truck first drives
                                         // back (ReadyToMove and InPosition). It leaves duty once
-                                        // it is within 0.0005399568 × 4 ≈ 0.00216 of its
+                                        // it is within four metres (0.00216 NM) of its
                                         // FinalPosition. This runs even when catering was skipped,
                                         // as long as a truck is still assigned.
                                         if (spotAtAIGate.Turnaround.FrontCatering != null && spotAtAIGate.Turnaround.FrontCateringDone)
@@ -1060,7 +1060,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                                 spotAtAIGate.Turnaround.FrontCatering.ReturnInitialFrontCateringPosition();
                                                 spotAtAIGate.Turnaround.FrontCatering.InPosition = false;
                                             }
-                                            else if (!spotAtAIGate.Turnaround.FrontCatering.InPosition && spotAtAIGate.Turnaround.FrontCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCatering.FinalPosition) < 0.0005399568034557236d * 4f)
+                                            else if (!spotAtAIGate.Turnaround.FrontCatering.InPosition && spotAtAIGate.Turnaround.FrontCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontCatering.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 4f)
                                             {
                                                 spotAtAIGate.Turnaround.FrontCatering.SetInactiveDuty();
                                                 spotAtAIGate.Turnaround.FrontCatering = null;
@@ -1073,7 +1073,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                                 spotAtAIGate.Turnaround.BackCatering.ReturnInitialBackCateringPosition();
                                                 spotAtAIGate.Turnaround.BackCatering.InPosition = false;
                                             }
-                                            else if (!spotAtAIGate.Turnaround.BackCatering.InPosition && spotAtAIGate.Turnaround.BackCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCatering.FinalPosition) < 0.0005399568034557236d * 4f)
+                                            else if (!spotAtAIGate.Turnaround.BackCatering.InPosition && spotAtAIGate.Turnaround.BackCatering.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackCatering.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 4f)
                                             {
                                                 spotAtAIGate.Turnaround.BackCatering.SetInactiveDuty();
                                                 spotAtAIGate.Turnaround.BackCatering = null;
@@ -1096,7 +1096,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                                 {
                                                     SendFuelTruckToGate(spotAtAIGate.AssignedSimObject);
                                                 }
-                                                else if (spotAtAIGate.Turnaround.Fuerltruck != null && !spotAtAIGate.Turnaround.RefuelingDone && !spotAtAIGate.Turnaround.RefuelingInProgress && spotAtAIGate.Turnaround.Fuerltruck.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.Fuerltruck.FinalPosition) < 0.0005399568034557236d * 2f)
+                                                else if (spotAtAIGate.Turnaround.Fuerltruck != null && !spotAtAIGate.Turnaround.RefuelingDone && !spotAtAIGate.Turnaround.RefuelingInProgress && spotAtAIGate.Turnaround.Fuerltruck.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.Fuerltruck.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                                 {
                                                     spotAtAIGate.Turnaround.Fuerltruck.StartRefueling();
                                                 }
@@ -1112,7 +1112,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         {
                                             SendTechnicalServiceToGate(spotAtAIGate.AssignedSimObject);
                                         }
-                                        else if (spotAtAIGate.Turnaround.TechicalService != null && !spotAtAIGate.Turnaround.TechicalServiceDone && !spotAtAIGate.Turnaround.TechicalServiceInProgress && spotAtAIGate.Turnaround.TechicalService.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.TechicalService.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        else if (spotAtAIGate.Turnaround.TechicalService != null && !spotAtAIGate.Turnaround.TechicalServiceDone && !spotAtAIGate.Turnaround.TechicalServiceInProgress && spotAtAIGate.Turnaround.TechicalService.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.TechicalService.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.TechicalService.StartService();
                                         }
@@ -1195,12 +1195,12 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                             }
                                         }
 
-                                        if (spotAtAIGate.Turnaround.FrontBus != null && !spotAtAIGate.Turnaround.FrontBus.ActiveAtGate && spotAtAIGate.Turnaround.FrontBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontBus.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        if (spotAtAIGate.Turnaround.FrontBus != null && !spotAtAIGate.Turnaround.FrontBus.ActiveAtGate && spotAtAIGate.Turnaround.FrontBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.FrontBus.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.FrontBus.StartBoarding();
                                         }
 
-                                        if (spotAtAIGate.Turnaround.BackBus != null && !spotAtAIGate.Turnaround.BackBus.ActiveAtGate && spotAtAIGate.Turnaround.BackBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackBus.FinalPosition) < 0.0005399568034557236d * 2f)
+                                        if (spotAtAIGate.Turnaround.BackBus != null && !spotAtAIGate.Turnaround.BackBus.ActiveAtGate && spotAtAIGate.Turnaround.BackBus.AISimObject.CurrentLocation.distance(spotAtAIGate.Turnaround.BackBus.FinalPosition) < QUAVELIN_ParkingSpot.Metre * 2f)
                                         {
                                             spotAtAIGate.Turnaround.BackBus.StartBoarding();
                                         }
@@ -1307,89 +1307,89 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                             // aircraft at this stand gets a fresh one.
                             foreach (QUAVELIN_ParkingSpot parkingSpot in managedAirport.ParkingSpots.Where(n => n is QUAVELIN_ParkingSpot && (n as QUAVELIN_ParkingSpot).AssignedSimObject == null && (n as QUAVELIN_ParkingSpot).Turnaround != null).ToList())
                             {
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FirstFrontStairs != null)
+                                if (parkingSpot.Turnaround.FirstFrontStairs != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FirstFrontStairs.UndockFirstFrontStairs(parkingSpot as QUAVELIN_ParkingSpot);
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FirstFrontStairs.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FirstFrontStairs.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FirstFrontStairs = null;
+                                    parkingSpot.Turnaround.FirstFrontStairs.UndockFirstFrontStairs(parkingSpot);
+                                    parkingSpot.Turnaround.FirstFrontStairs.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
+                                    parkingSpot.Turnaround.FirstFrontStairs.SetInactiveDuty();
+                                    parkingSpot.Turnaround.FirstFrontStairs = null;
                                 }
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackStairs != null)
+                                if (parkingSpot.Turnaround.BackStairs != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackStairs.UndockBackStairs(parkingSpot as QUAVELIN_ParkingSpot);
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackStairs.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackStairs.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackStairs = null;
+                                    parkingSpot.Turnaround.BackStairs.UndockBackStairs(parkingSpot);
+                                    parkingSpot.Turnaround.BackStairs.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
+                                    parkingSpot.Turnaround.BackStairs.SetInactiveDuty();
+                                    parkingSpot.Turnaround.BackStairs = null;
                                 }
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCargo != null)
+                                if (parkingSpot.Turnaround.FrontCargo != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCargo.UndockFrontCargoLoader(parkingSpot as QUAVELIN_ParkingSpot);
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCargo.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCargo.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCargo = null;
+                                    parkingSpot.Turnaround.FrontCargo.UndockFrontCargoLoader(parkingSpot);
+                                    parkingSpot.Turnaround.FrontCargo.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
+                                    parkingSpot.Turnaround.FrontCargo.SetInactiveDuty();
+                                    parkingSpot.Turnaround.FrontCargo = null;
                                 }
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCargo != null)
+                                if (parkingSpot.Turnaround.BackCargo != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCargo.UndockBackCargoLoader(parkingSpot as QUAVELIN_ParkingSpot);
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCargo.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCargo.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCargo = null;
+                                    parkingSpot.Turnaround.BackCargo.UndockBackCargoLoader(parkingSpot);
+                                    parkingSpot.Turnaround.BackCargo.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
+                                    parkingSpot.Turnaround.BackCargo.SetInactiveDuty();
+                                    parkingSpot.Turnaround.BackCargo = null;
                                 }
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontBus != null)
+                                if (parkingSpot.Turnaround.FrontBus != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontBus.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontBus.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontBus = null;
+                                    parkingSpot.Turnaround.FrontBus.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
+                                    parkingSpot.Turnaround.FrontBus.SetInactiveDuty();
+                                    parkingSpot.Turnaround.FrontBus = null;
                                 }
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackBus != null)
+                                if (parkingSpot.Turnaround.BackBus != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackBus.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackBus.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackBus = null;
+                                    parkingSpot.Turnaround.BackBus.Operateion_State = VEHICLE_OPERTAION_STATE.SLEEP;
+                                    parkingSpot.Turnaround.BackBus.SetInactiveDuty();
+                                    parkingSpot.Turnaround.BackBus = null;
                                 }
                                 // Catering trucks lower their container before leaving duty;
                                 // unlike stairs, loaders and buses, they are not set to SLEEP
                                 // first.
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCatering != null)
+                                if (parkingSpot.Turnaround.FrontCatering != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCatering.LowerContainer();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCatering.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.FrontCatering = null;
+                                    parkingSpot.Turnaround.FrontCatering.LowerContainer();
+                                    parkingSpot.Turnaround.FrontCatering.SetInactiveDuty();
+                                    parkingSpot.Turnaround.FrontCatering = null;
                                 }
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCatering != null)
+                                if (parkingSpot.Turnaround.BackCatering != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCatering.LowerContainer();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCatering.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BackCatering = null;
+                                    parkingSpot.Turnaround.BackCatering.LowerContainer();
+                                    parkingSpot.Turnaround.BackCatering.SetInactiveDuty();
+                                    parkingSpot.Turnaround.BackCatering = null;
                                 }
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.Fuerltruck != null)
+                                if (parkingSpot.Turnaround.Fuerltruck != null)
                                 {
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.Fuerltruck.SetInactiveDuty();
-                                    (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.Fuerltruck = null;
+                                    parkingSpot.Turnaround.Fuerltruck.SetInactiveDuty();
+                                    parkingSpot.Turnaround.Fuerltruck = null;
                                 }
                                 // Ramp agent and workers are only walked back here; their
                                 // turnaround references go away when the turnaround itself is
                                 // dropped below.
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.RampAgent_Human != null)
+                                if (parkingSpot.Turnaround.RampAgent_Human != null)
                                 {
-                                    ReturnRampAgentToCar((parkingSpot as QUAVELIN_ParkingSpot));
+                                    ReturnRampAgentToCar(parkingSpot);
                                 }
-                                if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.RampWorker_Vehicle != null)
+                                if (parkingSpot.Turnaround.RampWorker_Vehicle != null)
                                 {
-                                    if ((parkingSpot as QUAVELIN_ParkingSpot).Turnaround.RampWorker_Vehicle.RampWorkers.Where(n => n.Spawned).Count() > 0)
+                                    if (parkingSpot.Turnaround.RampWorker_Vehicle.RampWorkers.Where(n => n.Spawned).Count() > 0)
                                     {
-                                        ReturnRampWorkersToCar((parkingSpot as QUAVELIN_ParkingSpot));
+                                        ReturnRampWorkersToCar(parkingSpot);
                                     }
                                 }
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.CleaningDone = false;
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.CleaningInProgress = false;
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.TechicalServiceDone = false;
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.TechicalServiceInProgress = false;
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.DeboardingInProgress = false;
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.BoardingInProgress = false;
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.RefuelingDone = false;
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround.RefuelingInProgress = false;
-                                (parkingSpot as QUAVELIN_ParkingSpot).Turnaround = null;
+                                parkingSpot.Turnaround.CleaningDone = false;
+                                parkingSpot.Turnaround.CleaningInProgress = false;
+                                parkingSpot.Turnaround.TechicalServiceDone = false;
+                                parkingSpot.Turnaround.TechicalServiceInProgress = false;
+                                parkingSpot.Turnaround.DeboardingInProgress = false;
+                                parkingSpot.Turnaround.BoardingInProgress = false;
+                                parkingSpot.Turnaround.RefuelingDone = false;
+                                parkingSpot.Turnaround.RefuelingInProgress = false;
+                                parkingSpot.Turnaround = null;
 
                             }
                             #endregion

@@ -384,7 +384,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                         {
                             TrafficManager.TCController.SimConnectController.UserControls.Vehicle_ManagerControl.RemoveVehicleFromList(veh);
                         }));
-                        TrafficManager.SimConnect.AIRemoveObject(veh.AISimObject.ObjectID,(RequestIdentifier) 196618);
+                        TrafficManager.SimConnect.AIRemoveObject(veh.AISimObject.ObjectID,RequestIdentifier.AIRCRAFT);
                     }
                     oldactives.Vehicles.Clear();
                     oldactives.InRealityBubble = false;

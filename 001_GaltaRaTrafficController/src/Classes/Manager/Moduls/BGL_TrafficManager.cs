@@ -89,7 +89,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                 aircrafttimeinRotation = (aiaircraft.Registration.Rotation - currentLeg.STD.MinutesTotal + timeinRotation) % aiaircraft.Registration.Rotation;
 
             double flightlego_Minutes_Total = currentLeg.Flighttime_Total_Minutes;
-            double aircraftposition = currentLeg.Route.PositionInFlightPlan((Convert.ToDouble(aircrafttimeinRotation) / Convert.ToDouble(flightlego_Minutes_Total)));
+            double aircraftposition = currentLeg.Route.PositionInFlightPlan((Convert.ToDouble(aircrafttimeinRotation) / flightlego_Minutes_Total));
             // Rounds to four decimals through a format and parse in the current culture, e.g.
             // 0.123456 becomes 0.1235. NaN survives the round trip.
             aircraftposition = Double.Parse(String.Format("{0:0.####}", aircraftposition));
@@ -102,7 +102,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             if (double.IsNaN(aircraftposition))
             {
                 //Create on ARRIVAL
-                SimConnect.AICreateParkedATCAircraft(aiaircraft.Registration.Variation.Title, aiaircraft.Registration.Registration, currentLeg.ArrivalAirport.ID, (RequestIdentifier)(196608 + 2));
+                SimConnect.AICreateParkedATCAircraft(aiaircraft.Registration.Variation.Title, aiaircraft.Registration.Registration, currentLeg.ArrivalAirport.ID, RequestIdentifier.INJECTION);
                 TrafficControllerLogger.logStackTrace(aiaircraft.Registration + "(Airport): (" + currentLeg.ArrivalAirport.ID + ")");
                 return;
             }
@@ -111,7 +111,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
             // Distance flown, assuming constant speed: 400 NM total with 30 of 60 minutes elapsed
             // gives 200 NM.
-            var passed = flightlego_distance_Total_NM * ((Convert.ToDouble(aircrafttimeinRotation) / Convert.ToDouble(flightlego_Minutes_Total)));
+            var passed = flightlego_distance_Total_NM * ((Convert.ToDouble(aircrafttimeinRotation) / flightlego_Minutes_Total));
 
             int flightNumber = 0;
             try
@@ -136,32 +136,32 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                 Route_LANVORA route = new Route_LANVORA();
 
-                foreach (ATCWaypoint waypoints in plnWorkaround.Waypoints)
+                foreach (ATCWaypoint waypoint in plnWorkaround.Waypoints)
                 {
-                    string lonProviderLon = waypoints.WorldPosition.Lon.First().ToString();
+                    string lonHemisphere = waypoint.WorldPosition.Lon.First().ToString();
                     // Expects hemisphere letter, degrees, '°', minutes, '\'', seconds, '"'. "W12°
                     // 30' 36.00\"" gives -(12 + 0.5 + 0.01) = -12.51.
-                    int lonDegree = Int32.Parse((waypoints.WorldPosition.Lon.Split('°').First()).Substring(1).Trim());
-                    int lonMinutes = Int32.Parse(((waypoints.WorldPosition.Lon.Split('°').Last()).Split('\'')).First().Trim());
-                    double lonSeconds = double.Parse((waypoints.WorldPosition.Lon.Split('\'').Last()).Replace("\"", "").Trim(), CultureInfo.InvariantCulture);
+                    int lonDegree = Int32.Parse((waypoint.WorldPosition.Lon.Split('°').First()).Substring(1).Trim());
+                    int lonMinutes = Int32.Parse(((waypoint.WorldPosition.Lon.Split('°').Last()).Split('\'')).First().Trim());
+                    double lonSeconds = double.Parse((waypoint.WorldPosition.Lon.Split('\'').Last()).Replace("\"", "").Trim(), CultureInfo.InvariantCulture);
 
                     var lon = lonDegree + (lonMinutes / 60.0) + (lonSeconds / 3600);
 
-                    if (lonProviderLon == "W")
+                    if (lonHemisphere == "W")
                     {
                         // The hemisphere sign applies to the whole value, so minutes and seconds
                         // are subtracted as well.
                         lon = (lonDegree * -1) - (lonMinutes / 60.0) -(lonSeconds / 3600);
                     }
 
-                    string latProviderLat = waypoints.WorldPosition.Lat.First().ToString();
-                    int latDegree = Int32.Parse((waypoints.WorldPosition.Lat.Split('°').First()).Substring(1).Trim());
-                    int latMinutes = Int32.Parse(((waypoints.WorldPosition.Lat.Split('°').Last()).Split('\'')).First().Trim());
-                    double latSeconds = double.Parse((waypoints.WorldPosition.Lat.Split('\'').Last()).Replace("\"", "").Trim(), CultureInfo.InvariantCulture);
+                    string latHemisphere = waypoint.WorldPosition.Lat.First().ToString();
+                    int latDegree = Int32.Parse((waypoint.WorldPosition.Lat.Split('°').First()).Substring(1).Trim());
+                    int latMinutes = Int32.Parse(((waypoint.WorldPosition.Lat.Split('°').Last()).Split('\'')).First().Trim());
+                    double latSeconds = double.Parse((waypoint.WorldPosition.Lat.Split('\'').Last()).Replace("\"", "").Trim(), CultureInfo.InvariantCulture);
 
                     var lat = latDegree + (latMinutes / 60.0) + (latSeconds/ 3600);
 
-                    if (latProviderLat == "S")
+                    if (latHemisphere == "S")
                     {
                         lat = (latDegree * -1) - (latMinutes / 60.0) -(latSeconds / 3600);
                     }
@@ -171,7 +171,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
                 // Replaces the position from the generated route with one measured on the
                 // waypoints of the workaround file that is actually handed to the simulator.
-                aircraftposition = route.PositionInFlightPlan((Convert.ToDouble(aircrafttimeinRotation) / Convert.ToDouble(flightlego_Minutes_Total)));
+                aircraftposition = route.PositionInFlightPlan((Convert.ToDouble(aircrafttimeinRotation) / flightlego_Minutes_Total));
             }
 
             Sector spawningSector = TrafficManager.Sectors[Sector.CalculateLatID(geoPointInFlightPlan.getLAT()),Sector.CalculateLonID(geoPointInFlightPlan.getLON())];
@@ -179,7 +179,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
             // Injected stays unset.
             if (TrafficManager.SpawnSectors.Contains(spawningSector))
             {
-                SimConnect.AICreateEnrouteATCAircraft(aiaircraft.Registration.Variation.Title, aiaircraft.Registration.Registration, flightNumber, flightplanPath, aircraftposition, currentLeg.TNG, (RequestIdentifier)(196608 + 2));
+                SimConnect.AICreateEnrouteATCAircraft(aiaircraft.Registration.Variation.Title, aiaircraft.Registration.Registration, flightNumber, flightplanPath, aircraftposition, currentLeg.TNG, RequestIdentifier.INJECTION);
                 // Wall-clock time, not sim time.
                 aiaircraft.Injected = DateTime.Now;
 
@@ -279,7 +279,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                     flightplanPath = PLNGenerator.GeneratePLNFile_WorkaroundForMSFS(leg, ManagedPacks.Where(n => n != null && n.Flightplan != null && n.Flightplan.Schedule != null && n.Flightplan.Schedule.Aircraft != null && n.Flightplan.Schedule.Aircraft.Contains(aiaircraft.Registration)).Single().Directory, this.TrafficManager.TCController.FSType).GetPath(); 
                 }
 
-                SimConnect.AISetAircraftFlightPlan(aiaircraft.AISimObject.ObjectID, flightplanPath, (RequestIdentifier)(196608 + 3));
+                SimConnect.AISetAircraftFlightPlan(aiaircraft.AISimObject.ObjectID, flightplanPath, RequestIdentifier.INJECTION_FLIGHTPLAN);
 
                 TrafficControllerLogger.logStackTrace(aiaircraft.Registration.Registration + " - Set flightplan: " + new FileInfo(flightplanPath).Name);
                 // The current leg moves to the new one only after the plan request was issued

@@ -128,17 +128,17 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
 
             // Entries are copied first because removing them while enumerating AIAircraft would
             // change the collection under the loop. Entries without a registration stay.
-            List<QUAVELIN_AISimObject_Aviation> load = new List<QUAVELIN_AISimObject_Aviation>();
+            List<QUAVELIN_AISimObject_Aviation> toRemove = new List<QUAVELIN_AISimObject_Aviation>();
             foreach(var i in TrafficManager.AIAircraft)
             {
                 if (i.Registration != null)
-                    load.Add(i);
+                    toRemove.Add(i);
             }
 
-            for(int i = 0; i < load.Count; i++)
+            for(int i = 0; i < toRemove.Count; i++)
             {
-                QUAVELIN_AISimObject_Aviation item = load[i];
-                // AIAircraft is changed through the application dispatcher with a synchronous
+                QUAVELIN_AISimObject_Aviation item = toRemove[i];
+                // AIAircraft is changed through TrafficManager's dispatcher with a synchronous
                 // Invoke, so the removal has happened before the loop continues.
                 TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
                     TrafficManager.AIAircraft.Remove(item);
@@ -179,11 +179,11 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                             // registration and variation title) or as a raw simulator object with
                             // the same ATC_ID and TITLE. A count of 0 means nothing exists yet; a
                             // count of 2 means a pair must be reconciled.
-                            List<QUAVELIN_AISimObject_Aviation> aiaircraft_test = TrafficManager.AIAircraft.Where(n => (n != null && n.Registration != null && n.Registration.Registration == registration.Registration && n.Registration.Variation.Title == registration.Variation.Title && n.Injection_TrafficManager==this) ||
+                            List<QUAVELIN_AISimObject_Aviation> matchingAircraft = TrafficManager.AIAircraft.Where(n => (n != null && n.Registration != null && n.Registration.Registration == registration.Registration && n.Registration.Variation.Title == registration.Variation.Title && n.Injection_TrafficManager==this) ||
                             (n.AISimObject != null && n.AISimObject.ATC_ID == registration.Registration && n.AISimObject.TITLE == registration.Variation.Title)).ToList();
 
 
-                            int count = aiaircraft_test.Count;
+                            int count = matchingAircraft.Count;
 
                             if (count == 0 && !RegistrationsBelowActivityLevel.Contains(registration))
                             {
@@ -285,7 +285,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                     {
                                         int atcaircrafts = TrafficManager.AIAircraft.Where(n => n.Injection_TrafficManager==this && n.Registration!=null && n.AISimObject==null && n.Registration.Registration == registration.Registration && n.Registration.Variation.Title == registration.Variation.Title).Count();
                                         int sim_acircrafts = TrafficManager.AIAircraft.Where(n => n.AISimObject != null && n.Registration == null && n.AISimObject.ATC_ID == registration.Registration && n.AISimObject.TITLE == registration.Variation.Title).Count();
-                                        int combinedreg = aiaircraft_test.Where(n => n.Injection_TrafficManager == this && n.Registration != null && n.AISimObject != null).Count();
+                                        int combinedreg = matchingAircraft.Where(n => n.Injection_TrafficManager == this && n.Registration != null && n.AISimObject != null).Count();
 
                                    
                                         // Two raw simulator objects for one registration: the
@@ -303,7 +303,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                         else if (combinedreg == 2)
                                         {
                                             TrafficManager.Dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(() => {
-                                                TrafficManager.AIAircraft.Remove(aiaircraft_test.First());
+                                                TrafficManager.AIAircraft.Remove(matchingAircraft.First());
                                             }));
                                             continue;
                                         }
@@ -388,7 +388,7 @@ namespace GaltaRa.TrafficController.Classes.Manager.Moduls
                                 else
                                    if (count == 1 && ManageTrafficRun>5)
                                 {
-                                        aiaircraft = aiaircraft_test.First();
+                                        aiaircraft = matchingAircraft.First();
 
                                         if (aiaircraft.Registration == null)
                                         {
