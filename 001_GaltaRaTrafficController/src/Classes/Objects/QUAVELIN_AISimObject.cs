@@ -108,27 +108,27 @@ namespace GaltaRa.TrafficController.Classes.Objects
             double headingToOtherObject = AISimObject.CurrentLocation.heading(otherSimObject.AISimObject.CurrentLocation);
             // Bounds lie 90 degrees either side of our own true heading, taken modulo 360. For a
             // heading of 100, left is 10 and right is 190.
-            double testyLeft = GaltaRa.Utilities.General.Math.Mod(AISimObject.PLANE_HEADING_DEGREES_TRUE - 90, 360);
-            double testyRight = GaltaRa.Utilities.General.Math.Mod(AISimObject.PLANE_HEADING_DEGREES_TRUE + 90, 360);
+            double leftBound = GaltaRa.Utilities.General.Math.Mod(AISimObject.PLANE_HEADING_DEGREES_TRUE - 90, 360);
+            double rightBound = GaltaRa.Utilities.General.Math.Mod(AISimObject.PLANE_HEADING_DEGREES_TRUE + 90, 360);
 
             // Headings from 180 up to 270 use this branch, those from 90 up to 180 the next one.
             // Exactly 270 falls through to the default test below.
             if (AISimObject.PLANE_HEADING_DEGREES_TRUE < 270 && AISimObject.PLANE_HEADING_DEGREES_TRUE >= 180)
             {
-                if (headingToOtherObject > testyRight)
+                if (headingToOtherObject > rightBound)
                     return true;
 
-                if (headingToOtherObject > 0 && headingToOtherObject < testyLeft)
+                if (headingToOtherObject > 0 && headingToOtherObject < leftBound)
                     return true;
 
                 return false;
             }
             else if (AISimObject.PLANE_HEADING_DEGREES_TRUE >= 90 && AISimObject.PLANE_HEADING_DEGREES_TRUE < 180)
             {
-                if (headingToOtherObject > testyRight)
+                if (headingToOtherObject > rightBound)
                     return true;
 
-                if (headingToOtherObject < 360 && headingToOtherObject < testyLeft)
+                if (headingToOtherObject < 360 && headingToOtherObject < leftBound)
                     return true;
 
                 return false;
@@ -136,7 +136,7 @@ namespace GaltaRa.TrafficController.Classes.Objects
 
             // For all other headings, the other aircraft counts as ahead only when its bearing
             // lies strictly between the right and left bounds.
-            if (headingToOtherObject < testyLeft && headingToOtherObject > testyRight)
+            if (headingToOtherObject < leftBound && headingToOtherObject > rightBound)
                 return true;
 
             return false;
@@ -159,52 +159,52 @@ namespace GaltaRa.TrafficController.Classes.Objects
 
         internal void SetStrobeLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_STROBE_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_STROBE_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetPanalLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_PANEL_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_PANEL_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetLandingLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_LANDING_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_LANDING_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetTaxiLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_TAXI_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_TAXI_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetBeaconLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_BEACON_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_BEACON_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetNavLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_NAV_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_NAV_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetLogoLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_LOGO_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_LOGO_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetWingLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_WING_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_WING_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetRecognitation(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_RECOGNITION, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_RECOGNITION, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetCabinLights(int value)
         {
-            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_CABIN_ON, AISimObject.ObjectID, 0, (int)value);
+            SimConnect.SetDataOnSimObject(SetDataIdentifier.LIGHT_CABIN_ON, AISimObject.ObjectID, 0, value);
         }
 
         internal void SetSpeed(double value)

@@ -154,8 +154,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
         /// </summary>
         internal QUAVELIN_TaxiwayPoint_Parking(QUAVELIN_ParkingSpot spot)
         {
-            // Location is read through the base ParkingSpot type.
-            Location = ((ParkingSpot)spot).Location;
+            Location = spot.Location;
             Index = spot.Index;
             Type = TaxiwayPointType.ParkingHotStart;
 
@@ -181,12 +180,12 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
         /// Only the index pair, type and width are copied. Start and End stay null until they are
         /// resolved from StartIndex and EndIndex.
         /// </summary>
-        public QUAVELIN_Taxiway(Taxiway we)
+        public QUAVELIN_Taxiway(Taxiway taxiway)
         {
-            StartIndex = we.StartIndex;
-            EndIndex = we.EndIndex;
-            Type = we.Type;
-            Width = we.Width;
+            StartIndex = taxiway.StartIndex;
+            EndIndex = taxiway.EndIndex;
+            Type = taxiway.Type;
+            Width = taxiway.Width;
         }
     }
 

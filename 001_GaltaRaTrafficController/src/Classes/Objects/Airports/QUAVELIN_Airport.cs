@@ -144,7 +144,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
 
         public List<Airport_FlightInstruction> Departures { get { List<Airport_FlightInstruction> returnLIST = new List<Airport_FlightInstruction>(); foreach (Airport_Runway rw in Runways) { returnLIST.AddRange(rw.Departures); } return returnLIST; } }
 
-        public List<Airport_Helicopter_Parking> Helicopter_Pads { get { List<Airport_Helicopter_Parking> returnLIST = new List<Airport_Helicopter_Parking>(); foreach (Airport_Helicopter_ParkingArea rw in ParkingAreas) { returnLIST.AddRange(rw.Pads); } return returnLIST; } }
+        public List<Airport_Helicopter_Parking> Helicopter_Pads { get { List<Airport_Helicopter_Parking> returnLIST = new List<Airport_Helicopter_Parking>(); foreach (Airport_Helicopter_ParkingArea area in ParkingAreas) { returnLIST.AddRange(area.Pads); } return returnLIST; } }
 
         /// <summary>
         /// Subscribed here so the completion flags follow every later change to Vehicles.
@@ -994,7 +994,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     // the throw below sends the method into the catch, which zeros the counts.
                     List<TaxiwayPoint> points = new List<TaxiwayPoint>();
 
-                    foreach (QUAVELIN_Taxiway tw in Taxiways.Where(n => (n as Taxiway).Type == 6).ToList())
+                    foreach (QUAVELIN_Taxiway tw in Taxiways.Where(n => n.Type == 6).ToList())
                     {
                         if (points.Contains(tw.Start) == false)
                         {
@@ -1287,11 +1287,11 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                     // but only the type 3 taxiways that start there.
                     foreach (QUAVELIN_Taxiway tw in Taxiways.Where(n => n.Type != 3 && (n.StartIndex == point.Index || n.EndIndex == point.Index)))
                     {
-                        point.ConnectedTaxiways.Add(tw as QUAVELIN_Taxiway);
+                        point.ConnectedTaxiways.Add(tw);
                     }
                     foreach (QUAVELIN_Taxiway tw in Taxiways.Where(n => n.Type == 3 && n.StartIndex == point.Index))
                     {
-                        point.ConnectedTaxiways.Add(tw as QUAVELIN_Taxiway);
+                        point.ConnectedTaxiways.Add(tw);
                     }
                 }
                 else
@@ -1303,7 +1303,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                         // must own the point.
                         foreach (QUAVELIN_Taxiway tw in Taxiways.Where(n => n.Type == 3 && n.EndIndex == point.Index))
                         {
-                            point.ConnectedTaxiways.Add(tw as QUAVELIN_Taxiway);
+                            point.ConnectedTaxiways.Add(tw);
                             var parking = ParkingSpots.Where(n => (n as QUAVELIN_ParkingSpot).TaxiwayPoint == point).Single() as QUAVELIN_ParkingSpot;
                             parking.SetupManouverArea();
                         }
@@ -1438,7 +1438,7 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                             child.distanceToEnd = new GeoPoint(child.Location.getLAT(), child.Location.getLON()).distance(new GeoPoint(end.Location.getLAT(), end.Location.getLON()));
                         }
 
-                        var currentDistance = new GeoPoint(node.Location.getLAT(), node.Location.getLON()).distance(new GeoPoint(child.Location.getLAT(), child.Location.getLON()));
+                        var stepDistance = new GeoPoint(node.Location.getLAT(), node.Location.getLON()).distance(new GeoPoint(child.Location.getLAT(), child.Location.getLON()));
 
                         var taxiway = node.GetTaxiway(child);
 
@@ -1464,10 +1464,10 @@ namespace GaltaRa.TrafficController.Classes.Objects.Airports
                             // in SetupVehicleCount also come from type 6 segments.
                             if (taxiway.Type != 6)
                             {
-                                currentDistance = currentDistance * 30;
+                                stepDistance = stepDistance * 30;
                             }
 
-                            var totalDistanceFromStart = node.currentDistance + currentDistance;
+                            var totalDistanceFromStart = node.currentDistance + stepDistance;
 
                             // A currentDistance of 0 means "not reached yet", because
                             // GetShortestPathAstar resets every point to 0. The start point is

@@ -178,36 +178,36 @@ namespace GaltaRa.TrafficController.Classes.Util.Files
                     char lon_dir = atcWaypoint.WorldPosition.Lon.First();
                     // Substring(1) drops the hemisphere letter. For example, "W073° 45' 03.07""
                     // gives 73, 45 and 3.07.
-                    int lon_max = int.Parse(atcWaypoint.WorldPosition.Lon.Split('°').First().Substring(1).Trim());
+                    int lon_deg = int.Parse(atcWaypoint.WorldPosition.Lon.Split('°').First().Substring(1).Trim());
                     int lon_min = int.Parse(atcWaypoint.WorldPosition.Lon.Split('°').Last().Split('\'').First().Trim());
                     // InvariantCulture keeps '.' as the decimal separator on every system locale.
                     double lon_sec = double.Parse(atcWaypoint.WorldPosition.Lon.Split('\'').Last().Replace("\"", "").Trim(), System.Globalization.CultureInfo.InvariantCulture);
 
                     // For example, 73 + 45/60 + 3.07/3600 = 73.750853.
-                    double lon_dec = lon_max + lon_min / 60.0 + lon_sec / 3600;
+                    double lon_dec = lon_deg + lon_min / 60.0 + lon_sec / 3600;
 
                     if (lon_dir == 'W')
                     {
                         // Western longitudes negate the whole value, so 73.750853 becomes
                         // -73.750853.
-                        lon_dec = ((lon_max * -1) - (lon_min / 60.0) - (lon_sec / 3600));
+                        lon_dec = ((lon_deg * -1) - (lon_min / 60.0) - (lon_sec / 3600));
                     }
                     double lat_dec;
 
 
                     //Lat N037° 15' 23.24"
                     char lat_dir = atcWaypoint.WorldPosition.Lat.First();
-                    int lat_max = int.Parse(atcWaypoint.WorldPosition.Lat.Split('°').First().Substring(1).Trim());
+                    int lat_deg = int.Parse(atcWaypoint.WorldPosition.Lat.Split('°').First().Substring(1).Trim());
                     int lat_min = int.Parse(atcWaypoint.WorldPosition.Lat.Split('°').Last().Split('\'').First().Trim());
                     double lat_sec = double.Parse(atcWaypoint.WorldPosition.Lat.Split('\'').Last().Replace("\"", "").Trim(), System.Globalization.CultureInfo.InvariantCulture);
 
 
                     // For example, "N037° 15' 23.24"" gives 37 + 0.25 + 0.006456 = 37.256456.
-                    lat_dec = (lat_max + (lat_min / 60.0) + (lat_sec / 3600));
+                    lat_dec = (lat_deg + (lat_min / 60.0) + (lat_sec / 3600));
 
                     if (lat_dir == 'S')
                     {
-                        lat_dec = ((lat_max * -1) - (lat_min / 60.0) - (lat_sec / 3600));
+                        lat_dec = ((lat_deg * -1) - (lat_min / 60.0) - (lat_sec / 3600));
                     }
 
                     GaltaRa.Utilities.General.GeoPoint tmp_GeoPoint = new GaltaRa.Utilities.General.GeoPoint(lat_dec, lon_dec);
