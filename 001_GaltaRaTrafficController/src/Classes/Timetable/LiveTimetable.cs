@@ -43,7 +43,7 @@ namespace GaltaRa.TrafficController.Classes.Timetable
 
         /// <summary>
         /// Fills Airports from the ICAO codes known when this is built. Airports added to
-        /// ManagedAirports later arrive through OnChangesInICAOList. An ICAO with no managed
+        /// ManagedAirports later arrive through OnChangesInManagedAirports. An ICAO with no managed
         /// airport, or with several, makes Single throw; that code is logged and skipped.
         /// </summary>
         internal LiveTimetable(TCController controller)
@@ -65,7 +65,7 @@ namespace GaltaRa.TrafficController.Classes.Timetable
             }
             // The handlers are attached only after the initial fill, so an airport present at
             // construction is added once, by the loop above.
-            this.controller.TrafficManager.AirportManager.ManagedAirports.CollectionChanged += OnChangesInICAOList;
+            this.controller.TrafficManager.AirportManager.ManagedAirports.CollectionChanged += OnChangesInManagedAirports;
             this.controller.TrafficManager.AIAircraft.CollectionChanged += OnChangesInAIObjectList;
         }
 
@@ -118,7 +118,7 @@ namespace GaltaRa.TrafficController.Classes.Timetable
         }
 
         //update Airport List if one gets added
-        private void OnChangesInICAOList(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnChangesInManagedAirports(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Only additions are handled; removed airports stay in Airports.
             if (e.Action == NotifyCollectionChangedAction.Add)
