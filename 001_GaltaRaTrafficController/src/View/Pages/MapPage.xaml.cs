@@ -515,8 +515,7 @@ namespace GaltaRa.TrafficController.View.Pages
             List<PointLatLng> points = new List<PointLatLng>();
             foreach (Utilities.General.GeoPoint p in aiaircraft.AISimObject.Positions)
             {
-                var point = new PointLatLng(p.getLAT(), p.getLON());
-                points.Add(point);
+                points.Add(new PointLatLng(p.getLAT(), p.getLON()));
             }
 
             if (isSelected)
@@ -585,8 +584,7 @@ namespace GaltaRa.TrafficController.View.Pages
             List<PointLatLng> points = new List<PointLatLng>();
             foreach (Utilities.General.GeoPoint p in aivehicle.AISimObject.Positions)
             {
-                var point = new PointLatLng(p.getLAT(), p.getLON());
-                points.Add(point);
+                points.Add(new PointLatLng(p.getLAT(), p.getLON()));
             }
 
 

@@ -131,8 +131,7 @@ namespace GaltaRa.TrafficController.View.Pages
             // previous path is kept. The text box is refreshed from the setting in both cases.
             if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string filePath = ofd.FileName;
-                Properties.Settings.Default.QUAVELIN_NAVIGATION_LNM_PATH = filePath;
+                Properties.Settings.Default.QUAVELIN_NAVIGATION_LNM_PATH = ofd.FileName;
                 Properties.Settings.Default.QUAVELIN_NAVIGATION_LNM_USE = true;
                 Properties.Settings.Default.Save();
             }
