@@ -89,71 +89,70 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
             // Single throws unless exactly one sheet has this name.
             var worksheet = workbook.Worksheets.Where(n => n.Name == "FRA Points").Single();
 
-            int changeRecordRow = 0;
-            int fra_pointRow = 0;
-            int fra_NameRow = 0;
-            int fra_PointLatRow = 0;
-            int fra_PointLonRow = 0;
-            int fra_relevanceEnrouteRow = 0;
-            int fra_relevanceArrDepRow = 0;
-            int arrAirportRow = 0;
-            int depAirportRow = 0;
-            int levelAvailRow = 0;
-            // Header cells in row 1 are read left to right until the first empty cell. The "Row"
-            // variables hold column numbers; a missing header leaves 0, and reading column 0 would
-            // throw.
+            int changeRecordColumn = 0;
+            int fra_pointColumn = 0;
+            int fra_NameColumn = 0;
+            int fra_PointLatColumn = 0;
+            int fra_PointLonColumn = 0;
+            int fra_relevanceEnrouteColumn = 0;
+            int fra_relevanceArrDepColumn = 0;
+            int arrAirportColumn = 0;
+            int depAirportColumn = 0;
+            int levelAvailColumn = 0;
+            // Header cells in row 1 are read left to right until the first empty cell. A missing
+            // header leaves its column 0, and reading column 0 would throw.
             int yRowNumber = 1;
-            int xRowNumber = 1;
-            while (worksheet.Cell(yRowNumber, xRowNumber).Value.ToString() != "")
+            int xColumnNumber = 1;
+            while (worksheet.Cell(yRowNumber, xColumnNumber).Value.ToString() != "")
             {
                 // Header text is matched case-insensitively.
-                switch (worksheet.Cell(yRowNumber, xRowNumber).Value.ToString().ToLower())
+                switch (worksheet.Cell(yRowNumber, xColumnNumber).Value.ToString().ToLower())
                 {
                     case "change record":
-                        changeRecordRow = xRowNumber;
+                        changeRecordColumn = xColumnNumber;
                         break;
                     case "fra point":
-                        fra_pointRow = xRowNumber;
+                        fra_pointColumn = xColumnNumber;
                         break;
                     case "fra point latitude":
-                        fra_PointLatRow = xRowNumber;
+                        fra_PointLatColumn = xColumnNumber;
                         break;
                     case "fra point longitude":
-                        fra_PointLonRow = xRowNumber;
+                        fra_PointLonColumn = xColumnNumber;
                         break;
                     case "fra name":
-                        fra_NameRow = xRowNumber;
+                        fra_NameColumn = xColumnNumber;
                         break;
                     case "fra relevance en-route":
-                        fra_relevanceEnrouteRow = xRowNumber;
+                        fra_relevanceEnrouteColumn = xColumnNumber;
                         break;
                     case "fra relevance arr/dep":
-                        fra_relevanceArrDepRow = xRowNumber;
+                        fra_relevanceArrDepColumn = xColumnNumber;
                         break;
                     case "arrival airport":
-                        arrAirportRow = xRowNumber;
+                        arrAirportColumn = xColumnNumber;
                         break;
                     case "departure airport":
-                        depAirportRow = xRowNumber;
+                        depAirportColumn = xColumnNumber;
                         break;
                     case "level availability":
-                        levelAvailRow = xRowNumber;
+                        levelAvailColumn = xColumnNumber;
                         break;
                 }
-                xRowNumber++;
+                xColumnNumber++;
             }
             // Data begins on row 2 and stops at the first row with an empty point name.
             yRowNumber++;
 
-            while (worksheet.Cell(yRowNumber, fra_pointRow).Value.ToString() != "")
+            while (worksheet.Cell(yRowNumber, fra_pointColumn).Value.ToString() != "")
             {
                 // Points marked DEL in the change record are skipped.
-                if (worksheet.Cell(yRowNumber, changeRecordRow).Value.ToString() == "DEL")
+                if (worksheet.Cell(yRowNumber, changeRecordColumn).Value.ToString() == "DEL")
                 {
                     yRowNumber++;
                     continue;
                 }
-                string fra_name = worksheet.Cell(yRowNumber, fra_NameRow).Value.ToString();
+                string fra_name = worksheet.Cell(yRowNumber, fra_NameColumn).Value.ToString();
                 // Points are grouped by FRA name; a group is created the first time its name is
                 // seen.
                 if (FRAs.Where(n => n.Name == fra_name).Count() == 0)
@@ -164,10 +163,10 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                 FRA selectedFRA = FRAs.Where(n => n.Name == fra_name).Single();
                 FRA_Waypoint waypoint = new FRA_Waypoint()
                 {
-                    Name = worksheet.Cell(yRowNumber, fra_pointRow).Value.ToString(),
+                    Name = worksheet.Cell(yRowNumber, fra_pointColumn).Value.ToString(),
                 };
                 // Codes other than I, E, X and EX leave all en-route flags false.
-                switch (worksheet.Cell(yRowNumber, fra_relevanceEnrouteRow).Value.ToString())
+                switch (worksheet.Cell(yRowNumber, fra_relevanceEnrouteColumn).Value.ToString())
                 {
                     case "I":
                         waypoint.Intermediate = true;
@@ -183,7 +182,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                         waypoint.Exit = true;
                         break;
                 }
-                switch (worksheet.Cell(yRowNumber, fra_relevanceArrDepRow).Value.ToString())
+                switch (worksheet.Cell(yRowNumber, fra_relevanceArrDepColumn).Value.ToString())
                 {
                     case "A":
                         waypoint.Arrival = true;
@@ -199,15 +198,15 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                 // Airport lists may use ";" or "," as separators; empty entries are dropped and
                 // names trimmed.
                 if (waypoint.Arrival)
-                    foreach (string arrAirport in worksheet.Cell(yRowNumber, arrAirportRow).Value.ToString().Replace(";", ",").Split(','))
+                    foreach (string arrAirport in worksheet.Cell(yRowNumber, arrAirportColumn).Value.ToString().Replace(";", ",").Split(','))
                         if (arrAirport != "")
                             waypoint.ArrivalAirports.Add(arrAirport.Trim());
                 if (waypoint.Departure)
-                    foreach (string depAirport in worksheet.Cell(yRowNumber, depAirportRow).Value.ToString().Replace(";", ",").Split(','))
+                    foreach (string depAirport in worksheet.Cell(yRowNumber, depAirportColumn).Value.ToString().Replace(";", ",").Split(','))
                         if (depAirport != "")
                             waypoint.DepartureAirports.Add(depAirport.Trim());
                 // Format is "min/max". Without a "/" the same text is used for both limits.
-                var minMaxAlt = worksheet.Cell(yRowNumber, levelAvailRow).Value.ToString().Split('/');
+                var minMaxAlt = worksheet.Cell(yRowNumber, levelAvailColumn).Value.ToString().Split('/');
                 var altMin = minMaxAlt.First().Trim();
                 var altMax = minMaxAlt.Last().Trim();
                 if (altMin == "GND")
@@ -244,7 +243,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
 
                 // The first character is the hemisphere, then degrees, minutes and seconds:
                 // N404519 is 40°45'19" and E0183830 is 18°38'30".
-                string XLAT = worksheet.Cell(yRowNumber, fra_PointLatRow).Value.ToString();
+                string XLAT = worksheet.Cell(yRowNumber, fra_PointLatColumn).Value.ToString();
                 string XDIR = XLAT.Substring(0, 1);
                 string XRAW = XLAT.Substring(1);
                 double XDEG = int.Parse(XRAW.Substring(0, 2)) + int.Parse(XRAW.Substring(2, 2)) / 60.0 + double.Parse(XRAW.Substring(4), CultureInfo.InvariantCulture) / 3600;
@@ -253,7 +252,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                 else
                     waypoint.Latitude = XDEG * -1;
 
-                string XLON = worksheet.Cell(yRowNumber, fra_PointLonRow).Value.ToString();
+                string XLON = worksheet.Cell(yRowNumber, fra_PointLonColumn).Value.ToString();
                 string YDIR = XLON.Substring(0, 1);
                 XRAW = XLON.Substring(1);
                 XDEG = int.Parse(XRAW.Substring(0, 3)) + int.Parse(XRAW.Substring(3, 2)) / 60.0 + double.Parse(XRAW.Substring(5), CultureInfo.InvariantCulture) / 3600;
