@@ -930,15 +930,15 @@ namespace GaltaRa.Common.Aviation.Navigation
                             string code = split[0];
                             double lat = double.Parse(split[1], CultureInfo.InvariantCulture);
                             double lon = double.Parse(split[2], CultureInfo.InvariantCulture);
-                            List<NAV_WAYPOINT> test = Waypoints.Where(n => n.Code == code).ToList();
-                            if (test.Count() == 0)
+                            List<NAV_WAYPOINT> existing = Waypoints.Where(n => n.Code == code).ToList();
+                            if (existing.Count() == 0)
                             {
                                 NavigationDataSet.Waypoints.Add(new NAV_WAYPOINT() { Code = code, Latitude = lat, Longitude = lon });
                                 continue;
                             }
-                            if (test.Count > 1)
+                            if (existing.Count > 1)
                             {
-                                if (test.Where(n => new GeoPoint(lat, lon).distance(new GeoPoint(n.Latitude, n.Longitude)) < 0.1).Count() == 0)
+                                if (existing.Where(n => new GeoPoint(lat, lon).distance(new GeoPoint(n.Latitude, n.Longitude)) < 0.1).Count() == 0)
                                 {
                                     NavigationDataSet.Waypoints.Add(new NAV_WAYPOINT() { Code = code, Latitude = lat, Longitude = lon });
                                     continue;
@@ -1043,8 +1043,7 @@ namespace GaltaRa.Common.Aviation.Navigation
         
         public List<NAV_WAYPOINT> DecodeRoute(string input)
         {
-            List<NAV_WAYPOINT> retVal = new List<NAV_WAYPOINT>();
-            return retVal;
+            return new List<NAV_WAYPOINT>();
         }
 
         /// <summary>

@@ -252,10 +252,10 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
 
                                     for (int i = 0; i < text.Count; i++)
                                     {
-                                        var icao = text[i];
-                                        if (icao != "")
+                                        var entry = text[i];
+                                        if (entry != "")
                                         {
-                                            blocked_ops.Add(icao.Trim());
+                                            blocked_ops.Add(entry.Trim());
                                         }
                                     }
                                     break;
@@ -266,10 +266,10 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
 
                                     for (int i = 0; i < text.Count; i++)
                                     {
-                                        var icao = text[i];
-                                        if (icao != "")
+                                        var entry = text[i];
+                                        if (entry != "")
                                         {
-                                            country_from.Add(icao.Trim());
+                                            country_from.Add(entry.Trim());
                                         }
                                     }
                                     break;
@@ -280,10 +280,10 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
 
                                     for (int i = 0; i < text.Count; i++)
                                     {
-                                        var icao = text[i];
-                                        if (icao != "")
+                                        var entry = text[i];
+                                        if (entry != "")
                                         {
-                                            country_to.Add(icao.Trim());
+                                            country_to.Add(entry.Trim());
                                         }
                                     }
                                     break;
@@ -365,8 +365,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
             {
                 if (AvoidanceRules_FIR.Where(n => n.FIR == fir).Count() == 0)
                 {
-                    var new_rule = new AvoidanceRule_FIR(fir, "");
-                    AvoidanceRules_FIR.Add(new_rule);
+                    AvoidanceRules_FIR.Add(new AvoidanceRule_FIR(fir, ""));
                 }
             }
         }
@@ -392,25 +391,23 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                         new_FIR.Name = sqlite_datareader1.GetString(0).Replace("(FIR)", "").Trim();
 
                         // The geometry blob is decoded as a big-endian point count, followed by
-                        // 8-byte pairs with the latitude float first and the longitude float
+                        // 8-byte pairs with the longitude float first and the latitude float
                         // second. Each 4-byte group is reversed before BitConverter, which assumes
-                        // a little-endian host. Point i starts at byte 4 + 8*i, so point 1 has lat
-                        // at 12 and lon at 16.
+                        // a little-endian host. Point i starts at byte 4 + 8*i, so point 1 has lon
+                        // at 12 and lat at 16.
                         byte[] line = (byte[])sqlite_datareader1[1];
 
                         var anzahl_coordinates = System.BitConverter.ToUInt32(line.Take(4).Reverse().ToArray(), 0);
 
                         for (int i = 0; i < anzahl_coordinates; i++)
                         {
-                            var lon_pos = 4 + i * 8 + 4;
-                            var lat_pos = 4 + i * 8;
+                            var lat_pos = 4 + i * 8 + 4;
+                            var lon_pos = 4 + i * 8;
 
-                            var lon = System.BitConverter.ToSingle(line.Skip(lon_pos).Take(4).Reverse().ToArray(), 0);
                             var lat = System.BitConverter.ToSingle(line.Skip(lat_pos).Take(4).Reverse().ToArray(), 0);
+                            var lon = System.BitConverter.ToSingle(line.Skip(lon_pos).Take(4).Reverse().ToArray(), 0);
 
-                            // GeoPoint receives (lon, lat) here, while the other GeoPoint calls in
-                            // this file pass (lat, lon).
-                            new_FIR.Polygon.Add(new GeoPoint(Convert.ToDouble(lon), Convert.ToDouble(lat)));
+                            new_FIR.Polygon.Add(new GeoPoint(lat, lon));
                         }
 
                         this.NavigationDataSet.FIRs.Add(new_FIR);
@@ -469,21 +466,20 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                     var waypoint_id = sqlite_datareader1.GetInt32(0);
                     var ident = sqlite_datareader1.GetString(1);
                     var region = sqlite_datareader1.GetString(2);
-                    var airport_id = "";
-                    // A lookup failure leaves airport_id empty. If several rows match, the last
+                    var airport_code = "";
+                    // A lookup failure leaves airport_code empty. If several rows match, the last
                     // one wins.
                     try
                     {
                         if (!sqlite_datareader1.IsDBNull(3))
                         {
-                            var temp1 = sqlite_datareader1.GetInt32(3);
                             var airportCommand = new SQLiteCommand("SELECT ident FROM airport where airport_id=@airport_id", m_dbConnection);
-                            airportCommand.Parameters.AddWithValue("@airport_id", temp1.ToString());
+                            airportCommand.Parameters.AddWithValue("@airport_id", sqlite_datareader1.GetInt32(3).ToString());
                             using (SQLiteDataReader sqlite_datareader2 = airportCommand.ExecuteReader())
                             {
                                 while (sqlite_datareader2.Read())
                                 {
-                                    airport_id = sqlite_datareader2.GetString(0);
+                                    airport_code = sqlite_datareader2.GetString(0);
                                 }
                             }
                         }
@@ -527,8 +523,8 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                         try
                         {
                             // First throws when no airport is close enough, and the catch keeps
-                            // airport_id. This scans every airport once per V waypoint.
-                            airport_id = this.Waypoints.Where(n => n.Type == "APT" && n.ICAORegion == region).ToList().Where(n => (new GeoPoint(Latitude, Longitude).distance(new GeoPoint(n.Latitude, n.Longitude))) < 5).First().Code;
+                            // airport_code. This scans every airport once per V waypoint.
+                            airport_code = this.Waypoints.Where(n => n.Type == "APT" && n.ICAORegion == region).ToList().Where(n => (new GeoPoint(Latitude, Longitude).distance(new GeoPoint(n.Latitude, n.Longitude))) < 5).First().Code;
                         }
                         catch { }
                     }
@@ -541,7 +537,7 @@ namespace GaltaRa.Common.Aviation.Navigation.Dataprovider
                         ICAORegion = region,
                         Latitude = Latitude,
                         Longitude = Longitude,
-                        AssignedAirportCode = airport_id
+                        AssignedAirportCode = airport_code
                     });
                 }
             }
