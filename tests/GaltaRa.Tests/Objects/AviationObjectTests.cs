@@ -73,11 +73,11 @@ namespace GaltaRa.Tests.Objects
         [Fact]
         public void AirplaneAdvancesFromItsLegToTheNextAtTheDelayedDeparture()
         {
-            Airport a = FlightplanPackTests.Airport("EDDF", 50, 8.5);
-            Airport b = FlightplanPackTests.Airport("EDDM", 48.3, 11.8);
+            Airport frankfurt = FlightplanPackTests.Airport("EDDF", 50, 8.5);
+            Airport munich = FlightplanPackTests.Airport("EDDM", 48.3, 11.8);
             Registration_Schedule registration = AviationObjectTests.registration(1440);
-            Leg outbound = new Leg(registration) { DepartureAirport = a, ArrivalAirport = b, STD = new FSTime(600, 1440), STA = new FSTime(700, 1440), Flightnumber = "100" };
-            Leg inbound = new Leg(registration) { DepartureAirport = b, ArrivalAirport = a, STD = new FSTime(760, 1440), STA = new FSTime(860, 1440), Flightnumber = "101", Flight_Prevoius = outbound };
+            Leg outbound = new Leg(registration) { DepartureAirport = frankfurt, ArrivalAirport = munich, STD = new FSTime(600, 1440), STA = new FSTime(700, 1440), Flightnumber = "100" };
+            Leg inbound = new Leg(registration) { DepartureAirport = munich, ArrivalAirport = frankfurt, STD = new FSTime(760, 1440), STA = new FSTime(860, 1440), Flightnumber = "101", Flight_Prevoius = outbound };
             outbound.Flight_Prevoius = inbound;
             QUAVELIN_AIAirplane airplane = new QUAVELIN_AIAirplane(registration);
             string raised = null;

@@ -70,9 +70,9 @@ namespace GaltaRa.Common.Aviation.Weather
         {
             // "1 1/2SM" is one group.
             string[] tokens = Regex.Replace(report.Trim(), @"\b(\d+) (\d+/\d+SM)\b", "$1_$2").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            int time = Array.FindIndex(tokens, n => Regex.IsMatch(n, @"^\d{6}Z$"));
+            int timeGroup = Array.FindIndex(tokens, n => Regex.IsMatch(n, @"^\d{6}Z$"));
             bool conditionFound = false;
-            foreach (string token in tokens.Skip(time >= 0 ? time + 1 : 1))
+            foreach (string token in tokens.Skip(timeGroup >= 0 ? timeGroup + 1 : 1))
             {
                 if (token == "RMK" || token == "TEMPO" || token == "BECMG" || token == "NOSIG")
                 {
